@@ -1,0 +1,37 @@
+namespace ObnoVo.UI.InGame
+{
+    using FairyGUI;
+    using FairyGUI.Utils;
+
+    /// <summary>
+    /// Generated from FairyGUI
+    /// </summary>	
+    public class UI_bufficon : GButton
+    {
+        public GImage m_n60;
+        public GTextField m_title;
+        public GImage m_n59;
+        public GTextField m_n62;
+
+        public const string URL = "ui://0xrxw6g7ihfi3r";
+
+        public UI_bufficon()
+        {
+        }
+
+        public static UI_bufficon CreateInstance()
+        {
+            return (UI_bufficon)UIPackage.CreateObject("InGame", "bufficon");
+        }
+
+        public override void ConstructFromXML(XML xml)
+        {
+            base.ConstructFromXML(xml);
+
+            m_n60 = (GImage)GetChildAt(0);
+            m_title = (GTextField)GetChildAt(1);
+            m_n59 = (GImage)GetChildAt(2);
+            m_n62 = (GTextField)GetChildAt(3);
+        }
+    }
+}

@@ -1,0 +1,9 @@
+namespace ObnoVo.Fight
+{
+    public enum g_emFightBodyType
+    {
+        None,
+        Npc,
+        Building,
+    }
+}

@@ -1,0 +1,10 @@
+namespace ObnoVo.Fight
+{
+    public enum g_emFightCamp
+    {
+        None,
+        Player,
+        Friend,
+        Enemy,
+    }
+}

@@ -1,0 +1,9 @@
+namespace ObnoVo
+{
+    public class JobFindAndCarry : JobBase
+    {
+        public JobFindAndCarry()
+        {
+        }
+    }
+}

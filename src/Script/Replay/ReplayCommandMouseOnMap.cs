@@ -1,0 +1,65 @@
+using System.IO;
+using UnityEngine;
+using ObnoVo;
+
+namespace ObnoVo
+{
+    //在地图界面点击鼠标
+    public class ReplayCommandMouseOnMap : ReplayData
+    {
+        Vector3 pos;
+        int key;
+        int bnt;
+        g_emMouseOnMap act;
+
+        public ReplayCommandMouseOnMap()
+        {
+        }
+
+        public ReplayCommandMouseOnMap(g_emMouseOnMap a, Vector3 p, int k, int b)
+            : base(g_emReplayDataType.MouseOnMap)
+        {
+            pos = p;
+            key = k;
+            bnt = b;
+            act = a;
+        }
+
+        public override void Do()
+        {
+            switch (act)
+            {
+                case g_emMouseOnMap.OnMapClick:
+                    UILogicMgr.Instance.OnMapClick(pos, key, bnt);
+                    break;
+                case g_emMouseOnMap.OnMapDragBegin:
+                    UILogicMgr.Instance.OnMapDragBegin(pos, key, bnt);
+                    break;
+                case g_emMouseOnMap.OnMapDragEnd:
+                    UILogicMgr.Instance.OnMapDragEnd(pos, key, bnt);
+                    break;
+                case g_emMouseOnMap.OnMapDraging:
+                    UILogicMgr.Instance.OnMapDraging(pos, key, bnt);
+                    break;
+            }
+        }
+
+        protected override void OnRead(BinaryReader br)
+        {
+            act = (g_emMouseOnMap)br.ReadInt32();
+            pos = new Vector3(br.ReadSingle(), br.ReadSingle(), br.ReadSingle());
+            key = br.ReadInt32();
+            bnt = br.ReadInt32();
+        }
+
+        protected override void OnWrite(BinaryWriter bw)
+        {
+            bw.Write((int)act);
+            bw.Write(pos.x);
+            bw.Write(pos.y);
+            bw.Write(pos.z);
+            bw.Write(key);
+            bw.Write(bnt);
+        }
+    }
+}

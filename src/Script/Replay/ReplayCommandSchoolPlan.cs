@@ -1,0 +1,50 @@
+using System.IO;
+using UnityEngine;
+using ObnoVo;
+
+namespace ObnoVo
+{
+    //修改学校时间表
+    public class ReplayCommandSchoolPlan : ReplayData
+    {
+        g_emTimePlanning[] plans = new g_emTimePlanning[24];
+        int FoodIndex;
+        bool AutoCook;
+
+        public ReplayCommandSchoolPlan()
+        {
+        }
+
+        public ReplayCommandSchoolPlan(g_emTimePlanning[] p, int f, bool a)
+            : base(g_emReplayDataType.SchoolPlan)
+        {
+            plans = p;
+            FoodIndex = f;
+            AutoCook = a;
+        }
+
+        public override void Do()
+        {
+            for (int i = 0; i < plans.Length; i++)
+                SchoolMgr.Instance.SetPlan(i, plans[i]);
+            SchoolMgr.Instance.FoodIndex = Mathf.Clamp(FoodIndex, 0, 2);
+            SchoolMgr.Instance.AutoCook = AutoCook;
+        }
+
+        protected override void OnRead(BinaryReader br)
+        {
+            for (int i = 0; i < plans.Length; i++)
+                plans[i] = (g_emTimePlanning)br.ReadInt32();
+            FoodIndex = br.ReadInt32();
+            AutoCook = br.ReadBoolean();
+        }
+
+        protected override void OnWrite(BinaryWriter bw)
+        {
+            for (int i = 0; i < plans.Length; i++)
+                bw.Write((int)plans[i]);
+            bw.Write(FoodIndex);
+            bw.Write(AutoCook);
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace ObnoVo.Fight
+{
+    public enum g_emCastCenter
+    {
+        Caster,
+        Target
+    }
+}

@@ -1,0 +1,31 @@
+using GameEntity;
+using Newtonsoft.Json;
+
+namespace ObnoVo
+{
+    [Newtonsoft.Json.JsonObject(MemberSerialization = MemberSerialization.OptIn)]
+    public class CommandMelting : Command
+    {
+        public CommandMelting() :
+            base()
+        {
+        }
+
+
+        protected override bool CouldBeFind(Npc npc)
+        {
+            int k = npc.world.map.CheckPath(npc, OwnerThing.Key);
+            if (k == 0)
+                return false;
+
+
+            bool res = base.CouldBeFind(npc);
+            if (!res)
+                return false;
+
+            return true;
+                             
+        }
+
+    }
+}

@@ -1,0 +1,30 @@
+using GameEntity;
+using Newtonsoft.Json;
+
+namespace ObnoVo
+{
+    [Newtonsoft.Json.JsonObject(MemberSerialization = MemberSerialization.OptIn)]
+    public class CommandMine : Command
+    {
+        public CommandMine() :
+            base()
+        {
+        }
+
+
+        protected override bool CouldBeFind(Npc npc)
+        {
+            int k = npc.world.map.CheckPath(npc, OwnerThing.Key);
+            if (k == 0)
+                return false;
+
+
+            bool res = base.CouldBeFind(npc);
+            if (!res)
+                return false;
+
+            return true;
+                             
+        }
+    }
+}

@@ -1,0 +1,28 @@
+namespace ObnoVo
+{
+    public class BehaviourDrinkWater : BehaviourBase
+    {
+        public BehaviourDrinkWater(g_emBehaviourKind kind, g_emBehaviourWorkKind workkind, int MPriority) 
+            : base(kind, workkind, MPriority) 
+        {
+        }
+
+        public override JobBase Check(Npc npc,int seachr = 10000, bool tryfind = false)
+        {
+            if (npc.HealthState != g_emNpcHealthState.Healthy)
+            {
+                return null;
+            }
+            JobBase jb = null;
+            var c = CommandMgr.Instance.FindCommandAtThing("DrinkWater", npc, npc);
+            if (c == null)
+            {
+                return jb;
+            }
+
+            jb = JobMgr.Instance.CreateJob("JobDrinkWater", c);
+
+            return jb;
+        }
+    }
+}

@@ -1,0 +1,29 @@
+namespace ObnoVo
+{
+    public class BehaviourEatItem : BehaviourBase
+    {
+        public BehaviourEatItem(g_emBehaviourKind kind, g_emBehaviourWorkKind workkind, int MPriority) 
+            : base(kind, workkind, MPriority) 
+        {
+        }
+
+        public override JobBase Check(Npc npc,int seachr = 10000, bool tryfind = false)
+        {
+            if (npc.HealthState != g_emNpcHealthState.Healthy)
+            {
+                return null;
+            }
+            JobBase jb = null;
+
+            var c = CommandMgr.Instance.FindCommandAtThing("EatItem", npc, npc);
+            if (c == null)
+            {
+                return jb;
+            }
+
+            jb = JobMgr.Instance.CreateJob("JobEatItem", c);
+            
+            return jb;
+        }
+    }
+}

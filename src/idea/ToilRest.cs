@@ -1,0 +1,9 @@
+namespace ObnoVo
+{
+    public class ToilRest : ToilBase
+    {
+        public ToilRest()
+        {
+        }
+    }
+}
