@@ -1,5 +1,4 @@
 using Newtonsoft.Json;
-using SimpleJSON;
 using UnityEngine;
 using ObnoVo.SaveLoad;
 

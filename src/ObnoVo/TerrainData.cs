@@ -3,7 +3,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using ObnoVo.SaveLoad;
-using ObnoVo.TerrainTrait;
 
 namespace ObnoVo
 {

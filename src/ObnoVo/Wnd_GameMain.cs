@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using FairyGUI;
 using UnityEngine;
 using ObnoVo;
-using ObnoVo.Path;
 using ObnoVo.UI.InGame;
 
 public class Wnd_GameMain : Window

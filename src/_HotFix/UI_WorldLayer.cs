@@ -1,8 +1,5 @@
 using FairyGUI;
-using Servers;
 using UnityEngine;
-using VPlay;
-using VEngine;
 using UnityEngine.EventSystems;
 using ObnoVo;
 using CreativeSpore.SuperTilemapEditor;

@@ -1,5 +1,3 @@
-using GameEntity;
-using Math2;
 using Newtonsoft.Json;
 
 namespace ObnoVo

@@ -5,7 +5,6 @@ using System.Collections.Generic;
 using System.Xml.Serialization;
 using UnityEngine;
 using UnityEngine.SceneManagement;
-using Config;
 using UnityEngine.UI;
 using ObnoVo.SaveLoad;
 using System.Linq;

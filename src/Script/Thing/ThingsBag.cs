@@ -1,6 +1,4 @@
-using LitJson;
 using Newtonsoft.Json;
-using SimpleJSON;
 using System;
 using System.Collections.Generic;
 using System.IO;

@@ -5,8 +5,6 @@ using ObnoVo;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
 using UnityEngine;
-using Spine.Unity;
-using Spine;
 namespace ObnoVo.Fight
 {
 	public class FightDefine

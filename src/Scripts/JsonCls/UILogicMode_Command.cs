@@ -1,7 +1,5 @@
 using System.Collections.Generic;
-using Snapshot;
 using UnityEngine;
-using ObnoVo.Command;
 
 namespace ObnoVo
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using GameForge;
 using Newtonsoft.Json;
 using UnityEngine;
 using ObnoVo.Fight;

@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using GameForge;
-using GameForge.Map;
 using UnityEngine;
 
 namespace ObnoVo

@@ -2,9 +2,7 @@ using DarkTonic.MasterAudio;
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using LorlaRixUtility;
 using ObnoVo.Fight;
-using ObnoVo.UI.Cutscene;
 
 namespace ObnoVo
 {

@@ -1,12 +1,10 @@
 using DarkTonic.MasterAudio;
 using FoW;
-using GamePool;
 using Newtonsoft.Json;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
-using LorlaRixUtility;
 using ObnoVo.SaveLoad;
 
 namespace ObnoVo

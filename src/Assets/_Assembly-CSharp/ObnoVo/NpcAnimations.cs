@@ -1,4 +1,3 @@
-using KTab;
 using System.Collections.Generic;
 using System.Text;
 using UnityEngine;

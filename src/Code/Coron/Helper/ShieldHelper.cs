@@ -1,4 +1,3 @@
-using Coron;
 using DG.Tweening;
 using UnityEngine;
 

@@ -3,8 +3,6 @@ using ObnoVo;
 using ObnoVo.UI.InGame;
 using FairyGUI;
 using UnityEngine;
-using TdSteeringBehaviors;
-using Spine;
 using ObnoVo.Fight;
 using UnityEngine.Scripting;
 

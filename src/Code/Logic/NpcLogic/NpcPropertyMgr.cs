@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using GFarm;
 using XLua;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

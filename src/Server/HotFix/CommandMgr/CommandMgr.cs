@@ -3,7 +3,6 @@ using System.Xml.Serialization;
 using System.Collections.Generic;
 using System.Linq;
 using System.IO;
-using GameEntity;
 
 namespace ObnoVo
 {

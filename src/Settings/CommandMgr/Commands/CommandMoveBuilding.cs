@@ -1,6 +1,3 @@
-using GameEntity;
-using GameEntity.Need;
-using Math2;
 using Newtonsoft.Json;
 
 namespace ObnoVo

@@ -1,4 +1,3 @@
-using GameEntity;
 using Newtonsoft.Json;
 
 namespace ObnoVo

@@ -1,6 +1,5 @@
 using DG.Tweening;
 using FoW;
-using cmd;
 using System.Collections.Generic;
 using UnityEngine;
 using ObnoVo;

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
-using EControl;
 using FairyGUI;
-using FairyGUI.Dynamic;
 using UnityEngine;
 using ObnoVo.UI.InGame;
 

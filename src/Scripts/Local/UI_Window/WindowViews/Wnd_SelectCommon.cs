@@ -1,4 +1,3 @@
-using EControl;
 using FairyGUI;
 using FairyGUI.Utils;
 using UnityEngine;

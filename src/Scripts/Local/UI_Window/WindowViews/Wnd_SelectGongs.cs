@@ -1,4 +1,3 @@
-using EControl;
 using FairyGUI;
 using UnityEngine;
 using ObnoVo.UI.InGame;

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using UnityEngine;
-using DigitalRuby.PyroParticles;
 using Random = UnityEngine.Random;
 using DigitalRuby.WeatherMaker;
 using Newtonsoft.Json;

@@ -2,7 +2,6 @@ using DG.Tweening;
 using UnityEngine;
 using ObnoVo;
 using FairyGUI;
-using ObnoVo.BuildingProduce;
 using ObnoVo.UI.InGame;
 
 public abstract class Panel_Base

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
 using ObnoVo;
-using ObnoVo.BuildingProduce;
 using ObnoVo.UI.InGame;
 
 public class Panel_BuildingProduceList : Panel_Base

@@ -1,5 +1,4 @@
 using FairyGUI;
-using GameData;
 using UnityEngine;
 using ObnoVo.UI.InGame;
 
