@@ -1,0 +1,63 @@
+// Stand-in for UnityEngine.Time: game and real time kept by the player loop (Engine.Frame); the real time is
+// the sum of the frames' unscaled lengths, so a run does not depend on the machine's speed.
+namespace UnityEngine
+{
+    public static class Time
+    {
+        static float s_Time;
+        static float s_FixedTime;
+        static float s_DeltaTime;
+        static bool s_InFixedStep;
+        static float s_TimeScale = 1f;
+
+        public static float fixedDeltaTime = 1f / 30f;
+        public static float maximumDeltaTime = 1f / 3f;
+
+        public static float time { get { return s_InFixedStep ? s_FixedTime : s_Time; } }
+        public static float fixedTime { get { return s_FixedTime; } }
+        public static float deltaTime { get { return s_InFixedStep ? fixedDeltaTime : s_DeltaTime; } }
+        public static float unscaledDeltaTime { get; private set; }
+        public static float unscaledTime { get; private set; }
+        public static float realtimeSinceStartup { get; private set; }
+        public static float timeSinceLevelLoad { get { return s_Time - s_LevelLoadTime; } }
+        public static int frameCount { get; private set; }
+
+        static float s_LevelLoadTime;
+
+        public static float timeScale
+        {
+            get { return s_TimeScale; }
+            set { s_TimeScale = value < 0f ? 0f : value; }
+        }
+
+        internal static void BeginFrame(float unscaled)
+        {
+            frameCount++;
+            unscaledDeltaTime = unscaled;
+            unscaledTime += unscaled;
+            realtimeSinceStartup += unscaled;
+            s_DeltaTime = Mathf.Min(unscaled * s_TimeScale, maximumDeltaTime);
+            s_Time += s_DeltaTime;
+        }
+
+        // Moves the fixed clock one step if the frame's game time holds another fixed step.
+        internal static bool NextFixedStep()
+        {
+            if (fixedDeltaTime <= 0f || s_FixedTime + fixedDeltaTime > s_Time + 0.00001f)
+                return false;
+            s_FixedTime += fixedDeltaTime;
+            s_InFixedStep = true;
+            return true;
+        }
+
+        internal static void EndFixedSteps()
+        {
+            s_InFixedStep = false;
+        }
+
+        internal static void LevelLoaded()
+        {
+            s_LevelLoadTime = s_Time;
+        }
+    }
+}
