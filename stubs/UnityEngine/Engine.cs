@@ -85,7 +85,11 @@ namespace UnityEngine
                 Application.s_QuitCancelled = false;
                 foreach (MonoBehaviour b in s_Behaviours.ToArray())
                     if (b.m_Messages.OnApplicationQuit != null && !b.m_Destroyed && b.m_GameObject.activeInHierarchy) Invoke(b, b.m_Messages.OnApplicationQuit);
-                if (!Application.s_QuitCancelled) HasQuit = true;
+                if (!Application.s_QuitCancelled)
+                {
+                    HasQuit = true;
+                    PlayerPrefs.Save();
+                }
             }
         }
 
@@ -466,8 +470,9 @@ namespace UnityEngine
             Type type = c.GetType();
             if (c is Transform)
             {
-                Transform t = (Transform)Activator.CreateInstance(type, true);
-                t.CopyFrom((Transform)c);
+                Transform t = (Transform)c.CloneObject();
+                t.m_Parent = null;
+                t.m_Children = new List<Transform>();
                 return t;
             }
             Component copy;

@@ -1,0 +1,80 @@
+// Stand-in for the engine's network services: WWW (no network: every request fails at once, error set,
+// text empty), RemoteSettings (no remote values ever arrive), Analytics (nothing is sent), AssetBundle requests.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public class WWW : CustomYieldInstruction, IDisposable
+    {
+        string m_Url;
+
+        public WWW(string url) { m_Url = url; }
+
+        public string url { get { return m_Url; } }
+        public bool isDone { get { return true; } }
+        public float progress { get { return 1f; } }
+        public string error { get { return "Cannot connect to destination host"; } }
+        public string text { get { return ""; } }
+        public byte[] bytes { get { return new byte[0]; } }
+        public Texture2D texture { get { return new Texture2D(2, 2); } }
+        public override bool keepWaiting { get { return false; } }
+
+        public void Dispose() { }
+    }
+
+    public static class RemoteSettings
+    {
+        public delegate void UpdatedEventHandler();
+
+        public static event UpdatedEventHandler Updated;
+
+        // No network: the request never completes, so Updated is not raised.
+        public static void ForceUpdate() { }
+
+        public static bool GetBool(string key) { return false; }
+        public static bool GetBool(string key, bool defaultValue) { return defaultValue; }
+        public static float GetFloat(string key) { return 0f; }
+        public static float GetFloat(string key, float defaultValue) { return defaultValue; }
+        public static int GetInt(string key) { return 0; }
+        public static int GetInt(string key, int defaultValue) { return defaultValue; }
+        public static string GetString(string key) { return ""; }
+        public static string GetString(string key, string defaultValue) { return defaultValue; }
+        public static bool HasKey(string key) { return false; }
+    }
+
+    public class AssetBundle : Object
+    {
+    }
+
+    public class AssetBundleCreateRequest : AsyncOperation
+    {
+        public AssetBundle assetBundle { get { return null; } }
+    }
+}
+
+namespace UnityEngine.Analytics
+{
+    public enum AnalyticsResult
+    {
+        Ok = 0,
+        NotInitialized = 1,
+        AnalyticsDisabled = 2
+    }
+
+    public static class AnalyticsEvent
+    {
+        public static AnalyticsResult Custom(string customEventName, IDictionary<string, object> eventData)
+        {
+            return AnalyticsResult.AnalyticsDisabled;
+        }
+    }
+}
+
+namespace UnityEngine.Scripting
+{
+    [AttributeUsage(AttributeTargets.All, Inherited = false)]
+    public class PreserveAttribute : Attribute
+    {
+    }
+}
