@@ -79,7 +79,7 @@ public class GameMain : MonoBehaviour
 			}
 			else
 			{
-				Seed = GameWatch.Instance.Seed.GetHashCode();
+				Seed = System.BitConverter.ToInt32(System.Security.Cryptography.MD5.HashData(System.Text.Encoding.UTF8.GetBytes(GameWatch.Instance.Seed)), 0);
 			}
 		}
 		MainManager = new ObnoVo.MainManager();
@@ -279,7 +279,7 @@ public class GameMain : MonoBehaviour
 			yield return Wnd_GameStartDesc.ShowWait("    天苍历245年，腊月。\n    立派于月轮山的正道门派太一门，突遭外敌入侵。太一门掌教虽临阵突破金丹，但却在追击敌人时身陷绝龙阵，最终陨落。\n    是夜，太一门满门尽灭。仅有数名外门弟子在传功长老的帮助下逃出山门……", 8f);
 			if (BeginNpcCount > 0)
 			{
-				var m = new ObnoVo.NpcRandomMechine(BeginNpcCount);
+				var m = new ObnoVo.NpcRandomMechine(BeginNpcCount, true);
 				if (test && NoCreateNpc)
 				{
 					Wnd_NpcGentrate.Instance.__clickOK(null);

@@ -340,7 +340,7 @@ public class Wnd_MainMenu : Window
 
     private void CheckGameKey()
     {
-        if (GameWatch.Instance.gmod != g_emGameMode.Normal) return;
+        if (GameWatch.Instance.Mode != g_emGameMode.Normal) return;
         GameKey = PlayerPrefs.GetString("GameKey");
         if (string.IsNullOrEmpty(GameKey))
         {
