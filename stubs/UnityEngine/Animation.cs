@@ -17,9 +17,9 @@ namespace UnityEngine
     public struct AnimatorStateInfo
     {
         internal int m_NameHash;
-        internal float m_NormalizedTime;
 
-        public float normalizedTime { get { return m_NormalizedTime; } }
+        // Nothing animates: every state stays at its start.
+        public float normalizedTime { get { return 0f; } }
         public bool IsName(string name) { return name.GetHashCode() == m_NameHash; }
     }
 
