@@ -503,7 +503,7 @@ namespace UnityEngine
 
         static bool IsSerialized(FieldInfo f)
         {
-            if (f.IsInitOnly || f.IsNotSerialized) return false;
+            if (f.IsInitOnly || f.IsDefined(typeof(NonSerializedAttribute), false)) return false;
             if (!f.IsPublic && !f.IsDefined(typeof(SerializeField), false)) return false;
             return IsSerializableType(f.FieldType, 0);
         }
@@ -541,7 +541,7 @@ namespace UnityEngine
             if (!t.IsValueType || t.Namespace != "UnityEngine")
             {
                 foreach (FieldInfo f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
-                    if (!f.FieldType.IsPrimitive && !f.IsNotSerialized) f.SetValue(copy, CopyValue(f.GetValue(copy), depth + 1));
+                    if (!f.FieldType.IsPrimitive && !f.IsDefined(typeof(NonSerializedAttribute), false)) f.SetValue(copy, CopyValue(f.GetValue(copy), depth + 1));
             }
             return copy;
         }

@@ -27,9 +27,13 @@ namespace UnityEngine
     {
         public delegate void UpdatedEventHandler();
 
-        public static event UpdatedEventHandler Updated;
+        // No network: no update ever arrives, so Updated is never raised.
+        public static event UpdatedEventHandler Updated
+        {
+            add { }
+            remove { }
+        }
 
-        // No network: the request never completes, so Updated is not raised.
         public static void ForceUpdate() { }
 
         public static bool GetBool(string key) { return false; }
