@@ -1,0 +1,18 @@
+/// <summary>
+/// 日志级别，从低到高；输出时只写不低于设定级别的日志
+/// </summary>
+public enum KLogLevel
+{
+    All,
+    Debug,
+    Log,
+    LOG = Log,
+    Info,
+    Default,
+    Init,
+    Area,
+    Important,
+    Warn,
+    Err,
+    Error = Err,
+}
