@@ -20,9 +20,9 @@ public static class GFileUtil
         if (string.IsNullOrEmpty(path))
             return DataRoot;
         path = path.Replace('\\', '/');
-        if (path.StartsWith(DataRoot) || (Path.IsPathRooted(path) && !path.StartsWith("/")))
+        if (path.StartsWith(DataRoot, StringComparison.Ordinal) || (Path.IsPathRooted(path) && !path.StartsWith("/", StringComparison.Ordinal)))
             return path;
-        if (path.StartsWith("/") && (File.Exists(path) || Directory.Exists(path)))
+        if (path.StartsWith("/", StringComparison.Ordinal) && (File.Exists(path) || Directory.Exists(path)))
             return path;
         return DataRoot + path.TrimStart('/');
     }

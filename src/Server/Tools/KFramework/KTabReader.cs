@@ -28,7 +28,7 @@ public static class KTabReader
         if (text == null)
             text = string.Empty;
         string preamble = (encoding ?? Encoding.UTF8).GetString((encoding ?? Encoding.UTF8).GetPreamble());
-        if (preamble.Length > 0 && text.StartsWith(preamble))
+        if (preamble.Length > 0 && text.StartsWith(preamble, System.StringComparison.Ordinal))
             text = text.Substring(preamble.Length);
         return new KTabObject(text.TrimStart('\uFEFF'));
     }
