@@ -7,6 +7,11 @@ using ObnoVo.UI.InGame;
 
 public class Wnd_GameMain : Window
 {
+	public enum g_emMainMsgKind
+	{
+		Error = 3,//主菜单按钮序号
+	}
+
 	public UI_WindowGameMain UIInfo;
 
 	private static Wnd_GameMain _Instance;

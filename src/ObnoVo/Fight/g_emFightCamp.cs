@@ -6,5 +6,7 @@ namespace ObnoVo.Fight
         Player,
         Friend,
         Enemy,
+        Forever_Friend = Player,
+        Forever_Enemy = Enemy,
     }
 }

@@ -7,5 +7,6 @@ namespace ObnoVo.Fight
         Single,//单体
         Aoe,
         Link,//连锁
+        Air,//无形，不放出
     }
 }

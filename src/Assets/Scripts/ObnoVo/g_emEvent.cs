@@ -1,5 +1,229 @@
 namespace ObnoVo
 {
+    public enum g_emAbsorbBigKind
+    {
+        Free = 0,//基础
+        Steal = 3,//吸元
+        Wary = 4,
+        Stone = 6,//深度修炼
+    }
+    public enum g_emAchievementCountKind
+    {
+        None,
+        YearChange,
+        SelectGong,
+        DSkillLevel,
+        MakeItem,
+        GoldDan,
+        God,
+        GroundGod,
+        FabaoGod,
+        UseMagic,
+        PartBroken,
+        WeatherEnd,
+        RoomFengshui,
+        _CountBegin = 1000,//以下为计数
+        God_Count,
+        Explore_Count,
+        Dan_Count,
+        Refining_Count,
+        Fu_Count,
+        Kill_Count,
+        KillDisciple_Count,
+        Food_Count,
+        ArtItem_Count,
+        Persuade_Count,
+        Esoterica_Count,
+        Die_Count,
+        DiscipleDie_Count,
+        RobBody_Count,
+        ClosedDoor_Count,
+        SeachSoul_Count,
+        RobAge_Count,
+        RefiningSoul_Count,
+        Ghost_Count,
+        RefiningBody_Count,
+        Sacrifice_Count,
+        Parasitic_Count,
+        SchoolFabao_Count,
+        FindPlace_Count,
+        _Count,
+    }
+    public enum g_emAreaSelectType
+    {
+        None,
+    }
+    public enum g_emAutoSaveType
+    {
+        AutoBack = 1,//存档并返回
+        AutoExit = 2,//存档并退出
+    }
+    public enum g_emBackstoryGrades
+    {
+        Childhood,
+        Adult,
+    }
+    /// <summary>
+    /// 行为类型，值越小越优先
+    /// </summary>
+    public enum g_emBehaviourKind
+    {
+        Need,//需求
+        Magic,//功法
+        Work,//工作
+        Free,//自由
+    }
+    public enum g_emBehaviourWorkKind
+    {
+        None,
+        OutFire,//灭火
+        Xiulian,
+        Clean,
+        Rest,
+        Care,
+        Hunting,
+        Carry,
+        Treat,
+        Mine,
+        Cooking,
+        Build,
+        Smithing,
+        Sew,
+        Handwork,
+        Plant,
+        Cutoff,
+        FightPlant,//以上为工作界面中的工作
+        Count,
+    }
+    public enum g_emBiomePlaceType
+    {
+        Random,
+        Cluster,
+        Replace,
+        RandomReplace,
+    }
+    public enum g_emBodyPartKind
+    {
+        None,
+        Any,
+        Bone,
+        Flesh,
+        Organ,
+        Meridian,
+        Body,
+        Head,
+    }
+    public enum g_emBuildingPermission
+    {
+        None,
+        JustRoom,
+        Disciple,
+        Worker,
+    }
+    public enum g_emBuildingState
+    {
+        None,
+        WaitMats,//等待材料
+        WaitingMats,//缺乏材料
+        WaitBuild,//等待建造
+        Building,//建造中
+        WaitMoveHere,//等待安装
+        BuildTemplate,//以下为已建成
+        Stoped,//停工
+        Working,//工作
+        WaitMove,//等待移动（打包中）
+        Unhandled = None,
+        Actived = BuildTemplate,
+        Done = BuildTemplate,
+        OnBuilded = BuildTemplate,
+        Operate = BuildTemplate,
+        WaitUpkeep = BuildTemplate,
+        Complete = Working,
+        Usable = Working,
+        Finished = Working,
+        Finish = WaitMove,
+    }
+    public enum g_emColliderKind
+    {
+        None,
+        Slow,
+        NoPass,
+    }
+    public enum g_emDamageLable
+    {
+        None,
+        Fa,
+        Jin,
+        Mu,
+        Shui,
+        Huo,
+        Tu,
+        Chaos,
+        Ling,
+        InnerFlag_End,
+        Apart = 1000,
+    }
+    public enum g_emDamageSource
+    {
+        None,
+        Attack,
+        Work,
+        Fire,
+        Rot,
+        Thunder,
+    }
+    public enum g_emElementKind
+    {
+        None,
+        Jin,
+        Mu,
+        Shui,
+        Huo,
+        Tu,
+        Chaos,
+        Light,
+        Normal,
+    }
+    public enum g_emElementRelation
+    {
+        None,
+        Same,//相同
+        Born,//相生
+        Contrary,//相克
+    }
+    public enum g_emEquipType
+    {
+        None,
+        Weapon,
+        Clothes,
+        Hat,
+        Trousers,
+        AtkFabao,
+        Esoterica,
+        Fu1,
+        Fu2,
+        Fu3,
+        Fu4,
+        Tool1 = 1000,
+        Tool7 = 1006,
+        Max,
+        MaxType = Max,
+        Other = Max,
+    }
+    public enum g_emEsotericaType
+    {
+        None,
+    }
+    public enum g_emEsotericaUnitKind
+    {
+        Property,
+        SkillExp,
+        Flag,
+        Dan,
+        Spell,
+        FiveBase,
+        FightSkill,
+    }
     public enum g_emEvent
     {
         None,
@@ -116,6 +340,7 @@ namespace ObnoVo
         Best,
         VeryGood,
         Good,
+        Normal,
         Bad,
         VeryBad,
         Worst
@@ -145,6 +370,11 @@ namespace ObnoVo
         Poem,
     }
 
+    public enum g_emGameError
+    {
+        None,
+        LoadFail,
+    }
     public enum g_emGameEventKind
     {
         None,
@@ -157,7 +387,8 @@ namespace ObnoVo
         Normal,
         HardCore,
         Challenge,
-        Build
+        Build,
+        Trial = Normal,
     }
 
     public enum g_emGongBottleNeckType
@@ -240,6 +471,12 @@ namespace ObnoVo
         Movement,//活动
         Operation,
         Feeling,
+    }
+    public enum g_emHelpType
+    {
+        Begger = 1,
+        Vistor = 3,
+        Watcher = 10,
     }
     public enum g_emIndividualCommandTargetType
     {
@@ -335,6 +572,7 @@ namespace ObnoVo
         LingStone,//通用灵石
         Garbage,
         SoulCrystal,//灵魂晶
+        Corpse,//尸体
         Other = 100,
     }
     public enum g_emJobCondition
@@ -380,6 +618,8 @@ namespace ObnoVo
         Huo,
         Tu,
         Chaos,
+        ZFail,//以下不受房间阻隔
+        ElLight = Jin,//五行起点
     }
 
     /// <summary>
@@ -407,6 +647,11 @@ namespace ObnoVo
         TuBroken,//土破败
         ChaosBroken,//混元破败
         EnvironmentDiseaseAddP,//环境疾病
+        weathlighting = NoneBroken,//加上五行即该五行的破败
+    }
+    public enum g_emMiniHelpType
+    {
+        Meet = 7,
     }
     public enum g_emModifierType
     {
@@ -419,6 +664,16 @@ namespace ObnoVo
         OnMapDragBegin,
         OnMapDraging,
         OnMapDragEnd
+    }
+    public enum g_emMsgCmd
+    {
+        Vistor_Accept = 40,
+        Vistor_Reject = 41,
+    }
+    public enum g_emMsgKind
+    {
+        CraftSuccess = 35,
+        CraftFail = 36,
     }
     /// <summary>
     /// 需求类型
@@ -464,6 +719,10 @@ namespace ObnoVo
         Feeling,//感受
         //以上属性是功能属性
         Count, //数量
+        PR = _FUNCTIONBEGIN,
+        Happiness = Pain,
+        All = Count,
+        Sense_Normal = Count,
     }
     public enum g_emNpcBodyType
     {
@@ -505,6 +764,9 @@ namespace ObnoVo
         Coma = 4,//昏迷
         Dying = 8,//垂死
         Demon = 16,//入魔
+        Health = Normal,
+        Healthy = Normal,
+        OK = Normal,
     }
     public enum g_emNpcInteractiveKind
     {
@@ -524,6 +786,17 @@ namespace ObnoVo
         Intimacy,//亲密
         Tenderness,//温柔
     }
+    public enum g_emNpcMoodTypuNew
+    {
+        NMT_AllPositive = 1,
+        NMT_AllNegative = 2,
+    }
+    public enum g_emNpcProperty
+    {
+        LingAbsorbSpeed,
+        DeepPracticeSpeedSpecialCoefficient,
+        BasepracticeSpeedCoefficient,
+    }
     public enum g_emNpcRaceType
     {
         Animal,
@@ -531,6 +804,9 @@ namespace ObnoVo
         Wisdom,
         Puppet,
         Special,
+        Beast = Animal,
+        Normal = Animal,
+        Berserker = Monster,
     }
 
     /// <summary>
@@ -554,8 +830,18 @@ namespace ObnoVo
         /// 记名弟子
         /// </summary>
         Joiner,
+        /// <summary>
+        /// 访客
+        /// </summary>
+        Visator,
+        None = Normal,//不限
     }
 
+    public enum g_emNpcRelationType
+    {
+        Positive = 1,
+        Negative = 2,
+    }
     /// <summary>
     /// 贫富阶层
     /// </summary>
@@ -566,6 +852,8 @@ namespace ObnoVo
         Normal,
         Rich,
         Richest,
+        Lower = Poorest,
+        Low = Poor,
     }
     public enum g_emNpcSex
     {
@@ -596,6 +884,8 @@ namespace ObnoVo
         FightSkill,//功法
         Barrier,//阵法
         _Count,
+        Count = _Count,
+        NUM = _Count,
     }
 
     public enum g_emNpcSpecailFlag
@@ -668,7 +958,21 @@ namespace ObnoVo
         PuppetBindNpc = 10014,//绑定的npcUID如果是0则是不绑定npc
         TeachFlag = 10015,//教导的标识
         PuppetFrom = 10016,//来自于哪个npc如果是0则是不绑定来源
+        NoFood = 10017,//缺少食物的次数
         _Other = 100000,
+    }
+    public enum g_emNpcSpecailFlagState
+    {
+        Execute = 2,
+    }
+    public enum g_emParticalEffectType
+    {
+        BoltHit = 10002,
+    }
+    public enum g_emPassOnKind
+    {
+        Bone = 1,
+        Sex = 2,
     }
     /// <summary>
     /// 结束模式
@@ -681,6 +985,9 @@ namespace ObnoVo
         TouchOnly,//只有碰到时
         AroundTouchOnly,
         Immediately,//立即结束
+        Start,//不检查路径
+        TouchAble = Touch,
+        AroundRoundBase = AroundTouchOnly,
     }
 
     public enum g_emPlantKind
@@ -703,6 +1010,10 @@ namespace ObnoVo
         Wither,//枯萎
         HarvestedDie,//被收获
         FireDie,//火烧死
+        Free,
+        ReadyHarvest,
+        Blossom = Riped,
+        Mature = Riped,
     }
     [System.Flags]
     public enum g_emPlantWitherReason
@@ -802,6 +1113,8 @@ namespace ObnoVo
         /// 遗臭万年
         /// </summary>
         Rank23=-4,
+        Illustrious = Rank12,
+        Notorious = Rank22,
     }
     public enum g_emProduceKind
     {
@@ -828,6 +1141,7 @@ namespace ObnoVo
         Lover,
         Enemy,
         Family1,//亲戚
+        Normal = None,
     }
 
     public enum g_emReplayDataType
@@ -997,6 +1311,7 @@ namespace ObnoVo
         BuildingShowUI,
         BuildingShow,
         PathObs,
+        TerrainDetail,
 
 
     }
@@ -1007,6 +1322,7 @@ namespace ObnoVo
         Eat,
         Practice,//修炼
         Count,
+        Leisure = None,
     }
     public enum g_emUICommandType
     {
@@ -1038,6 +1354,18 @@ namespace ObnoVo
         Area,
         IndividualCommand,
     }
+    public enum g_emUnlockPlaceType
+    {
+        UnLock = 1,
+        Lock = 2,
+    }
+    public enum g_emWalkerCmd
+    {
+        Disciple,
+        GiveHelp,
+        Kick,
+        KeepStay,
+    }
     public enum g_emWalkType
     {
         Obstacle,
@@ -1051,6 +1379,10 @@ namespace ObnoVo
         Glove,
         Bow,
         Double
+    }
+    public enum g_emWeatherID
+    {
+        SunnyDay,
     }
     public enum g_emWeatherKind
     {

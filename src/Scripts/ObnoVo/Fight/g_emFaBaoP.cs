@@ -17,6 +17,7 @@ namespace ObnoVo.Fight
         _FightFabaoEnd,
         MoveSpeed,//移动速度（移动状态下）
         _FlyFabaoEnd,//飞行法宝不共享属性
+        Suffer = AttackRate,//越小越好
         
     }
 }

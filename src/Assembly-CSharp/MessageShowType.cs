@@ -1,0 +1,6 @@
+public enum MessageShowType
+{
+    NoBtn,
+    OnlyOkBtn,
+    TwoBtn,
+}

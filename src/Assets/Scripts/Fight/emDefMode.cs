@@ -1,0 +1,7 @@
+namespace ObnoVo
+{
+    public enum emDefMode
+    {
+        No,//关闭
+    }
+}

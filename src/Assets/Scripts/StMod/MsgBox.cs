@@ -1,0 +1,10 @@
+namespace ObnoVo
+{
+    public class MsgBox
+    {
+        public enum emType
+        {
+            Skill_LevelUp = 2,
+        }
+    }
+}

@@ -1,0 +1,8 @@
+namespace ObnoVo
+{
+    public enum UIMiniHelpKind
+    {
+        Magic = 23,
+        Neck = 24,
+    }
+}

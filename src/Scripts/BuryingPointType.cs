@@ -1,0 +1,24 @@
+//埋点类型，以名字上报
+public enum BuryingPointType
+{
+    CkickNewGame,
+    GodHit,
+    Explore,
+    Eat,
+    Damge,
+    Die,
+    Kill,
+    KillVIP,
+    Up2Disciple,
+    Esoterica,
+    BrokenNeck,
+    Gold,
+    Thunder,
+    God,
+    GodCount,
+    Refining,
+    FabaoSuccess,
+    AlchemyCreate,
+    CloseDoor,
+    Magic,
+}

@@ -1,0 +1,7 @@
+namespace ObnoVo
+{
+    public enum TouchButton
+    {
+        G_TouchButton_B_Right = 1,
+    }
+}
