@@ -370,11 +370,6 @@ namespace ObnoVo
         Poem,
     }
 
-    public enum g_emGameError
-    {
-        None,
-        LoadFail,
-    }
     public enum g_emGameEventKind
     {
         None,

@@ -1,0 +1,5 @@
+public enum g_emGameError
+{
+    None,
+    LoadFail,//读档失败
+}
