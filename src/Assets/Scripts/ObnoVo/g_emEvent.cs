@@ -161,7 +161,6 @@ namespace ObnoVo
         Chaos,
         Ling,
         InnerFlag_End,
-        Apart = 1000,
     }
     public enum g_emDamageSource
     {
