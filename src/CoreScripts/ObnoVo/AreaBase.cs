@@ -139,6 +139,19 @@ namespace ObnoVo
             if (t.ThingType == g_emThingType.Building) OnBuildingLeave(key, t as BuildingThing);
         }
 
+        //随机一个npc能走到的格子，没有返回0
+        public int RandomGridWableAble(Npc npc)
+        {
+            if (m_lisGrids.Count == 0) return 0;
+            int start = World.RandomRange(0, m_lisGrids.Count);
+            for (int i = 0; i < m_lisGrids.Count; i++)
+            {
+                int k = m_lisGrids[(start + i) % m_lisGrids.Count];
+                if (map.CheckGridWalkAble(k) && map.CheckPath(npc, k, g_emPathEndMode.OnPos, false, true) > 0) return k;
+            }
+            return 0;
+        }
+
         public void AfterLoad()
         {
             if (m_lisLoadSpace != null)

@@ -455,8 +455,8 @@ namespace ObnoVo
                     return key;
                 }
 
-                PathStatus ret = World.Instance.map.CheckPath(key, npc.Key, g_emPathEndMode.OnPos, false, true);
-                if (ret != PathStatus.NONE)
+                int ret = World.Instance.map.CheckPath(key, npc.Key, g_emPathEndMode.OnPos, false, true);
+                if (ret != 0)
                     return key;
             }
             return 0;
@@ -525,7 +525,7 @@ namespace ObnoVo
                         }
                     }
 
-                    if (npc != null && sd.map.CheckPath(npc, t.Key, g_emPathEndMode.OnPos, true, true) == PathStatus.NONE)
+                    if (npc != null && sd.map.CheckPath(npc, t.Key, g_emPathEndMode.OnPos, true, true) == 0)
                     {
                         continue;
                     }

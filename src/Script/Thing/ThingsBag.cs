@@ -456,7 +456,7 @@ namespace ObnoVo
             AddItem(item);
             return item;
         }
-        public void RemoveBeg(emBegType type, int taskid = 0)
+        public void RemoveBeg(emBegType type = emBegType.None, int taskid = 0)
         {
             List <GetingData> removelist = new List<GetingData>();
             foreach (var item in m_lisGetingList)

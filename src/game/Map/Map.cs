@@ -1934,8 +1934,8 @@ namespace ObnoVo
         }
         [JsonProperty]
         private List<AddJoinerData> DelayJoiners = new List<AddJoinerData>();
-        [JsonProperty]
-        private bool[] m_arrWalkableFogPlaceholder_unused_removed;
+        private bool[] m_arrWalkable;
+        private bool[] m_arrWalkableFog;
         #endregion
     }
 

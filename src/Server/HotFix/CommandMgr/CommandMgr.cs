@@ -437,7 +437,7 @@ namespace ObnoVo
             SpaceThing cmdthing = World.Instance.map.Things.GetThingAtGrid(key, g_emThingType.CMD) as SpaceThing;
             if (cmdthing != null)
             {
-                Command acmd = cmdthing.CheckCommand(name);
+                Command acmd = cmdthing.CheckCommandSingle(name);
                 if (acmd != null)
                     return null;
             }

@@ -803,7 +803,7 @@ namespace ObnoVo
 
 				Bag.DelAll();
 			}
-			int mat_work = def.Building.BeMade.WorkToMake;
+			float mat_work = def.Building.BeMade.WorkToMake;
 			float work = mat_work * StuffDef.Item.BeMaterial.WorktoBuildRate;
 			m_fBuildWorkValue += WorkEfficiency*dt;
 			BuildPercentage = m_fBuildWorkValue / work;
@@ -1359,6 +1359,12 @@ namespace ObnoVo
 					View.PickUp();
 				}
 			}
+		}
+
+		//建筑在房间内部（不是墙和门）且计风水时才算入房间风水
+		public bool IsEnterRoomCount(AreaRoom room)
+		{
+			return AtRoom == room && def.Building.NoFengshui <= 0 && !room.m_lisWalls.Contains(this);
 		}
 
 		public override bool CheckWorkingAfterPutdown()

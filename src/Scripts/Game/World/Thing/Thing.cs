@@ -237,7 +237,7 @@ namespace ObnoVo
             return m_bQuality ? m_fQuality : -1f;
         }
 
-        public void SetName(string name)
+        public void SetName(string name = null)
         {
             m_szName = name;
         }
@@ -539,14 +539,19 @@ namespace ObnoVo
             return AddCommand(name, objs);
         }
 
-        public List<Command> CheckCommand(string name)
+        public List<Command> CheckCommand(string name, bool log = true)
         {
-            return CommandMgr.Instance.CheckCommand(name, this, true);
+            var l = CommandMgr.Instance.CheckCommand(name, this, true);
+            if (l == null && log)
+            {
+                KLog.Dbg("{0} no command {1}", ID, name);
+            }
+            return l;
         }
 
         public Command CheckCommandSingle(string name)
         {
-            var l = CheckCommand(name);
+            var l = CheckCommand(name, false);
             if (l == null) return null;
             for (int i = 0; i < l.Count; i++)
             {
