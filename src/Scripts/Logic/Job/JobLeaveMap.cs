@@ -5,7 +5,7 @@ using ObnoVo.SaveLoad;
 
 namespace ObnoVo;
 
-[JsonObject(MemberSerialization.OptOut)]
+[JsonObject(MemberSerialization.OptIn)]
 public class JobLeaveMap : JobBase
 {
 	[JsonProperty]

@@ -4,7 +4,7 @@ using ObnoVo.SaveLoad;
 
 namespace ObnoVo;
 
-[JsonObject(MemberSerialization.OptOut)]
+[JsonObject(MemberSerialization.OptIn)]
 public class JobMine : JobBase
 {
 	private PlantThing Mine;

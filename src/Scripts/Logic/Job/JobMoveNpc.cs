@@ -4,7 +4,7 @@ using ObnoVo.SaveLoad;
 
 namespace ObnoVo;
 
-[JsonObject(MemberSerialization.OptOut)]
+[JsonObject(MemberSerialization.OptIn)]
 public class JobMoveNpc : JobBase
 {
 	protected override void OnInit(params object[] objs)

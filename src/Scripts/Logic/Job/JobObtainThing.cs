@@ -6,7 +6,7 @@ using ObnoVo.SaveLoad;
 
 namespace ObnoVo;
 
-[JsonObject(MemberSerialization.OptOut)]
+[JsonObject(MemberSerialization.OptIn)]
 public class JobObtainThing : JobBase
 {
 	private int type;
