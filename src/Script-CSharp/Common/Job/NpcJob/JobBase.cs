@@ -308,6 +308,9 @@ namespace ObnoVo
             }
             if (CMD != null && Worker != null)
                 CMD.RemoveWorkOn(Worker);
+            //中断时放下手中的物品（插入的子Job如被击中不放下）
+            if (!did && !DontDrop && Worker != null && Worker.ItemInHand != null)
+                Worker.ClearHand();
 
             state.CurState.IsFinished = true;
             IsFinished = true;
