@@ -45,7 +45,8 @@ namespace ObnoVo
 
         protected override void OnLeaveToil(KStateQUnit unit)
         {
-            npc.map.Terrain.RemoveTerrain(key);
+            if (m_bDid)
+                npc.map.Terrain.RemoveTerrain(key);
         }
 
         public override string GetDesc()

@@ -52,7 +52,6 @@ namespace ObnoVo
             if (plant != null && plant.IsValid)
             {
                 int key = plant.Key;
-                ThingMgr.Instance.RemoveThing(plant);
                 RandomSeach(key);
             }
         }

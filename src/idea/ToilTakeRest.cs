@@ -103,7 +103,7 @@ namespace ObnoVo
         private void OnSleepBeDisturbed(Thing t, object[] objs)
         {
 
-            if (t != npc || npc.HealthState != BodyHealthState.Normal)
+            if (t != npc || npc.HealthState != g_emNpcHealthState.Normal)
                 return;
             npc.AddMood("Sleep3");
             isDisturbed = true;
@@ -113,7 +113,7 @@ namespace ObnoVo
             bool forcetreat = false;
             if(treat)
             {
-                if(npc.HealthState != BodyHealthState.Normal)
+                if(npc.HealthState != g_emNpcHealthState.Normal)
                 {
                     Job.CantInterruptJob = true;
                     forcetreat = true;
@@ -191,7 +191,7 @@ namespace ObnoVo
                 m_bDid = true;
                 return;
             }
-            if (!dream && dt >= dreamtime)
+            if (!dream && unit.keeptime >= dreamtime)
             {
                 dream = true;
 

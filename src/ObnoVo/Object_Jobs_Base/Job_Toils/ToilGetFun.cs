@@ -72,7 +72,7 @@ namespace ObnoVo
 
     protected override void OnStepToil(float dt, KStateQUnit unit)
     {
-      this.SetProgress(unit.keeptime / this.fun.FunDef.Duration * 600f);
+      this.SetProgress(unit.keeptime / (this.fun.FunDef.Duration * 600f));
       if (unit.keeptime >= this.fun.FunDef.Duration * 600f)
       {
         unit.IsFinished = true;

@@ -82,13 +82,13 @@ namespace ObnoVo
       this.desc = des;
     }
 
-    public static ToilGoto GotoGrid(int gridkey, g_emPathEndMode peMode, string des = null) => new ToilGoto(gridkey, peMode, des);
+    public static ToilGoto GotoGrid(int gridkey, g_emPathEndMode peMode = g_emPathEndMode.OnPos, string des = null) => new ToilGoto(gridkey, peMode, des);
 
     public static ToilGoto GotoPosition(Vector3 pos, g_emPathEndMode peMode, string des = null) => new ToilGoto(pos, peMode, des);
 
     public static ToilGoto GotoThing(
       Thing thing,
-      g_emPathEndMode peMode,
+      g_emPathEndMode peMode = g_emPathEndMode.Touch,
       int workkey = 0,
       bool follow = false,
       string des = null)
@@ -131,19 +131,19 @@ namespace ObnoVo
       this.FindPath();
     }
 
-    public ToilGoto SetMinDis(float dis)
+    public ToilGoto SetMinDis(float dis = 0.5f)
     {
       this.minDis = dis;
       return this;
     }
 
-    public ToilGoto SetFogFind(bool b)
+    public ToilGoto SetFogFind(bool b = true)
     {
       this.FogFind = b;
       return this;
     }
 
-    public ToilGoto SetMoveLock(bool b)
+    public ToilGoto SetMoveLock(bool b = true)
     {
       this.movelock = b;
       return this;

@@ -71,7 +71,7 @@ public class JobLeave2Explore : JobBase
 			list.Add(toilGoto);
 			toilGoto.FogFind = false;
 		}
-		list.Add(new ToilIdle(-1f, issit: false, "历练", null).SetFlag("Back"));
+		list.Add(new ToilIdle(-1f, d: false, "历练", null).SetFlag("Back"));
 		return list;
 	}
 
@@ -136,7 +136,7 @@ public class JobLeave2Explore : JobBase
 			Worker.AddLing((0f - Worker.MaxLing) * World.RandomRange(0.1f, 0.3f));
 			if (Worker.AwardItems != null && Worker.AwardItems.Count > 0)
 			{
-				BuildingThing buildingThing = Worker.map.Things.FindBuilding(Worker, 9999, null, 0, can_outer: false, true, 0, 9999, null, "ExploreBackPlace");
+				BuildingThing buildingThing = Worker.map.Things.FindBuilding(Worker, 9999, null, 0, needworkspace: false, true, 0, 9999, null, "ExploreBackPlace");
 				if (buildingThing != null)
 				{
 					ToilGoto toilGoto = ToilGoto.GotoGrid(buildingThing.Key, g_emPathEndMode.Touch, "放下收获");

@@ -41,22 +41,22 @@ public class JobLeaveMap : JobBase
 		{
 			if (World.RandomRate(0.3f))
 			{
-				BuildingThing buildingThing = Worker.map.Things.FindBuilding(Worker, 20, null, 0, can_outer: false, false, 0, 9999, (BuildingThing b) => b.AtRoom == null && World.RandomRate(0.3f));
+				BuildingThing buildingThing = Worker.map.Things.FindBuilding(Worker, 20, null, 0, needworkspace: false, false, 0, 9999, (BuildingThing b) => b.AtRoom == null && World.RandomRate(0.3f));
 				if (buildingThing != null)
 				{
 					BuildingId = buildingThing.ID;
 					list.Add(ToilGoto.GotoThing(buildingThing).SetFlag("Fire"));
 				}
 			}
-			ItemThing itemThing = Worker.map.Things.FindItem(Worker, 100, null, 0, for_use: true, "_Rate", 0, 9999, (ItemThing it) => it.AtRoom == null && it.TagData.CheckTag("_StoneBox") <= 0);
+			ItemThing itemThing = Worker.map.Things.FindItem(Worker, 100, null, 0, issort: true, "_Rate", 0, 9999, (ItemThing it) => it.AtRoom == null && it.TagData.CheckTag("_StoneBox") <= 0);
 			if (itemThing != null)
 			{
 				ItemID = itemThing.ID;
 				int num = Mathf.Min(30, itemThing.FreeCount, Worker.GetCarryCount(itemThing.def));
 				itemThing.Lock.Lock(Worker, num);
 				list.Add(ToilGoto.GotoGrid(itemThing.Key, g_emPathEndMode.Touch).SetFlag("RobingItem"));
-				list.Add(new ToilIdle(5f, issit: false, "犹豫不决", "ksLRDL"));
-				list.Add(new ToilLockThing(itemThing, num, isunlock: true));
+				list.Add(new ToilIdle(5f, d: false, "犹豫不决", "ksLRDL"));
+				list.Add(new ToilLockThing(itemThing, num, unlock: true));
 				list.Add(new ToilPickUp(itemThing, num).SetFlag("RobItem"));
 			}
 		}
@@ -106,7 +106,7 @@ public class JobLeaveMap : JobBase
 			}
 			else
 			{
-				list.Add(new ToilIdle(5f, issit: false, "挖地离开", "wakeng"));
+				list.Add(new ToilIdle(5f, d: false, "挖地离开", "wakeng"));
 			}
 		}
 		return list;

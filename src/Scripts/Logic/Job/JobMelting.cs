@@ -23,7 +23,7 @@ public class JobMelting : JobBase
 		ItemThing itemThing = CMD.OwnerThing as ItemThing;
 		list.Add(new ToilLockThing(itemThing, itemThing.FreeCount));
 		list.Add(ToilGoto.GotoThing(itemThing));
-		list.Add(new ToilIdle(3f, issit: false, "熔炼中", "chuangong1"));
+		list.Add(new ToilIdle(3f, d: false, "熔炼中", "chuangong1"));
 		return list;
 	}
 

@@ -58,13 +58,13 @@ public class JobMoveBuilding : JobBase
 		{
 			list.Add(ToilGoto.GotoThing(Building));
 			float num = Building.def.Building.BeMade.WorkToMake / (Worker.GetWorkEfficiency(this) * Worker.GetProperty("BuildingRemoveSpeed"));
-			list.Add(new ToilIdle(num, issit: false, "打包建筑", "assemble").SetFlag("Pick"));
+			list.Add(new ToilIdle(num, d: false, "打包建筑", "assemble").SetFlag("Pick"));
 		}
 		if (Item != null)
 		{
 			list.Add(new ToilLockThing(Item, 0));
 			list.Add(ToilGoto.GotoGrid(Item.Key, g_emPathEndMode.Touch).SetMoveLock());
-			list.Add(new ToilLockThing(Item, 0, isunlock: true));
+			list.Add(new ToilLockThing(Item, 0, unlock: true));
 			list.Add(new ToilPickUp(Item, 1));
 		}
 		Thing thing = ThingMgr.Instance.FindThingByID((CMD as CommandMoveBuilding).MoveToID);

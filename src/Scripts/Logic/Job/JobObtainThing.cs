@@ -61,8 +61,8 @@ public class JobObtainThing : JobBase
 			ToilGoto toilGoto = ToilGoto.GotoThing(item);
 			list.Add(toilGoto);
 			toilGoto.SetFogFind();
-			list.Add(new ToilLockThing(item, num, isunlock: true));
-			list.Add(new ToilPickUp(item, num, 0, isPickForJob: true));
+			list.Add(new ToilLockThing(item, num, unlock: true));
+			list.Add(new ToilPickUp(item, num, 0, tobag: true));
 		}
 		else
 		{

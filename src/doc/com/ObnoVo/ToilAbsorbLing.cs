@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using Newtonsoft.Json;
+using ObnoVo.SaveLoad;
 
 namespace ObnoVo
 {
@@ -29,7 +30,7 @@ namespace ObnoVo
             {
                 target = ThingMgr.Instance.FindThingByID(targetid);
             }
-            magic = PracticeMgr.Instance.GetMagicDef(Job.CMD.WorkParam3);
+            magic = PracticeMgr.Instance.GetMagicDef((string)Job.CMD.WorkParam3);
             if (target != null && target.ThingType == g_emThingType.Npc)
             {
                 (target as Npc).WantSee = Job.CMD as CommandCanSeeBase;
@@ -59,7 +60,7 @@ namespace ObnoVo
         protected override void OnEnterToil(KStateQUnit unit)
         {
             GException.G_Assert(Job.CMD.WorkParam3 != null);
-            magic = PracticeMgr.Instance.GetMagicDef(Job.CMD.WorkParam3);
+            magic = PracticeMgr.Instance.GetMagicDef((string)Job.CMD.WorkParam3);
             GException.G_Assert(magic != null);
 
             npc.AddSpecialFlag(g_emNpcSpecailFlag.FLAG_NOCOMMUNICATE, 1);
@@ -206,7 +207,7 @@ namespace ObnoVo
                         Npc np = ThingMgr.Instance.AddPuppet(0, target.Key, target as ItemThing);
                         if (np != null)
                         {
-                            np.JobEngine.BeginJobImmediately(JobMgr.Instance.CreateJob("JobIdle", null, 20, "Bodybuilding", "激活中"));
+                            np.JobEngine.BeginJobImmediately(JobMgr.Instance.CreateJob("JobIdle", null, 20f, "Bodybuilding", "激活中"));
                             npc.SetSpecialFlag(g_emNpcSpecailFlag.NpcBindPuppet, np.ID);
                             np.SetSpecialFlag(g_emNpcSpecailFlag.PuppetBindNpc, npc.ID);
                             np.Author = npc.GetName();
@@ -229,9 +230,9 @@ namespace ObnoVo
                         }
                         item.Lock.UnLockAllByOwner(Job.CMD);
                         float add = 0;
-                        if (npc.AtRoom != null && npc.AtRoom.FengShui >= g_emFengShuiLevel.Peaceful)
+                        if (npc.AtRoom != null && npc.AtRoom.FengShui != g_emFengshuiRank.None && npc.AtRoom.FengShui <= g_emFengshuiRank.Good)
                         {
-                            add = ((int)(npc.AtRoom.FengShui) - 3.0f) * 0.01f;
+                            add = (3.0f - (int)(npc.AtRoom.FengShui)) * 0.01f;
                         }
                         bool isEnough = (target as ItemThing).SoulCrystalYouPowerUp(add);
                         flyr.Begin(item.Pos, target.Pos, 0.2f, (Vector3 p) =>
@@ -257,9 +258,9 @@ namespace ObnoVo
                         }
                         item.Lock.UnLockAllByOwner(Job.CMD);
                         float add = 0;
-                        if (npc.AtRoom != null && npc.AtRoom.FengShui >= g_emFengShuiLevel.Peaceful)
+                        if (npc.AtRoom != null && npc.AtRoom.FengShui != g_emFengshuiRank.None && npc.AtRoom.FengShui <= g_emFengshuiRank.Good)
                         {
-                            add = ((int)(npc.AtRoom.FengShui) - 3.0f) * 0.01f;
+                            add = (3.0f - (int)(npc.AtRoom.FengShui)) * 0.01f;
                         }
                         bool isEnough = (target as ItemThing).SoulCrystalLingPowerUp(add); ;
                         flyr.Begin(item.Pos, target.Pos, 0.2f, (Vector3 p) =>

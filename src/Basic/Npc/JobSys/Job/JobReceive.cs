@@ -184,7 +184,7 @@ namespace ObnoVo
         {
             MsgMgr.Instance.ChangeMsgOwner(Worker, target);
 
-            if(target.Race.RaceType == g_emRaceType.Animal)
+            if(target.Race.RaceType == g_emNpcRaceType.Animal)
             {
                 GameWatch.Instance.Achievement.UnLockAchievement(2022);
             }

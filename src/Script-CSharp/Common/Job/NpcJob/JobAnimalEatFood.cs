@@ -26,7 +26,7 @@ namespace ObnoVo
         override protected List<ToilBase> GetToilList()
         {
             var list = new List<ToilBase>();
-            var grid = Worker.map.Terrain.RandomTerrain(Worker.Key, (def, node) => { return def.Fertility > 0; }, true, ignorecenter: 0, maxdis: 3);
+            var grid = Worker.map.Terrain.RandomTerrain(Worker.Key, (def, node) => { return def.Fertility > 0; }, true, disr: 0, r: 3);
             list.Add(ToilGoto.GotoGrid(grid));
             list.Add(new ToilIdle(5f, false, "进食"));
             return list;

@@ -62,7 +62,7 @@ namespace ObnoVo
 
         override protected void OnToilFinish(ToilBase toil, g_emJobToilState state)
         {
-            int grid = Worker.map.Terrain.RandomTerrain(Worker.Key, (def, node) => { return def.PathCost <= 4; }, true, ignorecenter: 2, maxdis: 10);
+            int grid = Worker.map.Terrain.RandomTerrain(Worker.Key, (def, node) => { return def.PathCost <= 4; }, true, disr: 2, r: 10);
             if (grid != 0)
                 AddToil(ToilGoto.GotoGrid(grid, g_emPathEndMode.OnPos));
             AddToil(new ToilIdle(5f, false, "茫然"));

@@ -70,7 +70,7 @@ namespace ObnoVo {
 
         protected override void OnEnterToil(KStateQUnit unit) {
 
-            if (!jumpout) {
+            if (!jumpout && m_cBuilding != null) {
                 Toil = ToilGoto.GotoPosition(m_cBuilding.GetWorkSpacePos(spaceindex), g_emPathEndMode.Immediately, null);
                 Toil.FinishEvent += GoToilFinish;
                 Toil.Job = Job;
@@ -103,7 +103,7 @@ namespace ObnoVo {
         }
 
         protected override void OnLeaveToil(KStateQUnit unit) {
-            if (!jumpout && m_bDid) {
+            if (!jumpout && m_bDid && m_cBuilding != null) {
                 Vector3 pos = m_cBuilding.GetWorkSpacePos(spaceindex);
                 npc.SetPostion(pos, false);
                 float ang = m_cBuilding.GetWorkSpaceAng(spaceindex);
