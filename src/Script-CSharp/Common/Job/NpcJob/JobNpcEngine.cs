@@ -309,7 +309,7 @@ namespace ObnoVo
                 {
                     JobBase parent = JobMgr.Instance.FindJobByID(finishjob.ParentJobID);
                     if (parent != null)
-                        parent.InterruptJob("Interrupt", true);
+                        parent.InterruptJob("Interrupt", false);
                 }
                 else
                 {
