@@ -91,7 +91,17 @@ namespace ObnoVo
             if (job.ID <= 0)
                 job.ID = m_nJobID++;
             if (job.jobdef == null)
-                job.SetDef(GetDef(job.GetType().Name));
+            {
+                //直接new出来的Job（如JobGoToWalkable），按类名取定义，没有则以类名建一个
+                string name = job.GetType().Name;
+                JobDef def = GetDef(name);
+                if (def == null)
+                {
+                    def = new JobDef() { Name = name, DriverClass = name, DisplayName = name };
+                    m_mapDefs[name] = def;
+                }
+                job.SetDef(def);
+            }
             m_mapJobs[job.ID] = job;
         }
 
