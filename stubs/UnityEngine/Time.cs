@@ -4,8 +4,10 @@ namespace UnityEngine
 {
     public static class Time
     {
-        static float s_Time;
-        static float s_FixedTime;
+        static double s_Time;
+        static double s_FixedTime;
+        static double s_UnscaledTime;
+        static double s_LevelLoadTime;
         static float s_DeltaTime;
         static bool s_InFixedStep;
         static float s_TimeScale = 1f;
@@ -13,16 +15,14 @@ namespace UnityEngine
         public static float fixedDeltaTime = 1f / 30f;
         public static float maximumDeltaTime = 1f / 3f;
 
-        public static float time { get { return s_InFixedStep ? s_FixedTime : s_Time; } }
-        public static float fixedTime { get { return s_FixedTime; } }
+        public static float time { get { return (float)(s_InFixedStep ? s_FixedTime : s_Time); } }
+        public static float fixedTime { get { return (float)s_FixedTime; } }
         public static float deltaTime { get { return s_InFixedStep ? fixedDeltaTime : s_DeltaTime; } }
         public static float unscaledDeltaTime { get; private set; }
-        public static float unscaledTime { get; private set; }
-        public static float realtimeSinceStartup { get; private set; }
-        public static float timeSinceLevelLoad { get { return s_Time - s_LevelLoadTime; } }
+        public static float unscaledTime { get { return (float)s_UnscaledTime; } }
+        public static float realtimeSinceStartup { get { return (float)s_UnscaledTime; } }
+        public static float timeSinceLevelLoad { get { return (float)(s_Time - s_LevelLoadTime); } }
         public static int frameCount { get; private set; }
-
-        static float s_LevelLoadTime;
 
         public static float timeScale
         {
@@ -34,8 +34,7 @@ namespace UnityEngine
         {
             frameCount++;
             unscaledDeltaTime = unscaled;
-            unscaledTime += unscaled;
-            realtimeSinceStartup += unscaled;
+            s_UnscaledTime += unscaled;
             s_DeltaTime = Mathf.Min(unscaled * s_TimeScale, maximumDeltaTime);
             s_Time += s_DeltaTime;
         }
@@ -43,7 +42,7 @@ namespace UnityEngine
         // Moves the fixed clock one step if the frame's game time holds another fixed step.
         internal static bool NextFixedStep()
         {
-            if (fixedDeltaTime <= 0f || s_FixedTime + fixedDeltaTime > s_Time + 0.00001f)
+            if (fixedDeltaTime <= 0f || s_FixedTime + fixedDeltaTime > s_Time + 1e-6)
                 return false;
             s_FixedTime += fixedDeltaTime;
             s_InFixedStep = true;
