@@ -13,7 +13,7 @@ public class Panel_BuildingProduceList : Panel_Base
     {
         m_list = list;
         m_list.itemRenderer = RenderShowListItem;
-        PopupMenu menu = LoopMenu.AddItem("循环十次", MenuItemCallback);
+        GButton menu = LoopMenu.AddItem("循环十次", MenuItemCallback);
         menu.data2 = 10;
         menu = LoopMenu.AddItem("循环五十次", MenuItemCallback);
         menu.data2 = 50;

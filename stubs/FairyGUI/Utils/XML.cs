@@ -1,0 +1,46 @@
+// Stands in for FairyGUI.Utils.XML: an element of a package description, with its attributes and child elements.
+using System.Collections.Generic;
+using System.Xml.Linq;
+
+namespace FairyGUI.Utils
+{
+	public class XML
+	{
+		XElement _element;
+
+		public XML(string text)
+		{
+			_element = XElement.Parse(text);
+		}
+
+		XML(XElement element)
+		{
+			_element = element;
+		}
+
+		public string name
+		{
+			get { return _element.Name.LocalName; }
+		}
+
+		public string GetAttribute(string attrName, string defValue = null)
+		{
+			XAttribute a = _element.Attribute(attrName);
+			return a != null ? a.Value : defValue;
+		}
+
+		public int GetAttributeInt(string attrName, int defValue = 0)
+		{
+			int v;
+			return int.TryParse(GetAttribute(attrName), out v) ? v : defValue;
+		}
+
+		public List<XML> Elements()
+		{
+			List<XML> ret = new List<XML>();
+			foreach (XElement e in _element.Elements())
+				ret.Add(new XML(e));
+			return ret;
+		}
+	}
+}
