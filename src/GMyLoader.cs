@@ -75,7 +75,7 @@ public class GMyLoader : GLoader
 		}
 		else
 		{
-			Texture2D texture = (Texture2D)Resources.Load(this.url, typeof(Texture2D));
+			Texture2D texture = (Texture2D)Resources.Load(path, typeof(Texture2D));
 			if(texture != null)
 				onExternalLoadSuccess(new NTexture(texture){ stuffColor = usecolor, shader = shader, maskTexture = masktexture});
 			else
