@@ -7,16 +7,10 @@ namespace FairyGUI
 	public class Controller
 	{
 		public string name;
-		public GComponent parent;
-		public bool changing;
+		internal GComponent parent;
 		List<string> _pageNames = new List<string>();
 		int _selectedIndex = -1;
-		int _previousIndex = -1;
 		EventListener _onChanged;
-
-		public Controller()
-		{
-		}
 
 		internal Controller(string name, List<string> pageNames)
 		{
@@ -31,19 +25,14 @@ namespace FairyGUI
 			get
 			{
 				if (_onChanged == null)
-					_onChanged = new EventListener(this, "onChanged");
+					_onChanged = new EventListener(this);
 				return _onChanged;
 			}
 		}
 
-		public int pageCount
+		internal int pageCount
 		{
 			get { return _pageNames.Count; }
-		}
-
-		public int previsousIndex
-		{
-			get { return _previousIndex; }
 		}
 
 		/// <summary>Setting a new page calls onChanged; a page the controller doesn't have throws, as FairyGUI does.</summary>
@@ -55,10 +44,8 @@ namespace FairyGUI
 				if (_selectedIndex == value)
 					return;
 				Select(value);
-				changing = true;
 				if (_onChanged != null)
 					_onChanged.Call();
-				changing = false;
 			}
 		}
 
@@ -79,11 +66,6 @@ namespace FairyGUI
 			SetSelectedIndex(IndexOfPage(value));
 		}
 
-		public string GetPageName(int index)
-		{
-			return _pageNames[index];
-		}
-
 		int IndexOfPage(string pageName)
 		{
 			int i = _pageNames.IndexOf(pageName);
@@ -94,7 +76,6 @@ namespace FairyGUI
 		{
 			if (value < -1 || value >= _pageNames.Count)
 				throw new IndexOutOfRangeException("Invalid selected index " + value + " of controller " + name);
-			_previousIndex = _selectedIndex;
 			_selectedIndex = value;
 		}
 	}

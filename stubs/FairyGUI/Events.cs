@@ -20,27 +20,8 @@ namespace FairyGUI
 	public class EventContext
 	{
 		public GObject sender;
-		public GObject initiator;
-		public string type;
 		public object data;
 		public InputEvent inputEvent;
-		internal bool _stopsPropagation;
-		internal bool _defaultPrevented;
-
-		public void StopPropagation()
-		{
-			_stopsPropagation = true;
-		}
-
-		public void PreventDefault()
-		{
-			_defaultPrevented = true;
-		}
-
-		public bool isDefaultPrevented
-		{
-			get { return _defaultPrevented; }
-		}
 	}
 
 	/// <summary>The storage of an EventListener and its callbacks without a context. They sit in this base class so that
@@ -76,22 +57,10 @@ namespace FairyGUI
 	public class EventListener : EventListenerBase
 	{
 		object _owner;
-		string _type;
 
-		public EventListener(object owner, string type)
+		internal EventListener(object owner)
 		{
 			_owner = owner;
-			_type = type;
-		}
-
-		public string type
-		{
-			get { return _type; }
-		}
-
-		public bool isEmpty
-		{
-			get { return _callbacks.Count == 0 && _captures.Count == 0; }
 		}
 
 		public void Add(EventCallback1 callback)
@@ -126,22 +95,18 @@ namespace FairyGUI
 			_captures.Clear();
 		}
 
-		public bool Call()
+		public void Call()
 		{
-			return Call(null);
+			Call(null);
 		}
 
-		public bool Call(object data)
+		public void Call(object data)
 		{
 			EventContext context = new EventContext();
-			context.sender = _owner as GObject;
-			context.initiator = context.sender;
-			context.type = _type;
 			context.data = data;
 			context.inputEvent = new InputEvent();
 			CallCaptures(context);
 			CallCallbacks(context);
-			return context._defaultPrevented;
 		}
 
 		internal void CallCaptures(EventContext context)

@@ -33,11 +33,6 @@ namespace FairyGUI
 			set { _color = value; }
 		}
 
-		public GoWrapper nativeObject
-		{
-			get { return _nativeObject; }
-		}
-
 		public void SetNativeObject(GoWrapper obj)
 		{
 			if (_nativeObject != null && _nativeObject != obj)

@@ -8,7 +8,7 @@ namespace FairyGUI
 {
 	public class GButton : GComponent
 	{
-		public bool changeStateOnClick = true;
+		internal bool changeStateOnClick = true;
 		ButtonMode _mode = ButtonMode.Common;
 		bool _selected;
 		string _title;
@@ -16,17 +16,6 @@ namespace FairyGUI
 		protected GObject _titleObject;
 		protected GObject _iconObject;
 		protected Controller _buttonController;
-
-		public ButtonMode mode
-		{
-			get { return _mode; }
-			set
-			{
-				_mode = value;
-				if (_mode == ButtonMode.Common)
-					selected = false;
-			}
-		}
 
 		public EventListener onChanged { get { return GetListener("onChanged"); } }
 
@@ -68,21 +57,6 @@ namespace FairyGUI
 				_icon = value;
 				if (_iconObject != null)
 					_iconObject.icon = value;
-			}
-		}
-
-		public Color titleColor
-		{
-			get
-			{
-				GTextField tf = _titleObject as GTextField;
-				return tf != null ? tf.color : Color.black;
-			}
-			set
-			{
-				GTextField tf = _titleObject as GTextField;
-				if (tf != null)
-					tf.color = value;
 			}
 		}
 

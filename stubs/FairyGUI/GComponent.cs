@@ -20,11 +20,6 @@ namespace FairyGUI
 			get { return _children.Count; }
 		}
 
-		public List<Controller> Controllers
-		{
-			get { return _controllers; }
-		}
-
 		public GObject AddChild(GObject child)
 		{
 			return AddChildAt(child, _children.Count);
@@ -42,8 +37,6 @@ namespace FairyGUI
 			child.RemoveFromParent();
 			child.parent = this;
 			_children.Insert(index, child);
-			if (onStage)
-				child.NotifyStage(true);
 			return child;
 		}
 
@@ -55,7 +48,7 @@ namespace FairyGUI
 			return child;
 		}
 
-		public virtual GObject RemoveChildAt(int index, bool dispose = false)
+		internal GObject RemoveChildAt(int index, bool dispose = false)
 		{
 			if (index < 0 || index >= _children.Count)
 				throw new ArgumentOutOfRangeException("index", "Invalid child index: " + index);
@@ -64,7 +57,7 @@ namespace FairyGUI
 			_children.RemoveAt(index);
 			child.parent = null;
 			if (wasOnStage)
-				child.NotifyStage(false);
+				child.NotifyRemovedFromStage();
 			if (dispose)
 				child.Dispose();
 			return child;
@@ -184,18 +177,13 @@ namespace FairyGUI
 		GComponent _owner;
 		float _posY;
 
-		public ScrollPane(GComponent owner)
+		internal ScrollPane(GComponent owner)
 		{
 			_owner = owner;
 		}
 
-		public GComponent owner
-		{
-			get { return _owner; }
-		}
-
 		/// <summary>How far the content reaches below the view: the lowest child's bottom minus the view's height.</summary>
-		public float contentOverflow
+		float contentOverflow
 		{
 			get
 			{
@@ -209,7 +197,7 @@ namespace FairyGUI
 			}
 		}
 
-		public float posY
+		internal float posY
 		{
 			get { return _posY; }
 			set { _posY = Mathf.Clamp(value, 0, contentOverflow); }
@@ -218,11 +206,6 @@ namespace FairyGUI
 		public void ScrollTop()
 		{
 			posY = 0;
-		}
-
-		public void ScrollBottom()
-		{
-			posY = contentOverflow;
 		}
 
 		/// <summary>Scrolls down by ratio steps (a step is UIConfig.defaultScrollStep), at most to the bottom.</summary>

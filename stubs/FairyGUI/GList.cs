@@ -9,14 +9,13 @@ namespace FairyGUI
 
 	public class GList : GComponent
 	{
-		public string defaultItem;
+		internal string defaultItem;
 		public ListItemRenderer itemRenderer;
 		public ListSelectionMode selectionMode = ListSelectionMode.Single;
 		public ListLayoutType layout = ListLayoutType.SingleColumn;
 		public bool foldInvisibleItems;
 		public bool scrollItemToViewOnClick = true;
 		public int columnGap;
-		public int lineGap;
 		Dictionary<string, Queue<GObject>> _pool = new Dictionary<string, Queue<GObject>>();
 
 		public GList()
@@ -27,7 +26,7 @@ namespace FairyGUI
 		public EventListener onClickItem { get { return GetListener("onClickItem"); } }
 		public EventListener onRightClickItem { get { return GetListener("onRightClickItem"); } }
 
-		public GObject GetFromPool(string url)
+		internal GObject GetFromPool(string url)
 		{
 			if (string.IsNullOrEmpty(url))
 				url = defaultItem;
@@ -62,7 +61,7 @@ namespace FairyGUI
 			return AddItemFromPool(null);
 		}
 
-		public GObject AddItemFromPool(string url)
+		internal GObject AddItemFromPool(string url)
 		{
 			GObject obj = GetFromPool(url);
 			return obj != null ? AddChild(obj) : null;
@@ -96,7 +95,7 @@ namespace FairyGUI
 			RemoveChildrenToPool(0, -1);
 		}
 
-		public void RemoveChildrenToPool(int beginIndex, int endIndex)
+		internal void RemoveChildrenToPool(int beginIndex, int endIndex)
 		{
 			if (endIndex < 0 || endIndex >= numChildren)
 				endIndex = numChildren - 1;
@@ -227,7 +226,7 @@ namespace FairyGUI
 				GObject obj = GetChildAt(i);
 				if (foldInvisibleItems && !obj.visible)
 					continue;
-				h += obj.height + (i > 0 ? lineGap : 0);
+				h += obj.height;
 			}
 			height = Math.Max(h, minSize);
 		}

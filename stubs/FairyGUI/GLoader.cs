@@ -9,7 +9,6 @@ namespace FairyGUI
 	{
 		string _url;
 		Image _image = new Image();
-		bool _errorState;
 
 		public string url
 		{
@@ -51,12 +50,6 @@ namespace FairyGUI
 			set { _image.color = value; }
 		}
 
-		/// <summary>Whether the last url failed to load.</summary>
-		public bool errorState
-		{
-			get { return _errorState; }
-		}
-
 		void LoadContent()
 		{
 			if (string.IsNullOrEmpty(_url))
@@ -72,10 +65,7 @@ namespace FairyGUI
 
 		void ClearContent()
 		{
-			if (_image.texture != null)
-				FreeExternal(_image.texture);
 			_image.texture = null;
-			_errorState = false;
 		}
 
 		protected virtual void LoadExternal()
@@ -87,20 +77,14 @@ namespace FairyGUI
 				onExternalLoadFailed();
 		}
 
-		protected virtual void FreeExternal(NTexture texture)
-		{
-		}
-
 		protected void onExternalLoadSuccess(NTexture texture)
 		{
 			_image.texture = texture;
-			_errorState = false;
 		}
 
 		protected void onExternalLoadFailed()
 		{
 			_image.texture = null;
-			_errorState = true;
 		}
 	}
 
@@ -114,7 +98,6 @@ namespace FairyGUI
 	public class NTexture
 	{
 		Texture _nativeTexture;
-		Rect _region;
 		Rect _uvRect;
 		public Color stuffColor = Color.white;
 		public string shader;
@@ -130,7 +113,6 @@ namespace FairyGUI
 		public NTexture(Texture texture, Rect region, float xScale, float yScale)
 		{
 			_nativeTexture = texture;
-			_region = new Rect(region.x, region.y, region.width * xScale, region.height * yScale);
 			float tw = texture != null && texture.width > 0 ? texture.width : 1;
 			float th = texture != null && texture.height > 0 ? texture.height : 1;
 			_uvRect = new Rect(region.x / tw, region.y / th, region.width / tw, region.height / th);
@@ -139,16 +121,6 @@ namespace FairyGUI
 		public Texture nativeTexture
 		{
 			get { return _nativeTexture; }
-		}
-
-		public int width
-		{
-			get { return (int)_region.width; }
-		}
-
-		public int height
-		{
-			get { return (int)_region.height; }
 		}
 
 		public Rect uvRect

@@ -8,20 +8,20 @@ namespace FairyGUI
 {
 	public class GObject
 	{
-		public string id;
 		public string name = string.Empty;
 		public object data;
 		public object data2;
 		public object data3;
 		public object data4;
-		public PackageItem packageItem;
+		internal PackageItem packageItem;
 		public bool draggable;
 
 		float _x;
 		float _y;
 		float _width;
 		float _height;
-		Vector2 _pivot;
+		float _pivotX;
+		float _pivotY;
 		float _scaleX = 1;
 		float _scaleY = 1;
 		float _alpha = 1;
@@ -79,7 +79,7 @@ namespace FairyGUI
 			set { SetSize(_width, value); }
 		}
 
-		public Vector2 size
+		internal Vector2 size
 		{
 			get { return new Vector2(_width, _height); }
 			set { SetSize(value.x, value.y); }
@@ -111,25 +111,19 @@ namespace FairyGUI
 		{
 		}
 
-		public Vector2 pivot
-		{
-			get { return _pivot; }
-			set { _pivot = value; }
-		}
-
 		public float pivotX
 		{
-			get { return _pivot.x; }
-			set { _pivot = new Vector2(value, _pivot.y); }
+			get { return _pivotX; }
+			set { _pivotX = value; }
 		}
 
 		public float pivotY
 		{
-			get { return _pivot.y; }
-			set { _pivot = new Vector2(_pivot.x, value); }
+			get { return _pivotY; }
+			set { _pivotY = value; }
 		}
 
-		public Vector2 scale
+		internal Vector2 scale
 		{
 			get { return new Vector2(_scaleX, _scaleY); }
 			set { _scaleX = value.x; _scaleY = value.y; }
@@ -232,12 +226,12 @@ namespace FairyGUI
 			return new Vector2(sx, sy);
 		}
 
-		public string resourceURL
+		internal string resourceURL
 		{
 			get { return packageItem != null ? packageItem.url : null; }
 		}
 
-		public bool isDisposed
+		internal bool isDisposed
 		{
 			get { return _disposed; }
 		}
@@ -253,7 +247,7 @@ namespace FairyGUI
 			}
 		}
 
-		public bool onStage
+		internal bool onStage
 		{
 			get { return root != null; }
 		}
@@ -262,16 +256,8 @@ namespace FairyGUI
 		public GButton asButton { get { return this as GButton; } }
 		public GLabel asLabel { get { return this as GLabel; } }
 		public GProgressBar asProgress { get { return this as GProgressBar; } }
-		public GSlider asSlider { get { return this as GSlider; } }
-		public GTextField asTextField { get { return this as GTextField; } }
-		public GRichTextField asRichTextField { get { return this as GRichTextField; } }
 		public GTextInput asTextInput { get { return this as GTextInput; } }
-		public GLoader asLoader { get { return this as GLoader; } }
-		public GList asList { get { return this as GList; } }
 		public GGraph asGraph { get { return this as GGraph; } }
-		public GImage asImage { get { return this as GImage; } }
-		public GGroup asGroup { get { return this as GGroup; } }
-		public GComboBox asComboBox { get { return this as GComboBox; } }
 
 		internal EventListener GetListener(string type)
 		{
@@ -280,7 +266,7 @@ namespace FairyGUI
 			EventListener listener;
 			if (!_listeners.TryGetValue(type, out listener))
 			{
-				listener = new EventListener(this, type);
+				listener = new EventListener(this);
 				_listeners[type] = listener;
 			}
 			return listener;
@@ -298,12 +284,9 @@ namespace FairyGUI
 		public EventListener onRightClick { get { return GetListener("onRightClick"); } }
 		public EventListener onRollOver { get { return GetListener("onRollOver"); } }
 		public EventListener onRollOut { get { return GetListener("onRollOut"); } }
-		public EventListener onAddedToStage { get { return GetListener("onAddedToStage"); } }
 		public EventListener onRemovedFromStage { get { return GetListener("onRemovedFromStage"); } }
 		public EventListener onKeyDown { get { return GetListener("onKeyDown"); } }
-		public EventListener onDragStart { get { return GetListener("onDragStart"); } }
 		public EventListener onDragMove { get { return GetListener("onDragMove"); } }
-		public EventListener onDragEnd { get { return GetListener("onDragEnd"); } }
 
 		/// <summary>A click on the object: onClick from it up to the root (captures from the root down); on the way
 		/// each button switches its state and each list item tells its list.</summary>
@@ -330,8 +313,6 @@ namespace FairyGUI
 			for (GObject obj = this; obj != null; obj = obj.parent)
 				chain.Add(obj);
 			EventContext context = new EventContext();
-			context.initiator = this;
-			context.type = type;
 			context.inputEvent = new InputEvent();
 			context.inputEvent.button = button;
 			context.inputEvent.position = LocalToGlobal(new Vector2(_width / 2, _height / 2));
@@ -351,8 +332,6 @@ namespace FairyGUI
 				EventListener l = obj.FindListener(type);
 				if (l != null)
 					l.CallCallbacks(context);
-				if (context._stopsPropagation)
-					break;
 			}
 		}
 
@@ -391,12 +370,6 @@ namespace FairyGUI
 			target._followers.Add(new KeyValuePair<GObject, RelationType>(this, relationType));
 		}
 
-		public void RemoveRelation(GObject target, RelationType relationType)
-		{
-			if (target._followers != null)
-				target._followers.Remove(new KeyValuePair<GObject, RelationType>(this, relationType));
-		}
-
 		public void RemoveFromParent()
 		{
 			if (parent != null)
@@ -429,21 +402,16 @@ namespace FairyGUI
 			return GTween.To(_alpha, endValue, duration).SetTarget(this).OnUpdate(t => alpha = t.value.x);
 		}
 
-		public GTweener TweenScale(Vector2 endValue, float duration)
+		internal void NotifyRemovedFromStage()
 		{
-			return GTween.To(scale, endValue, duration).SetTarget(this).OnUpdate(t => scale = t.value.vec2);
-		}
-
-		internal void NotifyStage(bool added)
-		{
-			EventListener l = FindListener(added ? "onAddedToStage" : "onRemovedFromStage");
+			EventListener l = FindListener("onRemovedFromStage");
 			if (l != null)
 				l.Call();
 			GComponent com = this as GComponent;
 			if (com != null)
 			{
 				for (int i = 0; i < com.numChildren; i++)
-					com.GetChildAt(i).NotifyStage(added);
+					com.GetChildAt(i).NotifyRemovedFromStage();
 			}
 		}
 

@@ -8,7 +8,6 @@ namespace FairyGUI
 {
 	public class GProgressBar : GComponent
 	{
-		double _min;
 		double _max = 100;
 		double _value;
 		protected GObject _titleObject;
@@ -16,12 +15,6 @@ namespace FairyGUI
 		protected GObject _barObjectV;
 		float _barMaxWidth;
 		float _barMaxHeight;
-
-		public double min
-		{
-			get { return _min; }
-			set { _min = value; Update(); }
-		}
 
 		public double max
 		{
@@ -50,7 +43,7 @@ namespace FairyGUI
 		/// <summary>Sets the title to the percent and the bars' lengths to the filled part.</summary>
 		protected void Update()
 		{
-			float percent = _max != _min ? (float)Math.Min(Math.Max((_value - _min) / (_max - _min), 0), 1) : 0;
+			float percent = _max != 0 ? (float)Math.Min(Math.Max(_value / _max, 0), 1) : 0;
 			if (_titleObject != null)
 				_titleObject.text = Mathf.RoundToInt(percent * 100) + "%";
 			if (_barObjectH != null)
@@ -62,7 +55,6 @@ namespace FairyGUI
 
 	public class GSlider : GComponent
 	{
-		double _min;
 		double _max = 100;
 		double _value;
 		public bool IntMode;
@@ -73,12 +65,6 @@ namespace FairyGUI
 		protected GObject _gripObject;
 
 		public EventListener onChanged { get { return GetListener("onChanged"); } }
-
-		public double min
-		{
-			get { return _min; }
-			set { _min = value; }
-		}
 
 		public double max
 		{
@@ -92,7 +78,7 @@ namespace FairyGUI
 			get { return _value; }
 			set
 			{
-				double v = Math.Min(Math.Max(value, _min), _max);
+				double v = Math.Min(Math.Max(value, 0), _max);
 				v = Math.Min(Math.Max(v, MoveRange.x), MoveRange.y);
 				if (IntMode)
 					v = Math.Round(v);
@@ -104,7 +90,7 @@ namespace FairyGUI
 
 		float Percent()
 		{
-			return _max != _min ? (float)((_value - _min) / (_max - _min)) : 0;
+			return _max != 0 ? (float)(_value / _max) : 0;
 		}
 
 		internal override void ConstructExtension(XML xml)

@@ -43,12 +43,11 @@ namespace FairyGUI
 				f = sy;
 			else
 				f = Math.Min(sx, sy);
-			UIContentScaler.scaleFactor = f;
 			scale = new Vector2(f, f);
 			SetSize(Mathf.CeilToInt(Screen.width / f), Mathf.CeilToInt(Screen.height / f));
 		}
 
-		public void ShowWindow(Window win)
+		internal void ShowWindow(Window win)
 		{
 			win.Init();
 			if (win.parent == this)
@@ -60,7 +59,7 @@ namespace FairyGUI
 			AddChildAt(win, LockBringTop && top != null ? GetChildIndex(top) : numChildren);
 		}
 
-		public void HideWindowImmediately(Window win)
+		internal void HideWindowImmediately(Window win)
 		{
 			if (win.parent != this)
 				return;
@@ -68,7 +67,7 @@ namespace FairyGUI
 			win.NotifyHidden();
 		}
 
-		public void BringToFront(Window win)
+		internal void BringToFront(Window win)
 		{
 			if (win.parent != this)
 				return;
@@ -205,7 +204,7 @@ namespace FairyGUI
 		}
 
 		/// <summary>One frame of the UI: tweens advance, then every shown window's OnUpdate.</summary>
-		public void Update()
+		internal void Update()
 		{
 			GTween.Update(Time.unscaledDeltaTime);
 			foreach (GObject child in GetChildren())
@@ -235,7 +234,7 @@ namespace FairyGUI
 		}
 
 		/// <summary>The pointer in stage coordinates (y down).</summary>
-		public Vector2 touchPosition
+		internal Vector2 touchPosition
 		{
 			get
 			{
@@ -288,8 +287,8 @@ namespace FairyGUI
 	public static class UIConfig
 	{
 		public static string defaultFont = string.Empty;
-		public static bool bringWindowToFrontOnClick = true;
-		public static int defaultScrollStep = 25;
+		internal static bool bringWindowToFrontOnClick = true;
+		internal static int defaultScrollStep = 25;
 	}
 
 	public class UIContentScaler
@@ -300,7 +299,5 @@ namespace FairyGUI
 			MatchWidth,
 			MatchHeight
 		}
-
-		public static float scaleFactor = 1;
 	}
 }

@@ -32,7 +32,7 @@ namespace FairyGUI
 
 		public GTextInput()
 		{
-			_inputTextField = new InputTextField(this);
+			_inputTextField = new InputTextField();
 		}
 
 		public EventListener onChanged { get { return GetListener("onChanged"); } }
@@ -75,16 +75,5 @@ namespace FairyGUI
 		public int maxLength;
 		/// <summary>Whether Tab moves the focus on to the next input.</summary>
 		public bool ValidateJumpTab = true;
-		GTextInput _owner;
-
-		public InputTextField(GTextInput owner)
-		{
-			_owner = owner;
-		}
-
-		public GTextInput gOwner
-		{
-			get { return _owner; }
-		}
 	}
 }

@@ -18,11 +18,6 @@ namespace FairyGUI
 			_contentPane.AddChild(_list);
 		}
 
-		public GComponent contentPane
-		{
-			get { return _contentPane; }
-		}
-
 		public GButton AddItem(string caption, EventCallback1 callback)
 		{
 			GButton item = new GButton();
@@ -41,11 +36,6 @@ namespace FairyGUI
 		public void Show(GObject target)
 		{
 			GRoot.inst.ShowPopup(_contentPane, target);
-		}
-
-		public void Hide()
-		{
-			GRoot.inst.HidePopup(_contentPane);
 		}
 
 		void __clickItem(EventContext context)

@@ -9,7 +9,7 @@ namespace FairyGUI
 	public class Transition
 	{
 		public string name;
-		public GComponent owner;
+		internal GComponent owner;
 		internal float duration;
 		bool _playing;
 		bool _reversed;
@@ -17,14 +17,9 @@ namespace FairyGUI
 		PlayCompleteCallback _onComplete;
 		GTweener _timer;
 
-		public Transition(GComponent owner)
+		internal Transition(GComponent owner)
 		{
 			this.owner = owner;
-		}
-
-		public bool playing
-		{
-			get { return _playing; }
 		}
 
 		public void Play()

@@ -24,7 +24,7 @@ namespace FairyGUI
 		}
 
 		public TreeNode parent { get; private set; }
-		public TreeView tree { get; internal set; }
+		internal TreeView tree { get; set; }
 
 		public bool isFolder
 		{
@@ -39,17 +39,6 @@ namespace FairyGUI
 			{
 				RemoveChildren();
 				_children = null;
-			}
-		}
-
-		public int level
-		{
-			get
-			{
-				int l = 0;
-				for (TreeNode n = parent; n != null; n = n.parent)
-					l++;
-				return l;
 			}
 		}
 
@@ -153,11 +142,6 @@ namespace FairyGUI
 			_root.SetTree(this);
 			_root.cell = list;
 			_root.expanded = true;
-		}
-
-		public GList list
-		{
-			get { return _list; }
 		}
 
 		public TreeNode root

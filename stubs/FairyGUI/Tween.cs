@@ -5,9 +5,9 @@ using UnityEngine;
 namespace FairyGUI
 {
 	public delegate void GTweenCallback();
-	public delegate void GTweenCallback1(GTweener tweener);
+	internal delegate void GTweenCallback1(GTweener tweener);
 
-	public class TweenValue
+	internal class TweenValue
 	{
 		public float x;
 		public float y;
@@ -40,29 +40,24 @@ namespace FairyGUI
 			_duration = duration;
 		}
 
-		public TweenValue value
+		internal TweenValue value
 		{
 			get { return _value; }
 		}
 
-		public object target
-		{
-			get { return _target; }
-		}
-
-		public GTweener SetTarget(object target)
+		internal GTweener SetTarget(object target)
 		{
 			_target = target;
 			return this;
 		}
 
-		public GTweener SetDelay(float delay)
+		internal GTweener SetDelay(float delay)
 		{
 			_delay = delay;
 			return this;
 		}
 
-		public GTweener OnUpdate(GTweenCallback1 callback)
+		internal GTweener OnUpdate(GTweenCallback1 callback)
 		{
 			_onUpdate = callback;
 			return this;
@@ -127,26 +122,26 @@ namespace FairyGUI
 		}
 	}
 
-	public static class GTween
+	internal static class GTween
 	{
 		static List<GTweener> _tweeners = new List<GTweener>();
 
-		public static GTweener To(float startValue, float endValue, float duration)
+		internal static GTweener To(float startValue, float endValue, float duration)
 		{
 			return Add(new GTweener(new Vector2(startValue, 0), new Vector2(endValue, 0), duration));
 		}
 
-		public static GTweener To(Vector2 startValue, Vector2 endValue, float duration)
+		internal static GTweener To(Vector2 startValue, Vector2 endValue, float duration)
 		{
 			return Add(new GTweener(startValue, endValue, duration));
 		}
 
-		public static GTweener DelayedCall(float delay)
+		internal static GTweener DelayedCall(float delay)
 		{
 			return Add(new GTweener(Vector2.zero, Vector2.zero, 0)).SetDelay(delay);
 		}
 
-		public static void Kill(object target, bool complete = false)
+		internal static void Kill(object target, bool complete = false)
 		{
 			foreach (GTweener t in _tweeners.ToArray())
 			{

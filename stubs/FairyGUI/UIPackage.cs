@@ -9,7 +9,7 @@ using FairyGUI.Utils;
 
 namespace FairyGUI
 {
-	public class PackageItem
+	internal class PackageItem
 	{
 		public UIPackage owner;
 		public string id;
@@ -33,14 +33,9 @@ namespace FairyGUI
 		Dictionary<string, PackageItem> _itemsById = new Dictionary<string, PackageItem>();
 		Dictionary<string, PackageItem> _itemsByName = new Dictionary<string, PackageItem>();
 
-		public string id
+		internal string id
 		{
 			get { return _id; }
-		}
-
-		public string name
-		{
-			get { return _name; }
 		}
 
 		/// <summary>Adds the package described at path (".xml" may be left off); a bare name is looked for in data/UI beside the program.</summary>
@@ -88,28 +83,21 @@ namespace FairyGUI
 			}
 		}
 
-		public static UIPackage GetById(string id)
-		{
-			UIPackage pkg;
-			_packageInstById.TryGetValue(id, out pkg);
-			return pkg;
-		}
-
-		public static UIPackage GetByName(string name)
+		static UIPackage GetByName(string name)
 		{
 			UIPackage pkg;
 			_packageInstByName.TryGetValue(name, out pkg);
 			return pkg;
 		}
 
-		public PackageItem GetItem(string itemId)
+		PackageItem GetItem(string itemId)
 		{
 			PackageItem pi;
 			_itemsById.TryGetValue(itemId, out pi);
 			return pi;
 		}
 
-		public PackageItem GetItemByName(string resName)
+		PackageItem GetItemByName(string resName)
 		{
 			PackageItem pi;
 			_itemsByName.TryGetValue(resName, out pi);
@@ -132,7 +120,7 @@ namespace FairyGUI
 			return pi != null ? pi.owner.CreateObject(pi) : null;
 		}
 
-		public static PackageItem GetItemByURL(string url)
+		static PackageItem GetItemByURL(string url)
 		{
 			if (url == null || !url.StartsWith("ui://"))
 				return null;
@@ -231,7 +219,7 @@ namespace FairyGUI
 			_loaderType = type;
 		}
 
-		public static GObject NewObject(PackageItem pi)
+		internal static GObject NewObject(PackageItem pi)
 		{
 			Type type;
 			if (_packageItemExtensions.TryGetValue(pi.url, out type))
@@ -256,7 +244,7 @@ namespace FairyGUI
 		}
 
 		/// <summary>A plain object by its element name in a package description.</summary>
-		public static GObject NewObject(string type)
+		internal static GObject NewObject(string type)
 		{
 			switch (type)
 			{

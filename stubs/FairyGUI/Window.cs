@@ -47,11 +47,6 @@ namespace FairyGUI
 			}
 		}
 
-		public GComponent frame
-		{
-			get { return _frame; }
-		}
-
 		public GObject closeButton
 		{
 			get { return _closeButton; }
@@ -65,26 +60,9 @@ namespace FairyGUI
 			}
 		}
 
-		public GObject dragArea
-		{
-			get { return _dragArea; }
-			set { _dragArea = value; }
-		}
-
-		public GObject contentArea
-		{
-			get { return _contentArea; }
-			set { _contentArea = value; }
-		}
-
 		public bool isShowing
 		{
 			get { return parent != null; }
-		}
-
-		public bool isTop
-		{
-			get { return parent != null && parent.GetChildIndex(this) == parent.numChildren - 1; }
 		}
 
 		public void Show()
@@ -115,7 +93,7 @@ namespace FairyGUI
 			GRoot.inst.HideWindowImmediately(this);
 		}
 
-		public void Init()
+		internal void Init()
 		{
 			if (_inited)
 				return;

@@ -9,7 +9,7 @@ namespace FairyGUI.Utils
 	{
 		public delegate string TagHandler(string tagName, bool end, string attr);
 
-		protected Dictionary<string, TagHandler> handlers = new Dictionary<string, TagHandler>();
+		Dictionary<string, TagHandler> handlers = new Dictionary<string, TagHandler>();
 		/// <summary>Set by a handler when the text can't be made; the caller checks it after Parse.</summary>
 		public bool failed;
 

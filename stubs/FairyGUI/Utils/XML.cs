@@ -8,7 +8,7 @@ namespace FairyGUI.Utils
 	{
 		XElement _element;
 
-		public XML(string text)
+		internal XML(string text)
 		{
 			_element = XElement.Parse(text);
 		}
@@ -18,24 +18,24 @@ namespace FairyGUI.Utils
 			_element = element;
 		}
 
-		public string name
+		internal string name
 		{
 			get { return _element.Name.LocalName; }
 		}
 
-		public string GetAttribute(string attrName, string defValue = null)
+		internal string GetAttribute(string attrName, string defValue = null)
 		{
 			XAttribute a = _element.Attribute(attrName);
 			return a != null ? a.Value : defValue;
 		}
 
-		public int GetAttributeInt(string attrName, int defValue = 0)
+		internal int GetAttributeInt(string attrName, int defValue = 0)
 		{
 			int v;
 			return int.TryParse(GetAttribute(attrName), out v) ? v : defValue;
 		}
 
-		public List<XML> Elements()
+		internal List<XML> Elements()
 		{
 			List<XML> ret = new List<XML>();
 			foreach (XElement e in _element.Elements())
