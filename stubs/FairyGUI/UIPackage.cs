@@ -182,6 +182,12 @@ namespace FairyGUI
 			else
 				child = UIObjectFactory.NewObject(e.name);
 			child.name = e.GetAttribute("name");
+			GComboBox combo = child as GComboBox;
+			if (combo != null && e.GetAttribute("items") != null)
+			{
+				combo.items = e.GetAttribute("items").Split(',');
+				combo.values = e.GetAttribute("values", e.GetAttribute("items")).Split(',');
+			}
 			GList list = child as GList;
 			if (list != null)
 			{
