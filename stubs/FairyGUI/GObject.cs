@@ -301,6 +301,7 @@ namespace FairyGUI
 				return;
 			if (onStage)
 			{
+				RequestFocus();
 				GRoot.inst.CheckPopups(this);
 				for (GObject obj = this; obj != null; obj = obj.parent)
 				{

@@ -172,6 +172,8 @@ namespace FairyGUI
 		/// <summary>The topmost object under pt (in root coordinates) that takes touches, or null.</summary>
 		internal GObject HitTest(Vector2 pt)
 		{
+			if (!touchable)
+				return null;
 			for (int i = numChildren - 1; i >= 0; i--)
 			{
 				GObject hit = HitTest(GetChildAt(i), pt);
@@ -220,8 +222,7 @@ namespace FairyGUI
 	{
 		static Stage _inst;
 		static bool _hooked;
-		/// <summary>What has the keyboard: an InputTextField while one is typed in, else the object last focused.</summary>
-		public object focus;
+		object _focus;
 
 		public static Stage inst
 		{
@@ -231,6 +232,20 @@ namespace FairyGUI
 					_inst = new Stage();
 				return _inst;
 			}
+		}
+
+		/// <summary>What has the keyboard: an InputTextField while one is typed in, else the object last clicked or
+		/// focused; nothing once that object has left the stage.</summary>
+		public object focus
+		{
+			get
+			{
+				GObject obj = _focus is InputTextField ? ((InputTextField)_focus).owner : _focus as GObject;
+				if (obj != null && (!obj.onStage || obj.isDisposed))
+					_focus = null;
+				return _focus;
+			}
+			set { _focus = value; }
 		}
 
 		/// <summary>The pointer in stage coordinates (y down).</summary>

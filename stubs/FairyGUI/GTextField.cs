@@ -32,7 +32,7 @@ namespace FairyGUI
 
 		public GTextInput()
 		{
-			_inputTextField = new InputTextField();
+			_inputTextField = new InputTextField(this);
 		}
 
 		public EventListener onChanged { get { return GetListener("onChanged"); } }
@@ -75,5 +75,11 @@ namespace FairyGUI
 		public int maxLength;
 		/// <summary>Whether Tab moves the focus on to the next input.</summary>
 		public bool ValidateJumpTab = true;
+		internal GTextInput owner;
+
+		internal InputTextField(GTextInput owner)
+		{
+			this.owner = owner;
+		}
 	}
 }
