@@ -293,7 +293,11 @@ namespace FairyGUI
 			get
 			{
 				if (_main == null)
-					_main = new GameObject("Stage Camera").AddComponent<Camera>();
+				{
+					GameObject go = new GameObject("Stage Camera");
+					UnityEngine.Object.DontDestroyOnLoad(go);
+					_main = go.AddComponent<Camera>();
+				}
 				return _main;
 			}
 		}
