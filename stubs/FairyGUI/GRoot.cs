@@ -169,16 +169,21 @@ namespace FairyGUI
 			}
 		}
 
-		/// <summary>The topmost object under pt (in root coordinates) that takes touches, or null.</summary>
+		/// <summary>The topmost object under pt (in root coordinates) that takes touches, or null; a modal window
+		/// covers everything under it.</summary>
 		internal GObject HitTest(Vector2 pt)
 		{
 			if (!touchable)
 				return null;
 			for (int i = numChildren - 1; i >= 0; i--)
 			{
-				GObject hit = HitTest(GetChildAt(i), pt);
+				GObject child = GetChildAt(i);
+				GObject hit = HitTest(child, pt);
 				if (hit != null)
 					return hit;
+				Window win = child as Window;
+				if (win != null && win.modal && win.visible)
+					return win;
 			}
 			return null;
 		}
