@@ -11,7 +11,6 @@ namespace FairyGUI
 	public enum ListSelectionMode
 	{
 		Single,
-		Multiple,
 		Multiple_SingleClick,
 		None
 	}
@@ -19,16 +18,12 @@ namespace FairyGUI
 	public enum ListLayoutType
 	{
 		SingleColumn,
-		SingleRow,
 		FlowHorizontal,
-		FlowVertical,
-		Pagination
+		FlowVertical
 	}
 
 	public enum RelationType
 	{
-		Width,
-		Height,
 		Size
 	}
 }

@@ -98,17 +98,8 @@ namespace FairyGUI
 					GObject f = kv.Key;
 					if (kv.Value == RelationType.Size)
 						f.SetSize(f.width + dw, f.height + dh);
-					else if (kv.Value == RelationType.Width)
-						f.width = f.width + dw;
-					else if (kv.Value == RelationType.Height)
-						f.height = f.height + dh;
 				}
 			}
-			HandleSizeChanged();
-		}
-
-		protected virtual void HandleSizeChanged()
-		{
 		}
 
 		public float pivotX
