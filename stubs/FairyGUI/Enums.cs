@@ -1,7 +1,7 @@
 // Stands in for FairyGUI's enums that the game's code sets.
 namespace FairyGUI
 {
-	public enum ButtonMode
+	internal enum ButtonMode
 	{
 		Common,
 		Check,
