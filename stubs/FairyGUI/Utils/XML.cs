@@ -7,6 +7,7 @@ namespace FairyGUI.Utils
 	public class XML
 	{
 		XElement _element;
+		List<XML> _elements;
 
 		internal XML(string text)
 		{
@@ -35,12 +36,16 @@ namespace FairyGUI.Utils
 			return int.TryParse(GetAttribute(attrName), out v) ? v : defValue;
 		}
 
+		/// <summary>The child elements, read once: components are built from them again and again.</summary>
 		internal List<XML> Elements()
 		{
-			List<XML> ret = new List<XML>();
-			foreach (XElement e in _element.Elements())
-				ret.Add(new XML(e));
-			return ret;
+			if (_elements == null)
+			{
+				_elements = new List<XML>();
+				foreach (XElement e in _element.Elements())
+					_elements.Add(new XML(e));
+			}
+			return _elements;
 		}
 	}
 }
