@@ -58,11 +58,12 @@ namespace FairyGUI
 		double _max = 100;
 		double _value;
 		public bool IntMode;
-		/// <summary>The part of the range the value may move in (x: lowest, y: highest).</summary>
+		/// <summary>The part of the range the grip may be dragged in (x: lowest, y: highest); there is no pointer to drag it.</summary>
 		public Vector2 MoveRange = new Vector2(float.MinValue, float.MaxValue);
 		protected GObject _titleObject;
 		protected GObject _barObjectH;
 		protected GObject _gripObject;
+		float _barMaxWidth;
 
 		public EventListener onChanged { get { return GetListener("onChanged"); } }
 
@@ -72,25 +73,32 @@ namespace FairyGUI
 			set { _max = value; }
 		}
 
-		/// <summary>Kept within min..max and MoveRange; whole in IntMode.</summary>
+		/// <summary>Whole in IntMode.</summary>
 		public double value
 		{
 			get { return _value; }
 			set
 			{
-				double v = Math.Min(Math.Max(value, 0), _max);
-				v = Math.Min(Math.Max(v, MoveRange.x), MoveRange.y);
-				if (IntMode)
-					v = Math.Round(v);
-				_value = v;
-				if (_titleObject != null)
-					_titleObject.text = IntMode ? ((int)_value).ToString() : Mathf.RoundToInt(Percent() * 100) + "%";
+				_value = IntMode ? Math.Round(value) : value;
+				Update();
 			}
+		}
+
+		/// <summary>Sets the title to the value, the bar to the filled part and the grip at its end.</summary>
+		void Update()
+		{
+			float percent = Percent();
+			if (_titleObject != null)
+				_titleObject.text = IntMode ? ((int)_value).ToString() : Mathf.RoundToInt(percent * 100) + "%";
+			if (_barObjectH != null)
+				_barObjectH.width = _barMaxWidth * percent;
+			if (_gripObject != null && _barObjectH != null)
+				_gripObject.x = _barObjectH.x + _barMaxWidth * percent - _gripObject.width / 2;
 		}
 
 		float Percent()
 		{
-			return _max != 0 ? (float)(_value / _max) : 0;
+			return _max != 0 ? (float)Math.Min(Math.Max(_value / _max, 0), 1) : 0;
 		}
 
 		internal override void ConstructExtension(XML xml)
@@ -98,6 +106,9 @@ namespace FairyGUI
 			_titleObject = GetChild("title");
 			_barObjectH = GetChild("bar");
 			_gripObject = GetChild("grip");
+			if (_barObjectH != null)
+				_barMaxWidth = _barObjectH.width;
+			Update();
 		}
 	}
 
