@@ -70,7 +70,7 @@ namespace FairyGUI
 		public double max
 		{
 			get { return _max; }
-			set { _max = value; }
+			set { _max = value; Update(); }
 		}
 
 		/// <summary>Whole in IntMode.</summary>
