@@ -1,0 +1,30 @@
+// Stand-in for FoW's unit (a fork of it): something that sees the cells within its radius. A Once unit lights them
+// until the fog cleans its light, drawing Drawed times more.
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace FoW
+{
+    public class FogOfWarUnit : MonoBehaviour
+    {
+        internal static List<FogOfWarUnit> registeredUnits = new List<FogOfWarUnit>();
+
+        public int OwnerID;
+        public float radius = 5;
+        public bool Once;
+        public int Drawed = 1;
+        internal List<int> m_LitCells = new List<int>();
+
+        void Awake()
+        {
+            registeredUnits.Add(this);
+        }
+
+        void OnDestroy()
+        {
+            registeredUnits.Remove(this);
+            if (FogOfWar.current != null)
+                FogOfWar.current.CleanLightSharp(this);
+        }
+    }
+}
