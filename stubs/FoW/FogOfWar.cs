@@ -92,6 +92,12 @@ namespace FoW
             return Drawer.IsFogged(key);
         }
 
+        public bool IsInDrak(Vector3 position)
+        {
+            Vector2i c = WorldToCell(position);
+            return Drawer.IsFogged(Drawer.Index(c.x, c.y));
+        }
+
         public bool IsInLight(int key)
         {
             return Drawer.IsLit(key, GetTime(), FreezeTime);
