@@ -4,7 +4,7 @@ namespace ObnoVo
     using System.Collections.Generic;
     using System.IO;
     using UnityEngine;
-    using Assets.USecurity;
+    using static Assets.USecurity;
     using Newtonsoft.Json;
 
     [JsonObject(MemberSerialization.OptIn)]
