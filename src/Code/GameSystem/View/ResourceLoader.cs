@@ -50,19 +50,20 @@ namespace ObnoVo
         }
 
         /// <summary>
-        /// 实例化后回调（资源都在本地，立即完成）
+        /// 实例化后回调（资源都在本地，立即完成）；name 不为空时作为物体名
         /// </summary>
-        public void NewGameObjectAsync(string path, Action<GameObject> cb = null)
+        public void NewGameObjectAsync(string path, Action<GameObject> cb = null, string name = "")
         {
-            GameObject obj = Spawn(path);
+            GameObject obj = NewGameObject(path, name);
             if (cb != null)
                 cb(obj);
         }
 
         /// <summary>
-        /// 生成角色身体模型：Mod/Npc/{种族}/Body（没有时用 Base），保证带有 Animator 和 SkinnedMeshRenderer
+        /// 生成角色身体模型：Mod/Npc/{种族}/Body（没有时用 Base）；colors 为衣、裤、肤色，banparts 中的部件（断肢）隐藏；
+        /// combine 为真时各部件合成一个蒙皮网格，根节点带 SkinnedMeshRenderer。根节点总带 Animator
         /// </summary>
-        public void BuildNpcBodyAsync(string race, g_emNpcBodyType bodytype, g_emNpcSex sex, int clothid, int trousersid, int hairid, int huziid, Action<GameObject> cb)
+        public void BuildNpcBodyAsync(string race, g_emNpcBodyType bodytype, g_emNpcSex sex, int clothid, int trousersid, int hairid, int huziid, Action<GameObject> cb, List<Color[]> colors = null, List<string> banparts = null, bool combine = true)
         {
             string path = string.Format("Mod/Npc/{0}/Body", race);
             if (!CheckPath(path))
@@ -70,10 +71,30 @@ namespace ObnoVo
             GameObject obj = Spawn(path);
             m_mapPath.Remove(obj);
             obj.name = string.Format("{0}_{1}_{2}_{3}_{4}_{5}_{6}", race, bodytype, sex, clothid, trousersid, hairid, huziid);
+            if (banparts != null)
+            {
+                foreach (Transform t in obj.GetComponentsInChildren<Transform>(true))
+                {
+                    if (banparts.Contains(t.name))
+                        t.gameObject.SetActive(false);
+                }
+            }
             if (obj.GetComponent<Animator>() == null)
                 obj.AddComponent<Animator>();
-            if (obj.GetComponent<SkinnedMeshRenderer>() == null)
-                obj.AddComponent<SkinnedMeshRenderer>();
+            SkinnedMeshRenderer skin = obj.GetComponent<SkinnedMeshRenderer>();
+            if (combine && skin == null)
+                skin = obj.AddComponent<SkinnedMeshRenderer>();
+            if (skin != null && colors != null)
+            {
+                if (skin.sharedMaterial == null)
+                    skin.sharedMaterial = new Material(Shader.Find("Npc/Body"));
+                string[] names = { "_ClothesColor", "_TrousersColor", "_SkinColor" };
+                for (int i = 0; i < colors.Count && i < names.Length; i++)
+                {
+                    if (colors[i] != null && colors[i].Length > 0)
+                        skin.material.SetColor(names[i], colors[i][0]);
+                }
+            }
             if (cb != null)
                 cb(obj);
         }
