@@ -39,10 +39,7 @@ namespace ObnoVo
         {
             if (string.IsNullOrEmpty(tag))
                 return;
-            if (level == 0)
-                m_mapTags.Remove(tag);
-            else
-                m_mapTags[tag] = level;
+            m_mapTags[tag] = level;
         }
 
         /// <summary>
