@@ -227,6 +227,8 @@ namespace ObnoVo
         /// </summary>
         public void DoAroundKey(int key, int r, Func<int, int, bool> act)
         {
+            if (key < 0 || key >= GridCount)
+                return;
             int x, y;
             Key2P(key, out x, out y);
             int count = (2 * r + 1) * (2 * r + 1);
