@@ -5,9 +5,9 @@ public enum KLogLevel
 {
     All,
     Debug,
+    Info,
     Log,
     LOG = Log,
-    Info,
     Default,
     Init,
     Area,
