@@ -141,7 +141,7 @@ public static class KLog
             if (!Path.IsPathRooted(dir))
                 dir = Path.Combine(AppContext.BaseDirectory, dir);
             Directory.CreateDirectory(dir);
-            m_Writer = new StreamWriter(Path.Combine(dir, m_szName + ".log"), true);
+            m_Writer = new StreamWriter(new FileStream(Path.Combine(dir, m_szName + ".log"), FileMode.Append, FileAccess.Write, FileShare.ReadWrite));
             m_Writer.AutoFlush = !m_bBuffered;
             if (!m_bExitHooked)
             {
