@@ -185,7 +185,6 @@ namespace ObnoVo
     }
     public enum g_emElementRelation
     {
-        None,
         Same,//相同
         Born,//相生
         Contrary,//相克
