@@ -94,7 +94,6 @@ namespace ObnoVo
                 space.FindThingAtGrid();
             }
             OnAddGird(key);
-            if (AreaMgr.Instance.Showing == def.Name) Show(true, false);
         }
 
         public void DoForeachAdd()

@@ -95,6 +95,7 @@ namespace ObnoVo
         protected SL_Thing m_cLoadData;
         protected MapEffectSourceData m_cLingAddion;
         protected MapEffectSourceData m_cHeatSource;
+        protected LightData m_cLightData;
         float m_fDynamicAdd;
         float m_fDynamicTime;
 
@@ -291,9 +292,10 @@ namespace ObnoVo
         public void AddHealth(float v, g_emDamageSource source = g_emDamageSource.None)
         {
             if (!IsValid || v == 0) return;
+            float old = m_fHp;
             Hp = Mathf.Max(0, m_fHp + v);
             OnAddHp(v);
-            if (m_fHp <= 0)
+            if (old > 0 && m_fHp <= 0)
             {
                 OnDeath(source);
             }
@@ -340,7 +342,7 @@ namespace ObnoVo
 
         public void SetLing(bool remove)
         {
-            if (def == null || def.Ling == null || map == null) return;
+            if (def == null || def.Ling == null || map == null || (!remove && Key <= 0)) return;
             if (remove)
             {
                 if (m_nLingSourceID > 0) map.Ling.RemoveLingSource(m_nLingSourceID);
@@ -385,7 +387,7 @@ namespace ObnoVo
                 map.Effect.RemoveEffectSource(ElementSource);
                 ElementSource = null;
             }
-            if (remove || def == null || def.Element == null) return;
+            if (remove || def == null || def.Element == null || Key <= 0) return;
             g_emElementKind kind = def.Element.Kind != g_emElementKind.None ? def.Element.Kind : ElementKind;
             if (kind < g_emElementKind.Jin || kind > g_emElementKind.Tu) return;
             float v = def.Element.Value * scale;
@@ -401,8 +403,9 @@ namespace ObnoVo
                 map.Effect.RemoveEffectSource(LightSource);
                 LightSource = null;
             }
-            if (data == null && def != null) data = def.Light;
-            if (remove || data == null || data.Value == 0) return;
+            if (data == null) data = m_cLightData != null ? m_cLightData : (def != null ? def.Light : null);
+            if (remove || data == null || data.Value == 0 || Key <= 0) return;
+            m_cLightData = data;
             LightColor = data.Color;
             LightSource = map.Effect.AddEffectSource(Key, g_emMapEffectKind.Light, data.Value, data.Failing, data.FailRadius, data.Radius);
         }
@@ -415,7 +418,7 @@ namespace ObnoVo
                 map.Effect.RemoveEffectSource(m_cHeatSource);
                 m_cHeatSource = null;
             }
-            if (remove || def == null || def.Heat == null) return;
+            if (remove || def == null || def.Heat == null || Key <= 0) return;
             m_cHeatSource = map.Effect.AddEffectSource(Key, g_emMapEffectKind.Tempture, def.Heat.Value, def.Heat.Failing, def.Heat.FailRadius, def.Heat.Radius);
         }
         #endregion
@@ -497,6 +500,13 @@ namespace ObnoVo
 
         public virtual void CastOrCleanShadow(bool clean = false)
         {
+            if (MapRender.Instance == null || MapRender.Instance.Shadow == null) return;
+            var keys = clean && m_lisLastObstacle != null ? m_lisLastObstacle : GetObstacleKeys();
+            foreach (var k in keys)
+            {
+                if (clean) MapRender.Instance.Shadow.RemoveGridShadow(k, ID);
+                else MapRender.Instance.Shadow.AddGridShadow(k, ID, def.ShadowSize.x, def.ShadowSize.y);
+            }
         }
         #endregion
 
@@ -567,7 +577,16 @@ namespace ObnoVo
 
         public CommandSimpleAction AddSimpleActionCommand(float dt, string ani, string dec, string flag = null, float keep = 0, Command bingcmd = null, int maxdid = 0, string icon = null, string cmd = "SimpleAction")
         {
-            return AddCommand(cmd, dt, ani, dec, flag, keep, bingcmd, maxdid, icon) as CommandSimpleAction;
+            CommandSimpleAction c = AddCommand(cmd, maxdid) as CommandSimpleAction;
+            if (c == null) return null;
+            c.Dt = dt;
+            c.Ani = ani;
+            c.Dec = dec;
+            c.Flag = flag;
+            c.Keep = keep > 0 ? world.TolSecond + keep : 0;
+            c.bingcmd = bingcmd != null ? bingcmd.ID : 0;
+            if (!string.IsNullOrEmpty(icon)) c.Icon = icon;
+            return c;
         }
         #endregion
 
@@ -630,6 +649,7 @@ namespace ObnoVo
                     }
                     Pos = GridMgr.Inst.Grid2Postion(key);
                     if (map.CheckGridWalkAble(key)) LastWalkable = key;
+                    FollowKey();
                     OnChangeKey(old);
                     OnMoved();
                 }
@@ -642,6 +662,7 @@ namespace ObnoVo
                 Pos = GridMgr.Inst.Grid2Postion(key);
                 if (map.CheckGridWalkAble(key)) LastWalkable = key;
                 map.Things.AddThing(this);
+                if (CheckWorkingAfterPutdown()) DoPreWorking();
                 if (FightBody != null && ThingType != g_emThingType.Npc) FightBody.OnPutDown();
                 OnPutToGround();
                 if (old != key) OnChangeKey(old);
@@ -661,11 +682,19 @@ namespace ObnoVo
                     m_nKey = key;
                     if (map.CheckGridWalkAble(key)) LastWalkable = key;
                     if (AtG && IsThingsDataAdd) map.Things.UpdateThingKey(this, old);
+                    FollowKey();
                     OnChangeKey(old);
                 }
             }
             OnMoved();
             if (AtG && m_bFrishRender) OnDraw(false);
+        }
+
+        //移动后光和热跟到新格子
+        void FollowKey()
+        {
+            if (LightSource != null) SetLight(false);
+            if (m_cHeatSource != null) SetHeat(false);
         }
 
         public void Rot(g_emThingDir dir)
@@ -697,13 +726,13 @@ namespace ObnoVo
             }
             if (FightBody != null && ThingType != g_emThingType.Npc) FightBody.OnPickUp();
             OnPickUp();
+            if (def.CastShadow > 0) CastOrCleanShadow(true);
             map.Things.RemoveThing(this);
             RemoveObstacle();
             SetLight(true);
             SetHeat(true);
             SetElement(true);
             SetLing(true);
-            CastOrCleanShadow(true);
             if (IsSelected) Selected(false);
             ClearDraw();
             LeaveRoom();
@@ -786,6 +815,10 @@ namespace ObnoVo
             {
                 m_bAtG = false;
                 SetPostion(Key, true, true);
+            }
+            if (Bag != null)
+            {
+                Bag.AfterLoad(this);
             }
             if (m_cLoadData != null && m_cLoadData.AtRoomID > 0 && AtRoom == null)
             {
