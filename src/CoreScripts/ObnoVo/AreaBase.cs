@@ -138,6 +138,12 @@ namespace ObnoVo
             if (t.ThingType == g_emThingType.Building) OnBuildingLeave(key, t as BuildingThing);
         }
 
+        public int RandomGrid()
+        {
+            if (m_lisGrids.Count == 0) return 0;
+            return m_lisGrids[World.RandomRange(0, m_lisGrids.Count)];
+        }
+
         //随机一个npc能走到的格子，没有返回0
         public int RandomGridWableAble(Npc npc)
         {

@@ -73,7 +73,7 @@ namespace ObnoVo
             PlantThing thing = t.CurThing as PlantThing;
 
             //此格下的东西和规定的植物不同
-            if (t.CurThing == null || t.CurThing.def.Name != PlantName || (!thing.IsAlive || (thing.def.Plant.Kind != g_emPlantKind.HighPlant && thing.PlantState > g_emPlantBHState.Dig)))
+            if (t.CurThing == null || t.CurThing.def.Name != PlantName || (!thing.IsAlive || (thing.def.Plant.Kind != g_emPlantKind.HighPlant && thing.PlantState > g_emPlantState.Riped)))
             {
                 TerrainDef topTer   = map.Terrain.GetTerrain(t.Key);
                 ThingDef def   = ThingMgr.Instance.GetDef(g_emThingType.Plant, PlantName);

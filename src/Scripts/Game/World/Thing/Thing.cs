@@ -281,6 +281,7 @@ namespace ObnoVo
         {
             m_cDef = d;
             InitDefData();
+            OnInit(d, true);
         }
         #endregion
 
@@ -661,10 +662,11 @@ namespace ObnoVo
                 m_bAtG = true;
                 Pos = GridMgr.Inst.Grid2Postion(key);
                 if (map.CheckGridWalkAble(key)) LastWalkable = key;
+                //建筑放下即完工时在OnPutToGround里自己登记
+                OnPutToGround();
                 map.Things.AddThing(this);
                 if (CheckWorkingAfterPutdown()) DoPreWorking();
                 if (FightBody != null && ThingType != g_emThingType.Npc) FightBody.OnPutDown();
-                OnPutToGround();
                 if (old != key) OnChangeKey(old);
             }
             if (draw) Draw();
