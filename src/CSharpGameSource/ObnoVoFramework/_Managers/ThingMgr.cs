@@ -974,7 +974,7 @@ namespace ObnoVo
                     }
                 }
 
-                if (npc.PropertyMgr.Practice.GoldLevel <= 0 && npc.PropertyMgr.Practice.GongStateLevel >= GongStateLevel.Disciple)
+                if (npc.PropertyMgr.Practice.GoldLevel <= 0 && npc.PropertyMgr.Practice.GongStateLevel >= g_emGongStageLevel.Qi)
                 {
                     int gold = World.RandomRange(1000, 20000);
                     while (World.RandomRate(Mathf.Min(0.9f, vip ? 0.8f : 0.4f + goldadd)))

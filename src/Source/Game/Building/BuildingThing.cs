@@ -300,7 +300,7 @@ namespace ObnoVo
 				Helper.Init(this);
 			}
 			BuildPercentage = 0f;
-			if(def.Building.ProduceKind != g_emBuildingProduceKind.None)
+			if(def.Building.ProduceKind != g_emProduceKind.None)
 			{
 				ProduceMachine = new BuildingProduce(this, def.Building.Produces);
 			}
@@ -939,7 +939,7 @@ namespace ObnoVo
                     TeachMgr.Instance.FinishTask(4);
                 }
 				
-				if (def.Building.ProduceKind != g_emBuildingProduceKind.None)
+				if (def.Building.ProduceKind != g_emProduceKind.None)
 				{
 					UILogicMgr.Instance.ShowMiniHelp(18);
 				}

@@ -46,7 +46,7 @@ public class ThingViewBase : MonoBehaviour
         }
         thing = t;
         OnInit(t);
-        if(thing.ThingType == g_emThingType.Npc || thing.ThingType == g_emThingType.Item || (thing.ThingType == g_emThingType.Building && ((((BuildingThing)thing).BuildingState < g_emBuildingState.Operate) || (thing.def.Building.Produces!=null && thing.def.Building.Produces.Count>0 || thing.def.Building.ProduceKind != g_ProduceKind.Null))))
+        if(thing.ThingType == g_emThingType.Npc || thing.ThingType == g_emThingType.Item || (thing.ThingType == g_emThingType.Building && ((((BuildingThing)thing).BuildingState < g_emBuildingState.Operate) || (thing.def.Building.Produces!=null && thing.def.Building.Produces.Count>0 || thing.def.Building.ProduceKind != g_emProduceKind.None))))
             hud = Wnd_GameMain.Instance.CreateThingHUD(thing);
     }
 

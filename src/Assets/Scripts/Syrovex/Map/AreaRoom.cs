@@ -633,7 +633,7 @@ namespace ObnoVo
                         TeachMgr.Instance.FinishTask(13);
                     }
                 }
-                GameWatch.Instance.Achievement.CheckAchievement(nTar: g_emAchievementCountKind.RoomFengshui, sTar: FengShui.ToString());
+                GameWatch.Instance.Achievement.CheckAchievement(g_emAchievementCountKind.RoomFengshui, 0, FengShui.ToString());
             }
         }
 
