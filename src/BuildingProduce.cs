@@ -356,7 +356,7 @@ namespace ObnoVo
 				}
 				if (World.RandomRate(rate))
 				{
-					List<ItemThing> list = Building.map.DropOriginalItems(buildingProduceData.thingDef.Name, Mathf.Max(1, Mathf.FloorToInt((float)buildingProduceData.Count * countfix)));
+					List<ItemThing> list = Building.map.DropOriginalItems(buildingProduceData.thingDef.Name, Mathf.Max(1, Mathf.FloorToInt((float)buildingProduceData.Count * countfix)), 0);
 					GameWatch.Instance.Achievement.CheckAchievement(g_emAchievementCountKind.MakeItem, 0f, buildingProduceData.thingDef.Name);
 					List<ItemGroup> list2 = new List<ItemGroup>();
 					if (buildingProduceData.Items != null)
@@ -418,7 +418,7 @@ namespace ObnoVo
 							list[k].Author = npc.GetName();
 							npc.PropertyMgr.Practice.AddTreeExp(Mathf.Pow(Mathf.Max(1, list[k].Rate - 5), 3f) * 50f);
 						}
-						npc.map.DropItem(list[k], Building.Key, isplayer: true);
+						npc.map.DropItem(list[k], Building.Key, beFound: true);
 						if (kind == g_emProduceKind.Cooking && World.Instance.GameMode == g_emGameMode.HardCore && list[k].TagData.CheckTag("Food") != 0 && GlobleDataMgr.Instance.AddNewFood(list[k].GetName()))
 						{
 							GameWatch.Instance.Achievement.AddCount(g_emAchievementCountKind.Food_Count);
@@ -504,7 +504,7 @@ namespace ObnoVo
 					{
 						ItemCostData itemCostData = buildingProduceData.thingDef.Item.BeMade.CostItems[j];
 						int needcount = 0;
-						List<ItemThing> list3 = Building.Bag.FindItem(itemCostData.name, itemCostData.count, out needcount, haveMade: false, null, 0, 9999, buildingProduceData.ID);
+						List<ItemThing> list3 = Building.Bag.FindItem(itemCostData.name, itemCostData.count, out needcount, awayreturn: false, null, 0, 9999, buildingProduceData.ID);
 						if (list3 == null || needcount > 0)
 						{
 							buildingProduceData.Items = null;

@@ -15,6 +15,7 @@ namespace ObnoVo
             HarvestWork = 1,
             DropWork = 1,
             LogValueMin = 0,
+            HarvestValueMin = 0,
         };
 
 

@@ -27,6 +27,7 @@ namespace ObnoVo
             PracticeEffectivenessWhenBeMain = 0,
             RestEffectivenessWhenBeMain = 0,
             LingShieldWhenBeMain=0,
+            LingNumberRate = 1,
         };
 
         [XmlElement("ColorWhenBeMain")]

@@ -902,7 +902,7 @@ namespace ObnoVo
                         }
                     }
                 }
-                if (rs == 0 && mode == g_emPathEndMode.TouchOnly && mode == g_emPathEndMode.AroundTouchOnly && PathFind(okey, tkey, true, fogpath) != null)
+                if (rs == 0 && (mode == g_emPathEndMode.TouchOnly || mode == g_emPathEndMode.AroundTouchOnly) && PathFind(okey, tkey, true, fogpath) != null)
                 {
                     rs = tkey;//都找不见
                 }

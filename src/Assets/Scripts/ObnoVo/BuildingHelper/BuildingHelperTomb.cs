@@ -26,7 +26,7 @@ namespace ObnoVo
             if (tt >= 1)
             {
                 tt = 0;
-                if (Building.FengShui <= g_emFengshuiRank.VeryBad && World.Instance.IsNight() && Building.Owners != null && Building.Owners.Count > 0)
+                if (Building.FengShui >= g_emFengshuiRank.Bad && World.Instance.IsNight() && Building.Owners != null && Building.Owners.Count > 0)
                 {
                     float rate = 0;
                     var fengshui = Building.FengShui;

@@ -186,7 +186,7 @@ namespace ObnoVo
             {
                 foreach (var item in es)
                 {
-                    if (item == null || item.Npc.HealthState != g_emPawnHealthState.Health || item.BindThing.IsDeath || !item.BindThing.IsValid || item.Npc == null)
+                    if (item == null || item.Npc == null || item.Npc.HealthState != g_emNpcHealthState.Normal || item.BindThing.IsDeath || !item.BindThing.IsValid)
                     {
                         continue;
                     }

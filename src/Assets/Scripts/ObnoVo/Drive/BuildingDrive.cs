@@ -112,7 +112,7 @@ namespace ObnoVo
                     List<ThingsBag.ItemPackage> items = null;
                     if (lable != null)
                     {
-                        items = Building.Bag.FindItemsByLables(lable, 1, tag: "_Rate", minlevel: drive.RateMin, maxlevel: drive.RateMax, TaskID: -9999);
+                        items = Building.Bag.FindItemsByLables(lable, 1, tag: "_Rate", levelmin: drive.RateMin, levelmax: drive.RateMax, taskflag: -9999);
 
                         if (items != null)
                         {
@@ -133,7 +133,7 @@ namespace ObnoVo
                     {
                         m_bGetMat = true;
                         //获取建筑材料
-                        ThingsBag.GetingData data = Building.Bag.AddBegItemByLables(lable, drive.CostStuffCount, ThingsBag.emBegType.Drive, tag: "_Rate", minlevel: drive.RateMin, maxlevel: drive.RateMax);
+                        ThingsBag.GetingData data = Building.Bag.AddBegItemByLables(lable, drive.CostStuffCount, ThingsBag.emBegType.Drive, tag: "_Rate", levelmin: drive.RateMin, levelmax: drive.RateMax);
                         data.TaskID = -9999;
                         BMGetDataID = data.ID;
                         data.cmd.EventOnFinished += (del) =>
@@ -184,7 +184,7 @@ namespace ObnoVo
                 {
                     if (lable != null)
                     {
-                        ThingsBag.GetingData data = Building.Bag.AddBegItemByLables(lable, drive.CostStuffCount, ThingsBag.emBegType.Drive, tag: "_Rate", minlevel: drive.RateMin, maxlevel: drive.RateMax);
+                        ThingsBag.GetingData data = Building.Bag.AddBegItemByLables(lable, drive.CostStuffCount, ThingsBag.emBegType.Drive, tag: "_Rate", levelmin: drive.RateMin, levelmax: drive.RateMax);
                         data.TaskID = -9999;
                     }
                     if (drive.CostItems != null)
@@ -204,7 +204,7 @@ namespace ObnoVo
                     List<ThingsBag.ItemPackage> items = null;
                     if (lable != null)
                     {
-                        items = Building.Bag.FindItemsByLables(lable, drive.CostStuffCount, tag: "_Rate", minlevel: drive.RateMin, maxlevel: drive.RateMax, TaskID: -9999);
+                        items = Building.Bag.FindItemsByLables(lable, drive.CostStuffCount, tag: "_Rate", levelmin: drive.RateMin, levelmax: drive.RateMax, taskflag: -9999);
                         if (items == null)
                         {
                             enough = false;

@@ -231,7 +231,7 @@ namespace ObnoVo
 
         protected override void OnThingLeave(int key, Thing thing)
         {
-            if(thing.def.Type == g_emThingType.Building && thing.TagData.CheckTag("Sleep") >=0)
+            if(thing.def.Type == g_emThingType.Building && thing.TagData.CheckTag("Sleep") > 0)
             {
                 List<Npc> owns = new List<Npc>();
                 owns.AddRange(((BuildingThing)thing).Owners);
