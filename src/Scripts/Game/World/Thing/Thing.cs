@@ -637,21 +637,8 @@ namespace ObnoVo
             {
                 if (key != old)
                 {
-                    if (ThingType == g_emThingType.Npc)
-                    {
-                        m_nKey = key;
-                        map.Things.UpdateThingKey(this, old);
-                    }
-                    else
-                    {
-                        map.Things.RemoveThing(this);
-                        m_nKey = key;
-                        map.Things.AddThing(this);
-                    }
                     Pos = GridMgr.Inst.Grid2Postion(key);
-                    if (map.CheckGridWalkAble(key)) LastWalkable = key;
-                    FollowKey();
-                    OnChangeKey(old);
+                    MoveKey(key);
                     OnMoved();
                 }
             }
@@ -680,23 +667,32 @@ namespace ObnoVo
                 int key = GridMgr.Inst.Postion2Key(pos);
                 if (key != Key && GridMgr.Inst.KeyVaild(key))
                 {
-                    int old = m_nKey;
-                    m_nKey = key;
-                    if (map.CheckGridWalkAble(key)) LastWalkable = key;
-                    if (AtG && IsThingsDataAdd) map.Things.UpdateThingKey(this, old);
-                    FollowKey();
-                    OnChangeKey(old);
+                    MoveKey(key);
                 }
             }
             OnMoved();
             if (AtG && m_bFrishRender) OnDraw(false);
         }
 
-        //移动后光和热跟到新格子
-        void FollowKey()
+        //换格子：重新登记，光和热跟到新格子
+        void MoveKey(int key)
         {
+            int old = m_nKey;
+            if (AtG && IsThingsDataAdd && ThingType != g_emThingType.Npc)
+            {
+                map.Things.RemoveThing(this);
+                m_nKey = key;
+                map.Things.AddThing(this);
+            }
+            else
+            {
+                m_nKey = key;
+                if (AtG && IsThingsDataAdd) map.Things.UpdateThingKey(this, old);
+            }
+            if (map.CheckGridWalkAble(key)) LastWalkable = key;
             if (LightSource != null) SetLight(false);
             if (m_cHeatSource != null) SetHeat(false);
+            OnChangeKey(old);
         }
 
         public void Rot(g_emThingDir dir)
