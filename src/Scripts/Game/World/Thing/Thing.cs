@@ -163,7 +163,11 @@ namespace ObnoVo
         }
         public SpaceThing SpaceThing
         {
-            get { return m_SpaceID > 0 ? ThingMgr.Instance.FindThingByID(m_SpaceID) as SpaceThing : null; }
+            get
+            {
+                SpaceThing s = m_SpaceID > 0 ? ThingMgr.Instance.FindThingByID(m_SpaceID) as SpaceThing : null;
+                return s != null && s.IsValid ? s : null;
+            }
             set { m_SpaceID = value != null ? value.ID : 0; }
         }
 
@@ -205,8 +209,7 @@ namespace ObnoVo
             SpaceThing space = SpaceThing;
             if (space != null && add != 0)
             {
-                if (add > 0) space.Lock.Lock(ID, add);
-                else space.Lock.UnLock(ID, Mathf.Min(-add, space.Lock.GetOwerCout(ID)));
+                space.Lock.ChangeTotalCount(space.Lock.ToltalCount - add, false);
             }
             if (add != 0)
             {
@@ -573,7 +576,11 @@ namespace ObnoVo
 
         public void RemoveCommand(string name, bool log = true)
         {
-            CommandMgr.Instance.RemoveCommandByThing(this, name, !log);
+            if (log)
+            {
+                KLog.Dbg("{0} remove command {1}", ID, name);
+            }
+            CommandMgr.Instance.RemoveCommandByThing(this, name);
         }
 
         public CommandSimpleAction AddSimpleActionCommand(float dt, string ani, string dec, string flag = null, float keep = 0, Command bingcmd = null, int maxdid = 0, string icon = null, string cmd = "SimpleAction")

@@ -121,9 +121,10 @@ namespace ObnoVo
                 LockThingDef = t.def;
                 Lock.ChangeTotalCount(Mathf.Min(def.MaxStack, t.def.MaxStack), false);
             }
+            //放进来的数量占去储位的容量，搬运中的锁定不变
             m_nCurID = t.ID;
             t.SpaceThing = this;
-            Lock.Lock(t.ID, Mathf.Min(t.Count, Lock.FreeCount));
+            Lock.ChangeTotalCount(Lock.ToltalCount - t.Count, false);
             if (!t.AtG)
             {
                 t.SetPostion(Key, false, true);
@@ -133,18 +134,14 @@ namespace ObnoVo
         public void PickOutThing(int count)
         {
             Thing cur = CurThing;
-            int id = cur != null ? cur.ID : m_nCurID;
-            int locked = Lock.GetOwerCout(id);
-            if (locked > 0)
-            {
-                Lock.UnLock(id, Mathf.Min(count, locked));
-            }
-            if (cur == null || count >= cur.Count || Lock.GetOwerCout(id) == 0)
+            Lock.ChangeTotalCount(Lock.ToltalCount + count, false);
+            if (cur == null || count >= cur.Count)
             {
                 m_nCurID = 0;
                 if (Lock.LockCount == 0)
                 {
                     LockThingDef = null;
+                    Lock.ChangeTotalCount(Mathf.Max(1, def.MaxStack), false);
                 }
             }
         }
