@@ -75,6 +75,9 @@ namespace ObnoVo
         {
             if (item == null || item.def == null || add == 0)
                 return;
+            //没有记进库存的东西，拿走时也不用扣
+            if (add < 0 && !item.Add2Warehouse)
+                return;
             GetData(m_mapItemsAtGround, item.def.Name, true)[0] += add;
             if (item.def.Item != null)
             {
