@@ -137,7 +137,7 @@ namespace ObnoVo
             return SpreadCount[(int)kind - 1];
         }
 
-        public void AddFireAtKey(int key, int power, bool checkrate = true)
+        public void AddFireAtKey(int key, int power = 1, bool checkrate = true)
         {
 
             if (!checkrate || CheckFlammability(key))//对于自然火灾增加判定

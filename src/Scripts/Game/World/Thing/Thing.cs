@@ -171,6 +171,12 @@ namespace ObnoVo
             set { m_SpaceID = value != null ? value.ID : 0; }
         }
 
+        //优先级：命令查找时优先处理，1为普通
+        public void SetPriority(int p)
+        {
+            Priority = p;
+        }
+
         public void SetHide(bool value)
         {
             Hide = value;
