@@ -334,7 +334,8 @@ namespace ObnoVo
         #region 灵气
         public float LingV { get { return m_fLingV; } }
         public float DynamicLing { get; private set; }
-        public virtual float MaxLing { get { return (def != null && def.LingMax > 0 ? def.LingMax : 0) + Accommodate * 100f * Mathf.Max(1, Count); } }
+        //没有容纳上限的东西为9999999（界面按此显示为不限）
+        public virtual float MaxLing { get { return def != null && def.LingMax > 0 ? def.LingMax : 9999999f; } }
         public float Accommodate { get { return (def != null && def.Ling != null ? def.Ling.Accommodate : 0) + AccommodateAddv; } }
         public float Attenuation { get { return def != null && def.Ling != null ? def.Ling.Attenuation : 0; } }
         public float Absorption { get { return def != null && def.Ling != null ? def.Ling.Absorption : 0; } }
