@@ -93,6 +93,15 @@ namespace ObnoVo
                 if (map.Things.GetThingAtGrid(key, g_emThingType.Building) == null) m_lisFreeSpace.Add(space);
                 space.FindThingAtGrid();
             }
+            //格子上原有的东西进入区域
+            var things = map.Things.GetThingsAtGrid(key);
+            if (things != null)
+            {
+                foreach (var t in new List<Thing>(things))
+                {
+                    if (t.ThingType != g_emThingType.Space) ThingEnter(key, t);
+                }
+            }
             OnAddGird(key);
         }
 
@@ -107,6 +116,14 @@ namespace ObnoVo
         public void RemoveGrid(int key)
         {
             if (!m_lisGrids.Contains(key)) return;
+            var things = map.Things.GetThingsAtGrid(key);
+            if (things != null)
+            {
+                foreach (var t in new List<Thing>(things))
+                {
+                    if (t.ThingType != g_emThingType.Space) ThingLeave(key, t);
+                }
+            }
             OnRemoveGird(key);
             SpaceThing space = m_lisSpace.Find(t => t.Key == key);
             if (space != null)
