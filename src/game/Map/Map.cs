@@ -1568,10 +1568,10 @@ namespace ObnoVo
             else
             {
                 while (count > 0) {
-                    int c = rcount;
-                    var ls = DropItems(itemname, stuff, rcount, key, beFound, needcarry, eling, addq, needclick);
+                    int c = Mathf.Min(count, rcount);
+                    var ls = DropItems(itemname, stuff, c, key, beFound, needcarry, eling * c, addq, needclick);
                     rs.AddRange(ls);
-                    count -= rcount;
+                    count -= c;
                 }
             }
             return rs;
