@@ -44,7 +44,7 @@ namespace ObnoVo
 			ArtItemDef def = null;
 			if(!m_mapArts.TryGetValue(itemname, out def))
 				return null;
-			if(def.List == null || def.List.Count == 0 || index <= 0 || index >= def.List.Count)
+			if(def.List == null || def.List.Count == 0 || index < 0 || index >= def.List.Count)
 				return null;
 			return def.List[index];
 		}
