@@ -507,6 +507,7 @@ namespace ObnoVo
             Snow.LoadInit(Size, Size);
             Terrain.AfterLoad();
             Ling.AfterLoad();
+            Spread.AfterLoad();
             if (FertilityAddtion!=null) {
                 foreach (var p in FertilityAddtion) {
                     Effect.AddEffect(p.Key, g_emMapEffectKind.Fertility,p.Value);

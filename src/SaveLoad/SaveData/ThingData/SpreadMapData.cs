@@ -64,6 +64,25 @@ namespace ObnoVo
             }
         }
 
+        //读档后恢复火的热、光和通行代价，以及计数
+        public void AfterLoad()
+        {
+            foreach (var kv in GDMData.GetAllData())
+            {
+                var data = kv.Value;
+                for (int i = 0; i < data.P.Length; i++)
+                {
+                    if (data.P[i] > 0) SpreadCount[i]++;
+                }
+                if ((data.P[0] > 0 || data.P[1] > 0) && data.TSouce == null)
+                {
+                    data.TSouce = map.Effect.AddEffectSource(kv.Key, g_emMapEffectKind.Tempture, 100, 0.2f, 0, 1, 0);
+                    data.LSouce = map.Effect.AddEffectSource(kv.Key, g_emMapEffectKind.Light, 110, 0.3f, 0, 2, 0);
+                    map.AddNodeWalkCost(kv.Key, 50);
+                }
+            }
+        }
+
         /// <summary>
         /// 设置传播力
         /// </summary>
