@@ -462,7 +462,7 @@ namespace ObnoVo
             }
         }
 
-        //阻挡：通行代价，法术与弹道同样以此为准
+        //阻挡：按碰撞类型加通行代价（NoPass不可通行，Slow减速），建筑完工后才有
         public void SetMissileObstacle(bool remove)
         {
             if (remove)
@@ -473,7 +473,7 @@ namespace ObnoVo
             if (m_lisLastObstacle != null || def == null || map == null) return;
             int cost = def.ColliderKind == g_emColliderKind.NoPass ? 1000 : (def.ColliderKind == g_emColliderKind.Slow ? 10 : 0);
             m_lisLastObstacle = GetObstacleKeys();
-            m_nObstacleCost = def.BlockMissile > 0 ? Mathf.Max(cost, 1000) : cost;
+            m_nObstacleCost = cost;
             if (m_nObstacleCost == 0) return;
             foreach (var k in m_lisLastObstacle)
             {
@@ -706,6 +706,14 @@ namespace ObnoVo
             if (map.CheckGridWalkAble(key)) LastWalkable = key;
             if (LightSource != null) SetLight(false);
             if (m_cHeatSource != null) SetHeat(false);
+            if (ThingType == g_emThingType.Npc && AtG)
+            {
+                //走进走出建筑（门）
+                BuildingThing b = old > 0 ? map.Things.GetThingAtGrid(old, g_emThingType.Building) as BuildingThing : null;
+                if (b != null && b.Helper != null) b.Helper.OnNpcLeave(this as Npc);
+                b = map.Things.GetThingAtGrid(key, g_emThingType.Building) as BuildingThing;
+                if (b != null && b.Helper != null) b.Helper.OnNpcEnter(this as Npc);
+            }
             OnChangeKey(old);
         }
 
