@@ -820,7 +820,8 @@ namespace ObnoVo
             IsSelected = select;
             if (select && SelectObj == null)
             {
-                SelectObj = UnityEngine.Object.Instantiate(Resources.Load("SelectObj")) as GameObject;
+                UnityEngine.Object res = Resources.Load("SelectObj");
+                if (res != null) SelectObj = UnityEngine.Object.Instantiate(res) as GameObject;
             }
             if (SelectObj != null)
             {
