@@ -507,6 +507,7 @@ namespace ObnoVo
             Snow.LoadInit(Size, Size);
             Terrain.AfterLoad();
             Ling.AfterLoad();
+            Spread.AfterLoad();
             if (FertilityAddtion!=null) {
                 foreach (var p in FertilityAddtion) {
                     Effect.AddEffect(p.Key, g_emMapEffectKind.Fertility,p.Value);
@@ -902,7 +903,7 @@ namespace ObnoVo
                         }
                     }
                 }
-                if (rs == 0 && mode == g_emPathEndMode.TouchOnly && mode == g_emPathEndMode.AroundTouchOnly && PathFind(okey, tkey, true, fogpath) != null)
+                if (rs == 0 && (mode == g_emPathEndMode.TouchOnly || mode == g_emPathEndMode.AroundTouchOnly) && PathFind(okey, tkey, true, fogpath) != null)
                 {
                     rs = tkey;//都找不见
                 }
@@ -1568,10 +1569,10 @@ namespace ObnoVo
             else
             {
                 while (count > 0) {
-                    int c = rcount;
-                    var ls = DropItems(itemname, stuff, rcount, key, beFound, needcarry, eling, addq, needclick);
+                    int c = Mathf.Min(count, rcount);
+                    var ls = DropItems(itemname, stuff, c, key, beFound, needcarry, eling * c, addq, needclick);
                     rs.AddRange(ls);
-                    count -= rcount;
+                    count -= c;
                 }
             }
             return rs;

@@ -231,7 +231,7 @@ namespace ObnoVo
 
         protected override void OnThingLeave(int key, Thing thing)
         {
-            if(thing.def.Type == g_emThingType.Building && thing.TagData.CheckTag("Sleep") >=0)
+            if(thing.def.Type == g_emThingType.Building && thing.TagData.CheckTag("Sleep") > 0)
             {
                 List<Npc> owns = new List<Npc>();
                 owns.AddRange(((BuildingThing)thing).Owners);
@@ -633,7 +633,7 @@ namespace ObnoVo
                         TeachMgr.Instance.FinishTask(13);
                     }
                 }
-                GameWatch.Instance.Achievement.CheckAchievement(nTar: g_emAchievementCountKind.RoomFengshui, sTar: FengShui.ToString());
+                GameWatch.Instance.Achievement.CheckAchievement(g_emAchievementCountKind.RoomFengshui, 0, FengShui.ToString());
             }
         }
 
