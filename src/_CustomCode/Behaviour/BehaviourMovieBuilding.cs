@@ -65,7 +65,7 @@ namespace ObnoVo
 				if (npc.Equip.FindTool("Item_SysAxe") == null)
 				{
 					ItemThing newtool = npc.map.Things.FindItem(npc, 9999, "Item_SysAxe");
-					if (newtool != null && npc.CheckEquipCell(newtool) != g_emEquipCellCheck.Nothing)
+					if (newtool != null && npc.CheckEquipCell(newtool) != g_emEquipType.None)
 					{
 						Command cmd = npc.AddCommand("EquipItem", new object[] { newtool });
 						ret = JobMgr.Instance.CreateJob("JobEquipItem", cmd);

@@ -33,7 +33,7 @@ namespace ObnoVo
             if (npc.Equip.FindTool("Item_SysAcupuncture") == null)
             {
                 ItemThing newtool = npc.map.Things.FindItem(npc, 9999, "Item_SysAcupuncture");
-                if (newtool != null && npc.CheckEquipCell(newtool) != g_emEquipCellCheck.Nothing)
+                if (newtool != null && npc.CheckEquipCell(newtool) != g_emEquipType.None)
                 {
                     Command cmd = npc.AddCommand("EquipItem", new object[] { newtool });
                     job = JobMgr.Instance.CreateJob("JobEquipItem", cmd);

@@ -52,7 +52,7 @@ namespace ObnoVo
                 var thing = ThingMgr.Instance.FindThingByID(itemID) as ItemThing;
                 thing.SubCount(1);
 
-                MsgMgr.Instance.AddMsg(g_emMsgKind.CraftFail, npc);
+                MsgMgr.Instance.AddMsg((int)g_emMsgKind.CraftFail, npc);
                 if (npc.InBuilding.View != null)
                 {
                     npc.InBuilding.View.OnWorkFinished(false);
@@ -103,7 +103,7 @@ namespace ObnoVo
 
                 fabao.Author = npc.GetName();
                 npc.map.DropItem(fabao, npc.Key);
-                MsgMgr.Instance.AddMsg(g_emMsgKind.CraftSuccess, fabao, npc.GetName());
+                MsgMgr.Instance.AddMsg((int)g_emMsgKind.CraftSuccess, fabao, npc.GetName());
                 SchoolMgr.Instance.AddSchoolData(g_emSchoolData.Fabao, 1);
                 if (fabao.Rate >= 12)
                 {
@@ -129,7 +129,7 @@ namespace ObnoVo
             {
                 npc.PropertyMgr.Practice.AddTreeExp(30, false);
                 NpcMgr.Instance.TriggerNpcStory("RefiningFailed", npc, null, stuff.GetName());
-                MsgMgr.Instance.AddMsg(g_emMsgKind.CraftFail, npc);
+                MsgMgr.Instance.AddMsg((int)g_emMsgKind.CraftFail, npc);
                 if (npc.InBuilding.View != null)
                 {
                     npc.InBuilding.View.OnWorkFinished(false);

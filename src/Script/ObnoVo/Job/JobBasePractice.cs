@@ -86,7 +86,7 @@ namespace ObnoVo
                 int standpos = 0;
                 List<int> scope = Worker.map.GetActivityScope();
                 standpos = scope[World.RandomRange(0, scope.Count)];
-                if (Worker.CheckKeyStayOK(standpos) && GridMgr.Inst.sqrDistance(standpos, Worker.Key) <= 200 && Worker.map.CheckPath(Worker, standpos, g_emPathEndMode.OnPos, true,true) != g_emPathQueryResult.None)
+                if (Worker.CheckKeyStayOK(standpos) && GridMgr.Inst.sqrDistance(standpos, Worker.Key) <= 200 && Worker.map.CheckPath(Worker, standpos, g_emPathEndMode.OnPos, true,true) != 0)
                 {
                     lis.Add(ToilGoto.GotoGrid(standpos, g_emPathEndMode.OnPos));
                 }

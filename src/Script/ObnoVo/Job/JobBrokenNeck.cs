@@ -48,12 +48,11 @@ namespace ObnoVo
                 foreach(var v in gs.ItemCost)
                 {
                     int n;
-                    ItemThing item = Worker.Bag.FindItem(v.name, 1, out n, false, v.tag, v.minlevel, v.maxlevel, 0);
-                    if(item!=null)
+                    if(Worker.Bag.FindItem(v.name, 1, out n, false, v.tag, v.minlevel, v.maxlevel, 0)!=null)
                     {
                         continue;
                     }
-                    item = Worker.map.Things.FindItem(Worker, 9999, v.name, 0, true, v.tag, v.minlevel, v.maxlevel);
+                    ItemThing item = Worker.map.Things.FindItem(Worker, 9999, v.name, 0, true, v.tag, v.minlevel, v.maxlevel);
                     GException.G_Assert(item != null);
                     var cmd= JobMgr.Instance.CreateJob("JobObtainThing", null, false,0, item,1);
                     lis.Add(new ToilDoJob(cmd));

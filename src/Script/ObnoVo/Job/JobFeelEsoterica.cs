@@ -64,7 +64,7 @@ namespace ObnoVo
             //换个地方休息
             List<int> scope = Worker.map.GetActivityScope();
             standpos = scope[World.RandomRange(0, scope.Count)];
-            if (GridMgr.Inst.sqrDistance(standpos, Worker.Key) <= 400 && Worker.map.CheckPath(Worker, standpos, g_emPathEndMode.OnPos, true, true) != g_emPathQueryResult.None)
+            if (GridMgr.Inst.sqrDistance(standpos, Worker.Key) <= 400 && Worker.map.CheckPath(Worker, standpos, g_emPathEndMode.OnPos, true, true) != 0)
             {
                 lis.Add(ToilGoto.GotoGrid(standpos, g_emPathEndMode.OnPos));
             }

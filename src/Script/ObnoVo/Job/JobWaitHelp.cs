@@ -55,7 +55,7 @@ namespace ObnoVo
                 int key = Worker.map.GetRandomWalkAbleKeyinLifeArea();
 
                 key = Worker.world.map.GetWalkableAround(key, 10);
-                if(Worker.map.CheckPath(Worker,key,g_emPathEndMode.OnPos)!= g_emPathQueryResult.None)
+                if(Worker.map.CheckPath(Worker,key,g_emPathEndMode.OnPos)!= 0)
                 {
                     ToilGoto goTo = ToilGoto.GotoGrid(key, g_emPathEndMode.OnPos);
                     goTo.SetFlag("FreeWalk");
@@ -82,7 +82,7 @@ namespace ObnoVo
                     int key = Worker.map.GetRandomWalkAbleKeyinLifeArea();
 
                     key = Worker.world.map.GetWalkableAround(key, 10);
-                    if (Worker.map.CheckPath(Worker, key, g_emPathEndMode.OnPos) != g_emPathQueryResult.None)
+                    if (Worker.map.CheckPath(Worker, key, g_emPathEndMode.OnPos) != 0)
                     {
                         ToilGoto goTo = ToilGoto.GotoGrid(key, g_emPathEndMode.OnPos);
                         goTo.SetFlag("Watcher");

@@ -152,7 +152,7 @@ namespace ObnoVo
 
                             GameWatch.Instance.Achievement.AddCount(g_emAchievementCountKind.Persuade_Count);
 
-                            EventMgr.Instance.EventTrigger(g_emEvent.UpdateSchool);
+                            EventMgr.Instance.EventTrigger(g_emEvent.UpdateSchool, null);
                         }
                         else
                         {

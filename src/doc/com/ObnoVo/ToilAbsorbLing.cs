@@ -38,7 +38,7 @@ namespace ObnoVo
             }
             if (Job.CMD.def.Param == 6 && State == g_emJobToilState.Runing && GameWatch.Instance.LoadVersion > 0 && GameWatch.Instance.LoadVersion <= 0.9439 && State == g_emJobToilState.Runing)
             {
-                npc.PropertyMgr.ModifierProperty(g_emNpcProperty.DeepPracticeSpeedSpecialCoefficient, 0, -magic.Param1, 0, 0);
+                npc.PropertyMgr.ModifierProperty(g_emNpcProperty.DeepPracticeSpeedSpecialCoefficient.ToString(), 0, -magic.Param1, 0, 0);
             }
         }
 
@@ -68,7 +68,7 @@ namespace ObnoVo
             npc.PropertyMgr.Practice.SetBehavourKind(g_emPracticeBehaviourKind.Practice);
             if (Job.CMD.def.Param == 0)
             {
-                npc.PropertyMgr.ModifierProperty(g_emNpcProperty.LingAbsorbSpeed, 0, magic.Param1, 0, 0);
+                npc.PropertyMgr.ModifierProperty(g_emNpcProperty.LingAbsorbSpeed.ToString(), 0, magic.Param1, 0, 0);
             }
             else if (Job.CMD.def.Param == 3 || Job.CMD.def.Param == 4)
             {//吸宠
@@ -79,7 +79,7 @@ namespace ObnoVo
                 param = (Job.CMD as CommandAbsorbLing).age;
                 npc.AddSpecialFlag(g_emNpcSpecailFlag.FLAG_NONEED, 1);
                 npc.PropertyMgr.Practice.SetBehavourKind(g_emPracticeBehaviourKind.Practice);
-                npc.PropertyMgr.SetPropertyOverwrite(g_emNpcProperty.LingAbsorbSpeed, 1);
+                npc.PropertyMgr.SetPropertyOverwrite(g_emNpcProperty.LingAbsorbSpeed.ToString(), 1);
                 npc.AddSpecialFlag(g_emNpcSpecailFlag.FLAG_NOMOOD, 1);
                 npc.view.SetSpeed(5);
             }
@@ -297,12 +297,12 @@ namespace ObnoVo
             //技能
             if (Job.CMD.def.Param == 0)
             {//清空吸灵速度
-                npc.PropertyMgr.ModifierProperty(g_emNpcProperty.LingAbsorbSpeed, 0, -magic.Param1, 0, 0);
+                npc.PropertyMgr.ModifierProperty(g_emNpcProperty.LingAbsorbSpeed.ToString(), 0, -magic.Param1, 0, 0);
             }
             else if (Job.CMD.def.Param == 6)
             {//深度修炼
                 npc.SubSpecialFlag(g_emNpcSpecailFlag.FLAG_NONEED, 1);
-                npc.PropertyMgr.RemovePropertyOverwrite(g_emNpcProperty.LingAbsorbSpeed);
+                npc.PropertyMgr.RemovePropertyOverwrite(g_emNpcProperty.LingAbsorbSpeed.ToString());
                 //移除心情
                 npc.PropertyMgr.MoodData.RemoveMoodByGroup("SitCrosslegged");
                 npc.PropertyMgr.MoodData.RemoveMoodByGroup("PracticeLing");

@@ -139,7 +139,7 @@ namespace ObnoVo
                 waitplay = 0;
             }
             SetProgress(unit.keeptime / keeptime);
-            float zj = 0.4f * npc.PropertyMgr.Practice.Potential * npc.PropertyMgr.Practice.Potential * npc.GetProperty(g_emNpcProperty.BasepracticeSpeedCoefficient);
+            float zj = 0.4f * npc.PropertyMgr.Practice.Potential * npc.PropertyMgr.Practice.Potential * npc.GetProperty(g_emNpcProperty.BasepracticeSpeedCoefficient.ToString());
             
             if(npc.InBuilding != null)
             {

@@ -80,7 +80,7 @@ namespace ObnoVo
                 List<int> act = Worker.map.GetActivityScope();
                 key = act[World.RandomRange(0, act.Count)];
 
-                if (GridMgr.Inst.sqrDistance(key, Worker.Key) <= 20 * 20 && Worker.map.CheckPath(Worker, key) != g_emPathFindingDef.PATH_ERROR)
+                if (GridMgr.Inst.sqrDistance(key, Worker.Key) <= 20 * 20 && Worker.map.CheckPath(Worker, key) != 0)
                 {
                     toilBases.Add(ToilGoto.GotoGrid(key, g_emPathEndMode.OnPos));
                 }
@@ -163,7 +163,7 @@ namespace ObnoVo
             {
                 Worker.SubSpecialFlag(g_emNpcSpecailFlag.WaitReceive);
                 Worker.map.RemoveHotFreePoint(Worker.Key);
-                Worker.PropertyMgr.Practice.Up2Disciple();
+                Worker.PropertyMgr.Practice.Up2Disciple(null);
                 SchoolMgr.Instance.AddSchoolData(g_emSchoolData.WaitReceive, -1);
             }
             else
@@ -234,7 +234,7 @@ namespace ObnoVo
             List<int> act = Worker.map.GetActivityScope();
             key = act[World.RandomRange(0, act.Count)];
 
-            if (GridMgr.Inst.sqrDistance(key, Worker.Key) <= 20 * 20 && Worker.map.CheckPath(Worker, key) != g_emPathFindingDef.PATH_ERROR)
+            if (GridMgr.Inst.sqrDistance(key, Worker.Key) <= 20 * 20 && Worker.map.CheckPath(Worker, key) != 0)
             {
                 toilBases.Add(ToilGoto.GotoGrid(key, g_emPathEndMode.OnPos));
             }

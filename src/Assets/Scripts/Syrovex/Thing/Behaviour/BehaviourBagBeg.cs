@@ -83,7 +83,7 @@ namespace ObnoVo
                     {
                         // 找工具
                         var targetAxe = npc.map.Things.FindItem(npc, 9999, "Item_SysAxe");
-                        if(targetAxe != null && npc.CheckEquipCell(targetAxe) != g_emCheckEquipError.OK)
+                        if(targetAxe != null && npc.CheckEquipCell(targetAxe) != g_emEquipType.None)
                         {
                             var cmdequip = npc.AddCommand("EquipItem", targetAxe);
                             job = JobMgr.Instance.CreateJob("JobEquipItem", cmdequip);

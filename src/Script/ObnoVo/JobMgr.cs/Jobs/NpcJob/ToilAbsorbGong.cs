@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using DG.Tweening;
 using Newtonsoft.Json;
 using UnityEngine;
+using ObnoVo.Modifier;
 
 namespace ObnoVo
 {
@@ -197,7 +198,7 @@ namespace ObnoVo
                         SetProgress(param / magic.Param1);
                         if (param >= magic.Param1)
                         {
-                            if (target.IsDeath || target.HealthState != g_emHealthState.Normal)
+                            if (target.IsDeath || target.HealthState != g_emNpcHealthState.Normal)
                             {
                                 ispractice = true;
                                 break;
