@@ -68,7 +68,7 @@ public class ThingUICommandDefine
 					Act = delegate(Thing t, AreaBase a)
 					{
 						BuildingThing buildingThing = t as BuildingThing;
-						ThingMgr.Instance.RemoveThing(buildingThing, donothing: true, redo: false);
+						ThingMgr.Instance.RemoveThing(buildingThing, true, false);
 					}
 				},
 				new ThingUIActionBntBase
@@ -125,7 +125,7 @@ public class ThingUICommandDefine
 										}
 									}
 								}
-							}, (bed.def.Building.IsBed > 0) ? g_emNpcRank.Normal : g_emNpcRank.Disciple, 0L, bed.def.Building.OwnerCount, list, null, null, null, null, true);
+							}, (bed.def.Building.IsBed > 0) ? g_emNpcRank.Normal : g_emNpcRank.Disciple, 0, bed.def.Building.OwnerCount, list, null, null, null, null, true);
 						}
 					}
 				},
@@ -189,7 +189,7 @@ public class ThingUICommandDefine
 						ThingDef def = buildingThing.def;
 						if (GameMain.Instance.QuickBuild || (def.Building.BeMade.CostStuffCount <= 0 && def.Building.BeMade.CostItems == null))
 						{
-							ThingMgr.Instance.RemoveThing(buildingThing, donothing: true, redo: false);
+							ThingMgr.Instance.RemoveThing(buildingThing, true, false);
 						}
 						else
 						{
@@ -216,12 +216,12 @@ public class ThingUICommandDefine
 					Desc = "激活剑阵,需要一个角色前来操作，剑阵会在战斗结束后自动关闭。",
 					Icon = "res/Sprs/ui/icon_shouliu01",
 					IsVaild = (Thing t, AreaBase a) => (t as BuildingThing).BuildingState == g_emBuildingState.Working && (t as BuildingThing).TagData.CheckTag("Zhen") > 0,
-					IsActed = (Thing t, AreaBase a) => ((t as BuildingThing).Helper as BuildingHelperZhen).State >= g_emZhenState.Active,
+					IsActed = (Thing t, AreaBase a) => ((t as BuildingThing).Helper as BuildingHelperZhen).State >= BuildingHelperZhen.ZhenState.Open,
 					Act = delegate(Thing t, AreaBase a)
 					{
 						BuildingThing buildingThing = t as BuildingThing;
 						BuildingHelperZhen buildingHelperZhen = buildingThing.Helper as BuildingHelperZhen;
-						if (buildingHelperZhen.State >= g_emZhenState.Active)
+						if (buildingHelperZhen.State >= BuildingHelperZhen.ZhenState.Open)
 						{
 							buildingHelperZhen.CloseCMD();
 						}
@@ -292,11 +292,11 @@ public class ThingUICommandDefine
 						Command command = buildingThing.CheckCommandSingle("Alarmbell");
 						if (command != null)
 						{
-							command.FinishCommand(playfx: true);
+							command.FinishCommand(true);
 						}
 						else if (buildingThing.CheckCommandSingle("SimpleAction") is CommandSimpleAction { Flag: "Alarmbell" } commandSimpleAction)
 						{
-							commandSimpleAction.FinishCommand(playfx: true);
+							commandSimpleAction.FinishCommand(true);
 						}
 						else
 						{
@@ -329,7 +329,7 @@ public class ThingUICommandDefine
 						BuildingThing buildingThing = t as BuildingThing;
 						if (buildingThing.CheckCommandSingle("SimpleAction") is CommandSimpleAction { Flag: "DrewWater" } commandSimpleAction)
 						{
-							commandSimpleAction.FinishCommand(playfx: true);
+							commandSimpleAction.FinishCommand(true);
 						}
 						else
 						{
@@ -357,7 +357,7 @@ public class ThingUICommandDefine
 						BuildingThing buildingThing = t as BuildingThing;
 						if (buildingThing.CheckCommandSingle("SimpleAction") is CommandSimpleAction { Flag: "Firecracker" } commandSimpleAction)
 						{
-							commandSimpleAction.FinishCommand(playfx: true);
+							commandSimpleAction.FinishCommand(true);
 						}
 						else
 						{
@@ -448,7 +448,7 @@ public class ThingUICommandDefine
 								{
 									Wnd_Message.Show($"{npc.GetName()}已经学过这本秘籍了");
 								}
-								else if (npc.CheckEquipCell(item) == EquipCell.None)
+								else if (npc.CheckEquipCell(item) == g_emEquipType.None)
 								{
 									Wnd_Message.Show($"{npc.GetName()}没有对应的装备槽位了");
 								}
@@ -496,12 +496,12 @@ public class ThingUICommandDefine
 							BuildingThing buildingThing = World.Instance.map.Things.FindBuilding(null, 9999, "Zhen", itemThing.Key, false, false, 0, 9999, null, null, true);
 							if (buildingThing != null)
 							{
-								buildingThing.Bag.AddBegItem(t as ItemThing, 1L, "ZhenCarry");
+								buildingThing.Bag.AddBegItem(t as ItemThing, 1, "ZhenCarry");
 							}
 						}
 						else
 						{
-							command.FinishCommand(playfx: true);
+							command.FinishCommand(true);
 						}
 					}
 				},
@@ -533,7 +533,7 @@ public class ThingUICommandDefine
 							if (thing == null)
 							{
 								Wnd_Message.Show("这个道具似乎已经损坏了", 1, null, true);
-								ThingMgr.Instance.RemoveThing(itemThing, donothing: false, redo: false);
+								ThingMgr.Instance.RemoveThing(itemThing, false, false);
 							}
 							else
 							{
@@ -809,7 +809,7 @@ public class ThingUICommandDefine
 						}
 						else
 						{
-							command.FinishCommand(playfx: true);
+							command.FinishCommand(true);
 						}
 					},
 					IsActed = (Thing t, AreaBase a) => t.CheckCommandSingle("EquipItem") != null,
@@ -854,7 +854,7 @@ public class ThingUICommandDefine
 						}
 						else
 						{
-							command.FinishCommand(playfx: true);
+							command.FinishCommand(true);
 						}
 					},
 					IsActed = (Thing t, AreaBase a) => t.CheckCommandSingle("EatItem") != null,
@@ -899,7 +899,7 @@ public class ThingUICommandDefine
 						}
 						else
 						{
-							command.FinishCommand(playfx: true);
+							command.FinishCommand(true);
 						}
 					},
 					IsActed = (Thing t, AreaBase a) => t.CheckCommandSingle("EatItem") != null,
@@ -968,7 +968,7 @@ public class ThingUICommandDefine
 						Npc npc = t as Npc;
 						if (npc.CheckCommandSingle("SimpleAction") is CommandSimpleAction { Flag: "NeedTeach" } commandSimpleAction)
 						{
-							commandSimpleAction.FinishCommand(playfx: true);
+							commandSimpleAction.FinishCommand(true);
 						}
 						else
 						{
@@ -1016,7 +1016,7 @@ public class ThingUICommandDefine
 									CommandWalkerHelp commandWalkerHelp = t.AddCommand(CommandName) as CommandWalkerHelp;
 									commandWalkerHelp.BindNpc = npc.ID;
 								}
-							}, g_emNpcRank.Normal, 1L, 1, null, (Npc n) => n.CanDoAction, "指定一个角色进行劝说", delegate(Npc ttnpc)
+							}, g_emNpcRank.Normal, 1, 1, null, (Npc n) => n.CanDoAction, "指定一个角色进行劝说", delegate(Npc ttnpc)
 							{
 								float num = backNpc.PropertyMgr.Practice.LogicStage * backNpc.PropertyMgr.Practice.LogicStage * 25f;
 								if (num == 0f)
@@ -1086,7 +1086,7 @@ public class ThingUICommandDefine
 								}
 							}, g_emNpcRank.Disciple, 1L, 1, null, delegate(Npc onpc)
 							{
-								if ((object)onpc != t && onpc.PropertyMgr.Practice.GongStateLevel >= g_emItemPracticeType.Neiji && onpc.PropertyMgr.Practice.MasterID != npc.ID)
+								if ((object)onpc != t && onpc.PropertyMgr.Practice.GongStateLevel >= g_emGongStageLevel.Dan1 && onpc.PropertyMgr.Practice.MasterID != npc.ID)
 								{
 									if (onpc.PropertyMgr.Practice.ApprenticeList != null)
 									{
@@ -1247,7 +1247,7 @@ public class ThingUICommandDefine
 							{
 								UILogicMgr.Instance.ChangeMode(g_emUILogicMode.IndividualCommand, null, t, g_emIndividualCommandType.RefiningDan, defnames[rs[0]]);
 							}
-						}, 1L, 1L, null, null, list2, list3, "选择要炼制的丹药", delegate(UI_NormlSelectItem item, int index)
+						}, 1, 1, null, null, list2, list3, "选择要炼制的丹药", delegate(UI_NormlSelectItem item, int index)
 						{
 							DanFormulaDef danFormulaDef11 = PracticeMgr.Instance.GetDanFormulaDef(defnames[index]);
 							ThingDef def11 = ThingMgr.Instance.GetDef(g_emThingType.Item, danFormulaDef11.ItemName);

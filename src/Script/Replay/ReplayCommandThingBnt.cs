@@ -35,12 +35,12 @@ namespace ObnoVo
             {
                 if (false == fightbnt)
                 {
-                    List<ObnoVo.ThingUIActionBntBase> buttons = ObnoVo.ThingUICommandDefine.sThingUICommands[thingsort];
+                    List<ThingUIActionBntBase> buttons = ThingUICommandDefine.sThingUICommands[thingsort];
                     buttons[index].Act(thing, area);
                 }
                 else
                 {
-                    List<ObnoVo.ThingUIActionBntBase> buttons = ObnoVo.ThingUICommandDefine.sThingUIFightCommands[thingsort];
+                    List<ThingUIActionBntBase> buttons = ThingUICommandDefine.sThingUIFightCommands[thingsort];
                     buttons[index].Act(thing, area);
                 }
             }

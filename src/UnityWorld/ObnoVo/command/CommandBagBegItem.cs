@@ -114,7 +114,7 @@ namespace ObnoVo
 
             if(!searchedByName)
             {
-                item = npc.map.Things.FindItemByLables(npc, 9999, getdata.lables, OwnerThing.Key, true, getdata.restricts, getdata.tag, getdata.tagmin, getdata.tagmax, count: getdata.count);
+                item = npc.map.Things.FindItemByLables(npc, 9999, getdata.lables, OwnerThing.Key, true, getdata.restricts, getdata.tag, getdata.tagmin, getdata.tagmax, need: getdata.count);
                 getdata.ClearRealItem();
             }
             //获得到的物品引用不为空,但是物品可能在其它人shizhong
@@ -180,7 +180,7 @@ namespace ObnoVo
                 }
 
                 return true;
-            },includeRoom:true);
+            });
             if (building != null) return true;
 
             terrainkey = npc.map.Terrain.FindTerrain(npc.Key, (t, node) =>

@@ -17,7 +17,7 @@ namespace ObnoVo
             BuildingThing bg = npc.map.Things.FindBuilding(npc, 100, "Water",
                 GridKey, true, true, 0, 9999, b => {
                     return b.def != OwnerThing.def;
-                },includeRoom:true);
+                });
 
 
             int ret = 0;

@@ -41,7 +41,7 @@ namespace ObnoVo
             WorkParam1 = null;
 
             //体内食物
-            ItemThing item = npc.Bag.FindItemByTag("Water", !anydescribe, needlev > 3 ? -9999 : 0, 9999,func:func);
+            ItemThing item = npc.Bag.FindItemByTag("Water", !anydescribe, needlev > 3 ? -9999 : 0, 9999,con:func);
 
 
             if (item != null)
@@ -65,7 +65,7 @@ namespace ObnoVo
                     }
 
                     return true;
-                },includeRoom:true);
+                });
                 if (b1 != null)
                 {
                     type = 3;

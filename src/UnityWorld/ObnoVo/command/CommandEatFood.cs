@@ -68,7 +68,7 @@ namespace ObnoVo
             }
 
             //自身携带的食物
-            ItemThing item = npc.Bag.FindItemByTag("Food",!anydescribe,needlev > 3 ? -9999 : 0,9999, func: func);
+            ItemThing item = npc.Bag.FindItemByTag("Food",!anydescribe,needlev > 3 ? -9999 : 0,9999, con: func);
             if (item == null)
             {
                 item = npc.map.Things.FindItem(npc, 9999,null,0,!anydescribe, "Food",

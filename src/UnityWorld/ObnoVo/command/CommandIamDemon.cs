@@ -12,7 +12,7 @@ namespace ObnoVo
             //没有对自己下达指令
             if (!b) return false;
             //没有精神污染
-            if (npc.HealthState != g_emHealthState.Healthy)
+            if (npc.HealthState != g_emNpcHealthState.Normal)
             {
                 return false;
             }

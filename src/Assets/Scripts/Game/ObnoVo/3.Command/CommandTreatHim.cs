@@ -46,7 +46,7 @@ namespace ObnoVo
                     {
                         continue;
                     }
-                    if (vDamage.def.Lable != g_emItemLable.Apart)
+                    if (vDamage.def.Lable != g_emDamageLable.None)
                     {
                         continue;
                     }
