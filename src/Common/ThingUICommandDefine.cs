@@ -457,7 +457,7 @@ public class ThingUICommandDefine
 									ThingMgr.Instance.FindThingByID(npcids[0]).AddCommand("EquipItem", item);
 								}
 							}
-						}, flag ? g_emNpcRank.Disciple : g_emNpcRank.Normal, 1L);
+						}, flag ? g_emNpcRank.Disciple : g_emNpcRank.Normal, 1);
 					}
 				},
 				new ThingUIActionBntBase
@@ -1084,7 +1084,7 @@ public class ThingUICommandDefine
 								{
 									npc.PropertyMgr.Practice.PreApprentice(null, ThingMgr.Instance.FindThingByID(ids[0]) as Npc);
 								}
-							}, g_emNpcRank.Disciple, 1L, 1, null, delegate(Npc onpc)
+							}, g_emNpcRank.Disciple, 1, 1, null, delegate(Npc onpc)
 							{
 								if ((object)onpc != t && onpc.PropertyMgr.Practice.GongStateLevel >= g_emGongStageLevel.Dan1 && onpc.PropertyMgr.Practice.MasterID != npc.ID)
 								{
