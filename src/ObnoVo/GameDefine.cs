@@ -557,22 +557,22 @@ namespace ObnoVo
         {
             { float.MinValue, "PracticeElement1" }, { 0.2f, "PracticeElement2" }, { 0.5f, "PracticeElement3" }, { 1f, "PracticeElement4" },
         };
-        //季节对修炼和突破的影响[五行-1][春 夏 秋 冬 春]
+        //季节对修炼和突破的影响[五行-1][季节点0-8：春初 春末 夏初 夏末 秋初 秋末 冬初 冬末 春初]
         public static float[][] mapSeasonPractice = new float[][]
         {
-            new float[] { 0.9f, 0.8f, 1.2f, 1f, 0.9f },
-            new float[] { 1.2f, 1f, 0.9f, 0.8f, 1.2f },
-            new float[] { 1f, 0.9f, 0.8f, 1.2f, 1f },
-            new float[] { 1f, 1.2f, 0.9f, 0.8f, 1f },
-            new float[] { 1f, 1.1f, 1f, 0.9f, 1f },
+            new float[] { 0.9f, 0.9f, 0.8f, 0.8f, 1.2f, 1.2f, 1f, 1f, 0.9f },
+            new float[] { 1.2f, 1.2f, 1f, 1f, 0.9f, 0.9f, 0.8f, 0.8f, 1.2f },
+            new float[] { 1f, 1f, 0.9f, 0.9f, 0.8f, 0.8f, 1.2f, 1.2f, 1f },
+            new float[] { 1f, 1f, 1.2f, 1.2f, 0.9f, 0.9f, 0.8f, 0.8f, 1f },
+            new float[] { 1f, 1f, 1.1f, 1.1f, 1f, 1f, 0.9f, 0.9f, 1f },
         };
         public static float[][] mapSeasonBroken = new float[][]
         {
-            new float[] { 0f, -0.05f, 0.1f, 0.05f, 0f },
-            new float[] { 0.1f, 0.05f, 0f, -0.05f, 0.1f },
-            new float[] { 0.05f, 0f, -0.05f, 0.1f, 0.05f },
-            new float[] { 0.05f, 0.1f, 0f, -0.05f, 0.05f },
-            new float[] { 0.05f, 0.05f, 0.05f, 0f, 0.05f },
+            new float[] { 0f, 0f, -0.05f, -0.05f, 0.1f, 0.1f, 0.05f, 0.05f, 0f },
+            new float[] { 0.1f, 0.1f, 0.05f, 0.05f, 0f, 0f, -0.05f, -0.05f, 0.1f },
+            new float[] { 0.05f, 0.05f, 0f, 0f, -0.05f, -0.05f, 0.1f, 0.1f, 0.05f },
+            new float[] { 0.05f, 0.05f, 0.1f, 0.1f, 0f, 0f, -0.05f, -0.05f, 0.05f },
+            new float[] { 0.05f, 0.05f, 0.05f, 0.05f, 0.05f, 0.05f, 0f, 0f, 0.05f },
         };
         //秘法随机等级
         public static SortedList<float, int> EsotericaRandomLevel = new SortedList<float, int>
