@@ -73,7 +73,7 @@ namespace ObnoVo
             this.Center();
         }
 
-        public static ObnoVo.Wnd_StorySelect Select(string _title, string _desc, System.Func<int, string> cb, System.Collections.Generic.List<string> names, ObnoVo.StoryLuaHelper storyhelper = null, ObnoVo.Npc npc = null)
+        public static ObnoVo.Wnd_StorySelect Select(string _title, string _desc, System.Func<int, string> cb = null, System.Collections.Generic.List<string> names = null, ObnoVo.StoryLuaHelper storyhelper = null, ObnoVo.Npc npc = null)
         {
             ObnoVo.Wnd_StorySelect Wnd_StorySelect = new ObnoVo.Wnd_StorySelect();
             Wnd_StorySelect.CallBack = cb;

@@ -204,7 +204,7 @@ namespace ObnoVo
             {
                 int sch = SchoolCache[i];
                 SchoolData data = SchoolGlobleMgr.Instance.GetSchoolData(sch);
-                if (data.Rank >= rankmin && data.Rank <= rankmax)
+                if ((int)data.Rank >= rankmin && (int)data.Rank <= rankmax)
                 {
                     schools.Add(data.ID);
                 }

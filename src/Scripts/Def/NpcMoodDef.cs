@@ -12,6 +12,7 @@ namespace ObnoVo
             MaxStack = 1,
             StackRatio = 1f,
             Duration = 1f,
+            Deepen = 0f,
             DeeponMax = 0,
             HappenChance = 0f,
         };
@@ -29,8 +30,8 @@ namespace ObnoVo
         public int MaxStack = int.MinValue;         //最大叠加层数
         public float StackRatio = float.MinValue;   //叠加时每层的效果比例
         public float Duration = float.MinValue;     //持续时间(天,x600秒)
-        public string Deepen;                        //叠满后加深为
-        public int DeeponMax = int.MinValue;
+        public float Deepen = float.MinValue;       //永久心情每隔多少秒加深一层
+        public int DeeponMax = int.MinValue;        //最多加深的层数
         public float HappenChance = float.MinValue; //随机发生的概率
         [XmlArrayItem("li")]
         public List<string> MutexFeatures;          //有这些特性时不会产生
