@@ -598,7 +598,7 @@ namespace ObnoVo
                 data.K = (Mgr.GetProperty("SocialInclination", false) + him.GetProperty("SocialInclination")) / 2;
 
                 //2.双方每项相同技能的热爱+0.1亲和度（双方都有的技能）
-                for (g_emNpcSkillType t = g_emNpcSkillType.Fight; t <= g_emNpcSkillType.TeXing; t++)
+                for (g_emNpcSkillType t = g_emNpcSkillType.Fight; t < g_emNpcSkillType._Count; t++)
                 {
                     NpcSkillData.NpcSkillUnit myskill = Mgr.me.PropertyMgr.SkillData.GetSkill(t);
                     NpcSkillData.NpcSkillUnit hisskill = him.PropertyMgr.SkillData.GetSkill(t);

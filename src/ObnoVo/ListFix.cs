@@ -22,7 +22,7 @@ namespace ObnoVo
             showcount = _showcount;
         }
 
-        public void AddItem(string name,float value,string des,object itemdata = null)
+        public void AddItem(string name,float value,string des = null,object itemdata = null)
         {
             ListFixItem item;
             if (false == m_mapDatas.TryGetValue(name,out item))

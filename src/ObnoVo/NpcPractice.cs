@@ -764,7 +764,7 @@ namespace ObnoVo
 
                 if (me.IsPlayerThing && !me.IsVistor)
                 {
-                    UILogicMgr.Instance.ShowMiniHelp(UIMiniHelpKind.Magic);
+                    UILogicMgr.Instance.ShowMiniHelp((int)UIMiniHelpKind.Magic);
                 }
             }
         }
@@ -2535,7 +2535,7 @@ namespace ObnoVo
                     if (me.IsPlayerThing && !me.IsVistor)
                     {
                         MsgMgr.Instance.AddMsg(26, me);
-                        UILogicMgr.Instance.ShowMiniHelp(UIMiniHelpKind.Neck);
+                        UILogicMgr.Instance.ShowMiniHelp((int)UIMiniHelpKind.Neck);
                     }
 
                     NeckIndex++;

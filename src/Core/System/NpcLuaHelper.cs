@@ -361,7 +361,7 @@ namespace ObnoVo
         {
             if (!test)
             {
-                Wnd_Message.Show(txt, g_emMessageStyle.OK, null, true, title);
+                Wnd_Message.Show(txt, 1, null, true, title);
             }
         }
 
@@ -475,7 +475,7 @@ namespace ObnoVo
         public void DropFabao(int kind, string oitemname, string osutff = null, string name = null, string desc = null,
             float q = 0, int rate = 0, int godcount = 0)
         {
-            var it = ItemRandomMachine.RandomFabao(kind == 0 ? g_emItemLable.Amulet : g_emItemLable.Flyblade, 0, 12, q,
+            var it = ItemRandomMachine.RandomFabao(kind == 0 ? g_emItemLable.TreasureFabao : g_emItemLable.FightFabao, 0, 12, q,
                 oitemname, osutff, rate);
             if (it == null)
             {

@@ -235,7 +235,7 @@ namespace ObnoVo
                     {
                         if (npc != null && npc.AtG && npc.Sex == g_emNpcSex.Male && npc.PropertyMgr != null && npc.PropertyMgr.BodyData != null)
                         {
-                            RolePartData bei = npc.PropertyMgr.BodyData.GetPart("Genitals");
+                            NpcBodyData.NpcBodyPart bei = npc.PropertyMgr.BodyData.GetPart("Genitals");
                             if (bei != null && bei.Integrity > 0)
                             {
                                 ItemThing thing = ItemRandomMachine.RandomItem("Item_Baobeier", null, 0, 12, -1f, 1);

@@ -15,7 +15,7 @@ namespace ObnoVo
         }
 
         bool triggering = false;
-        public void EventTrigger(g_emEvent id, Thing t, params object[] objs)
+        public void EventTrigger(g_emEvent id, Thing t = null, params object[] objs)
         {
             if (WorldMgr.Instance == null || WorldMgr.Instance.IsLoading)
             {

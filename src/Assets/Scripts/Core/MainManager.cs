@@ -528,7 +528,7 @@ namespace ObnoVo
         {
             if (m_mapManager.TryGetValue(typeof(T).ToString(), out var manager))
             {
-                return (T) manager;
+                return (T)(object) manager;
             }
 
             return default(T);

@@ -1,4 +1,5 @@
 using Newtonsoft.Json;
+using ObnoVo.Fight;
 using System;
 using System.Collections;
 using System.Collections.Generic;

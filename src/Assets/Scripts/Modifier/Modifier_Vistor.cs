@@ -1,4 +1,5 @@
 using Newtonsoft.Json;
+using ObnoVo.Fight;
 
 namespace ObnoVo.Modifier
 {

@@ -165,7 +165,7 @@ namespace ObnoVo
             m_lisModifiers.Clear();
         }
 
-        public void ChangeName(string pname, string sname)
+        public void ChangeName(string pname, string sname = null)
         {
             if (!string.IsNullOrEmpty(pname))
             {
@@ -836,7 +836,7 @@ namespace ObnoVo
             m_mapPropertyExDatas.Remove(name);
         }
 
-        public void ModifierProperty(string name, float addv, float addp, float basev=0f, float basep=0f)
+        public void ModifierProperty(string name, float addv, float addp = 0f, float basev=0f, float basep=0f)
         {
             PropertyExData exData;
             if (!m_mapPropertyExDatas.TryGetValue(name, out exData))

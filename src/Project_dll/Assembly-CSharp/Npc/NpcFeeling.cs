@@ -430,7 +430,7 @@ namespace ObnoVo
 
 
 				// 下雨淋湿（不为空为气泡，无表情物）
-				if (me.world.Weather.CurWeather != g_emWeather.Sun && me.world.Weather.CurWeatherWeight > 0.2f)
+				if (me.world.Weather.CurWeather != g_emWeatherKind.None && me.world.Weather.CurWeatherWeight > 0.2f)
 				{
 					if (me.AtRoom == null && me.Rank != g_emNpcRank.Disciple && !me.HasSpecialFlag(g_emNpcSpecailFlag.FLAG_HAVEUMBRELLA))
 					{

@@ -1383,7 +1383,7 @@ public class NpcView : ThingViewBase
 
         if(extgirl && this.npc.AtRoom == null &&
             this.npc.HasSpecialFlag(g_emNpcSpecailFlag.FLAG_HAVEUMBRELLA) && npc.CheckSpecialFlag(g_emNpcSpecailFlag.LostHand) == 0 &&
-            ((npc.world.Weather.CurWeather != g_emWeather.Sun && npc.world.Weather.CurWeatherWeight > 0.2f) ||
+            ((npc.world.Weather.CurWeather != g_emWeatherKind.None && npc.world.Weather.CurWeatherWeight > 0.2f) ||
             ((npc.Sex == g_emNpcSex.Female || npc.HasSpecialFlag(g_emNpcSpecailFlag.FLAG_OPPOSITESEXANI_M)) && npc.world.Weather.GetLight() > 120)))
         {
             if (sanobj == null)
@@ -1572,7 +1572,7 @@ public class NpcView : ThingViewBase
             bool oldvisable = this.visable;
             bool visable = npc.map.IsInLight(npc.Key);
 
-            if (npc.Camp == Fight.g_emFightCamp.Enemy && npc.Race.RaceType == g_emNpcRaceType.Wisdom || npc.FightBody.IsFighting || !npc.CanDoAction)
+            if (npc.Camp == ObnoVo.Fight.g_emFightCamp.Enemy && npc.Race.RaceType == g_emNpcRaceType.Wisdom || npc.FightBody.IsFighting || !npc.CanDoAction)
             {
                 if (npc.InDark || npc.IsFlying)
                 {

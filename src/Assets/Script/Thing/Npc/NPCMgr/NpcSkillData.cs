@@ -231,7 +231,7 @@ namespace ObnoVo
 
             if (unit.AddExp(v* vv) && Mgr.me.IsPlayerThing)
             {
-                MsgMgr.Instance.AddMsg(MsgBox.emType.Skill_LevelUp, Mgr.me, GameDefine.GetSkillName(type, Mgr.me.Rank == g_emNpcRank.Disciple));
+                MsgMgr.Instance.AddMsg((int)MsgBox.emType.Skill_LevelUp, Mgr.me, GameDefine.GetSkillName(type, Mgr.me.Rank == g_emNpcRank.Disciple));
                 if (Mgr.me.IsDisciple && Mgr.me.IsPlayerThing && !Mgr.me.IsVistor)
                     GameWatch.Instance.Achievement.CheckAchievement(g_emAchievementCountKind.DSkillLevel, GetSkillLevel(type), type.ToString());
 
