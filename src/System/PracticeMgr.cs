@@ -284,7 +284,7 @@ namespace ObnoVo
 		{
 			var ret = GetSpellDef (name);
 			if (ret.Simple == null) {
-                ret.Simple = CompareTexture.GetSimple(Resources.Load<Texture2D>(ret.Template));
+                ret.Simple = CompareTexture.GetSimple(Resources.Load<Texture2D>(ret.Template), 32);
 			}
 			return ret.Simple;
 		}

@@ -249,7 +249,7 @@ namespace ObnoVo.Fight
 					if (World.RandomRate(0.2f))
 					{
 						if(npc != null)
-						npc.map.Spread.AddFireAtKey(Target.BindThing.Key);
+						npc.map.Spread.AddFireAtKey(Target.BindThing.Key, 1);
 					}
 				}
 			}

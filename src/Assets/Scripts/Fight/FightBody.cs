@@ -119,7 +119,7 @@ namespace ObnoVo.Fight
             }
             else
             {
-                return BindThing != null && !BindThing.IsDeath && BindThing.IsValid && (Npc == null || from.AtkMode == emAtkMode.All || (from.AtkMode == emAtkMode.Normal && Npc.HealthState == g_emNpcHealthState.Normal));
+                return BindThing != null && !BindThing.IsDeath && BindThing.IsValid && (Npc == null || (emAtkMode)from.AtkMode == emAtkMode.All || ((emAtkMode)from.AtkMode == emAtkMode.Normal && Npc.HealthState == g_emNpcHealthState.Normal));
             }
         }
 
@@ -147,7 +147,7 @@ namespace ObnoVo.Fight
             var skillid = cast.Skill;
             var fightskillsDef = FightMgr.Instance.SkillTemplate.GetDef(skillid);
             centerkey = 0;
-            if (fightskillsDef.Kind == g_emSpellKind.Passive)
+            if (fightskillsDef.Kind == g_emFightSkillKind.None)
             {
                 return null;
             }
@@ -403,7 +403,7 @@ namespace ObnoVo.Fight
         private void OnFightBodyBeHit(Thing t, object[] objs)
         {
             if (Npc == t) return;
-            if (Npc == null || t==null || !Npc.CanDoAction || Npc.DefMode == emDefMode.No)
+            if (Npc == null || t==null || !Npc.CanDoAction || (emDefMode)Npc.DefMode == emDefMode.No)
             {
                 return;
             }
@@ -697,7 +697,7 @@ namespace ObnoVo.Fight
                 {
                     continue;
                 }
-                _sqrdis += juli - fb.BindThing.LingV/100;
+                _sqrdis += (int)(juli - fb.BindThing.LingV/100);
                 if (_sqrdis < mindis && BindThing.map.CheckPath(BindThing.Key, fb.BindThing.Key, g_emPathEndMode.TouchOnly, false, false) > 0)
                 {
                     mindis = _sqrdis;

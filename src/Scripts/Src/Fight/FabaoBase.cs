@@ -340,7 +340,7 @@ namespace ObnoVo.Fight
                 float weight = float.MinValue;
                 foreach (var item in findew)
                 {
-                    if (item == null || (item.BodyType == g_emFightBodyType.Npc && (item.Npc.HealthState != g_emThingHealthState.Perfect || item.Npc.CheckSpecialFlag(g_emNpcSpecailFlag.FLAG_FIGHTHIDE) > 0))
+                    if (item == null || (item.BodyType == g_emFightBodyType.Npc && (item.Npc.HealthState != g_emNpcHealthState.Normal || item.Npc.CheckSpecialFlag(g_emNpcSpecailFlag.FLAG_FIGHTHIDE) > 0))
                         || item.BindThing.IsDeath || !item.BindThing.IsValid || ((IFaBaoTarget)item).FB_LockCount > 2)
                         continue;
                     if (item.BodyType == g_emFightBodyType.Npc)

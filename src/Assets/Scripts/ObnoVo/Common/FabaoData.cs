@@ -263,16 +263,16 @@ namespace ObnoVo
         void MakeTrailID()
         {
             //品级不够就是单色，或者无属性
-            if (Owner.Rate < 8 || Owner.ElementKind == g_emBodyElementKind.None)
+            if (Owner.Rate < 8 || Owner.ElementKind == g_emElementKind.None)
             {
 
                 this.TrailID = World.RandomRange(6, 9); ;
-                if (Owner.ElementKind != g_emBodyElementKind.None && World.RandomRate(0.8f))
+                if (Owner.ElementKind != g_emElementKind.None && World.RandomRate(0.8f))
                 {
                     this.TrailID = (int)Owner.ElementKind - 1;
                 }
             }
-            else if (Owner.ElementKind != g_emBodyElementKind.None)
+            else if (Owner.ElementKind != g_emElementKind.None)
             {
                 this.TrailID = (World.RandomRange(1, 5) * 10) + (int)Owner.ElementKind;
             }

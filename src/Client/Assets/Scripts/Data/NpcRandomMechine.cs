@@ -523,7 +523,7 @@ namespace ObnoVo{
                 skill.FixSkillData();
 
                 List<g_emNpcSkillType> skillType = new List<g_emNpcSkillType>();
-                for (int i = (int)g_emNpcSkillType.Production; i <= (int)g_emNpcSkillType.Literacy; i++)
+                for (int i = (int)g_emNpcSkillType.Fight; i <= (int)g_emNpcSkillType.DanQi; i++)
                 {
                     NpcSkillData.NpcSkillUnit temp = skill.GetSkill((g_emNpcSkillType)i);
                     if (temp == null || temp.Ban)
@@ -560,7 +560,7 @@ namespace ObnoVo{
                     }
                 }
 
-                for (g_emNpcSkillType i = g_emNpcSkillType.Fabao; i <= g_emNpcSkillType.Reincarnate; i++)
+                for (g_emNpcSkillType i = g_emNpcSkillType.Fabao; i <= g_emNpcSkillType.Barrier; i++)
                 {
                     if (World.RandomRate(0.3f))
                     {

@@ -116,7 +116,7 @@ public class NpcMagicBnt : ThingUIActionBntBase
                 cmd.WorkParam3 = magic;
             }
         };
-        if (demandDef.EnableFlag != g_emNpcFlag.None)
+        if (demandDef.EnableFlag != g_emNpcSpecailFlag.None)
         {
             bnt.OnCheckEnable = (t, a) =>
             {
