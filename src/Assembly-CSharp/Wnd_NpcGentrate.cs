@@ -85,7 +85,7 @@ public class Wnd_NpcGentrate : Window
 	private void UpdateNpcsMaxSkillScore()
 	{
 		NpcsMaxSkillScore.Clear();
-		for (g_emNpcSkillType g_emNpcSkillType = g_emNpcSkillType.Fight; g_emNpcSkillType <= g_emNpcSkillType.Hunting; g_emNpcSkillType = (g_emNpcSkillType)((int)(g_emNpcSkillType + 1)))
+		for (g_emNpcSkillType g_emNpcSkillType = g_emNpcSkillType.Fight; g_emNpcSkillType <= g_emNpcSkillType.DanQi; g_emNpcSkillType = (g_emNpcSkillType)((int)(g_emNpcSkillType + 1)))
 		{
 			float num = 0f;
 			Npc[] npcs = Mechine.npcs;
@@ -516,22 +516,22 @@ public class Wnd_NpcGentrate : Window
 			ModView.ShadowHandle = ModView.transform;
 			ModView.SetLayer(10);
 		}
-		ModView.SetVisable(visable: false);
+		ModView.SetVisable(b: false);
 		ModView.transform.localScale = Vector3.one * npc.Scale;
 		ModView.npc = npc;
 		ModView.needUpdateMod = true;
-		NpcPropertyPanel.PlayDoorAni(play: false);
+		NpcPropertyPanel.PlayDoorAni(reverse: true);
 	}
 
 	private void OnRenderFinished()
 	{
-		ModView.SetVisable(visable: true);
+		ModView.SetVisable(b: true);
 		int isfloat = (ModView.npc.GetLogicSex() == g_emNpcSex.Female) ? 1 : 0;
 		ModView.DoPlayAnimation("Idle", 0f);
 		ModView.SetAniFloat("IsF", isfloat);
 		ModView.skinrender.sharedMaterial.color = Color.white;
 		UIInfo.m_loading.visible = false;
-		NpcPropertyPanel.PlayDoorAni(play: true);
+		NpcPropertyPanel.PlayDoorAni(reverse: false);
 	}
 
 	private void __clickSelectIndex(EventContext context)

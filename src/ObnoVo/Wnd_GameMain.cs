@@ -251,7 +251,7 @@ public class Wnd_GameMain : Window
 		if (this.openFengshui)
 		{
 			MapRender.Instance.GetTilemap(g_emTileMapType.PlantBuildingRoof).IsVisible = false;
-			MainManager.Instance.Pause(true, false);
+			MainManager.Instance.Pause(true);
 			this.UIInfo.m_guanxing.selected = true;
 			MapRender.Instance.SunLight.enabled = false;
 			this.skyoldcolor = MapRender.Instance.SkyCamera.backgroundColor;
@@ -330,7 +330,7 @@ public class Wnd_GameMain : Window
 		{
 			if (MainManager.Instance.Runing)
 			{
-				MainManager.Instance.Pause(false, false);
+				MainManager.Instance.Pause(false);
 			}
 			return;
 		}
@@ -756,7 +756,7 @@ public class Wnd_GameMain : Window
 		this.UIInfo.m_HeadMsg.title = this.HeadMsgBase;
 	}
 
-	public void ChangeHeadMsg(string txt)
+	public void ChangeHeadMsg(string txt = null)
 	{
 		if (string.IsNullOrEmpty(txt))
 		{
@@ -896,7 +896,7 @@ public class Wnd_GameMain : Window
 				item.title = stuffDef.ThingName;
 				item.m_n16.RemoveChildrenToPool();
 				item.m_Fouls.m_Fouls.selectedIndex = (int)stuffDef.ElementKind;
-				item.m_Fouls.visible = (stuffDef.ElementKind != g_emElmentKind.None || stuffDef.NoElementKind > 0);
+				item.m_Fouls.visible = (stuffDef.ElementKind != g_emElementKind.None || stuffDef.NoElementKind > 0);
 				item.m_Mode.selectedIndex = 0;
 				if (def.Building.BeMade.CostItems != null && def.Building.BeMade.CostItems.Count > 0)
 				{
@@ -1143,11 +1143,11 @@ public class Wnd_GameMain : Window
 						ui_bnt_building.grayed = false;
 					}
 					ui_bnt_building.icon = string.Format("thing://{0},{1},{2}", (int)def2.Type, def2.Name, (def2.Building.IsFloor > 0 || def2.Building.IsRoof > 0) ? "Item_Wood" : ((list2 != null && list2.Count > 0) ? list2[0].Name : string.Empty));
-					if (def2.ElementKind != g_emElmentKind.None)
+					if (def2.ElementKind != g_emElementKind.None)
 					{
 						ui_bnt_building.m_Element.m_Fouls.selectedIndex = (int)def2.ElementKind;
 					}
-					ui_bnt_building.m_Element.visible = (def2.ElementKind != g_emElmentKind.None || def2.NoElementKind > 0);
+					ui_bnt_building.m_Element.visible = (def2.ElementKind != g_emElementKind.None || def2.NoElementKind > 0);
 					break;
 				}
 				case "Area":

@@ -95,7 +95,7 @@ public class MapCamera: MonoBehaviour
     {
         yield return MainCamera.DOOrthoSize(v, Mathf.Abs(MainCamera.orthographicSize - v) / 6).WaitForCompletion();
     }
-    public void LockAtThing(Thing t)
+    public void LockAtThing(Thing t = null)
     {
         lockthing = t;
     }

@@ -26,7 +26,7 @@ namespace ObnoVo
             {
                 if (this.targetkey > 0)
                 {
-                    ObnoVo.MapCamera.Instance.LookKey(this.targetkey);
+                    MapCamera.Instance.LookKey(this.targetkey);
                 }
             });
             this.UIInfo.m_selection.onClickItem.Add(delegate(FairyGUI.EventContext context)
@@ -61,13 +61,13 @@ namespace ObnoVo
             {
                 if (this.fromnpc != null)
                 {
-                    ObnoVo.Wnd_NpcInfo.Instance.ShowOrUpdate(new object[]
+                    Wnd_NpcInfo.Instance.ShowOrUpdate(new object[]
                     {
                         this.fromnpc,
                         0
                     });
-                    ObnoVo.Wnd_NpcInfo.Instance.modal = true;
-                    ObnoVo.Wnd_NpcInfo.Instance.BringToFront();
+                    Wnd_NpcInfo.Instance.modal = true;
+                    Wnd_NpcInfo.Instance.BringToFront();
                 }
             });
             this.Center();
@@ -123,7 +123,7 @@ namespace ObnoVo
             }
             this.UIInfo.m_selection.ResizeToFit(this.UIInfo.m_selection.numItems, 1);
             this.wait = 0.5f;
-            ObnoVo.GameWatch.Instance.PlayUIAudio("Sound/UI/Story");
+            GameWatch.Instance.PlayUIAudio("Sound/UI/Story");
         }
 
         protected override void OnUpdate()
@@ -154,7 +154,7 @@ namespace ObnoVo
 
         public void Close()
         {
-            ObnoVo.Wnd_NpcInfo.Instance.modal = false;
+            Wnd_NpcInfo.Instance.modal = false;
             this.storyluahelper = null;
             base.Hide();
             this.UIInfo.Dispose();

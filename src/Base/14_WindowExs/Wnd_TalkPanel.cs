@@ -64,7 +64,7 @@ namespace ObnoVo
         {
             if (!string.IsNullOrEmpty(path))
             {
-                ObnoVo.GameWatch.Instance.PlayVoice(path);
+                GameWatch.Instance.PlayVoice(path);
             }
         }
 
@@ -90,7 +90,7 @@ namespace ObnoVo
             {
                 ObnoVo.Wnd_TalkPanel.Instance.UIInfo.m_n75.onClick.Set(delegate
                 {
-                    ObnoVo.Wnd_Help.ShowHelp(miniHelpData.Link);
+                    Wnd_Help.ShowHelp(miniHelpData.Link);
                     this.Hide();
                 });
             }
@@ -110,7 +110,7 @@ namespace ObnoVo
         {
             this.MidBottom();
             ObnoVo.Wnd_TalkPanel.showing = true;
-            ObnoVo.GameWatch.Instance.PlayUIAudio("Sound/UI/Story");
+            GameWatch.Instance.PlayUIAudio("Sound/UI/Story");
             this.index = 0;
             this.bHide = false;
             this.UIInfo.m_n69.visible = false;

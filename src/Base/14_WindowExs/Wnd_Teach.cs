@@ -56,7 +56,7 @@ namespace ObnoVo
         {
             if (!string.IsNullOrEmpty(path))
             {
-                ObnoVo.GameWatch.Instance.PlayVoice(path);
+                GameWatch.Instance.PlayVoice(path);
             }
         }
 
@@ -89,7 +89,7 @@ namespace ObnoVo
                 ObnoVo.MainManager.Instance.Pause(true);
                 this.pause = true;
             }
-            ObnoVo.GameWatch.Instance.PlayUIAudio("Sound/UI/Story");
+            GameWatch.Instance.PlayUIAudio("Sound/UI/Story");
         }
 
         protected override void OnUpdate()

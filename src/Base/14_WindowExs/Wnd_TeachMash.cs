@@ -59,7 +59,7 @@ namespace ObnoVo
             obj.onClick.AddCapture(new FairyGUI.EventCallback1(this.OnClickObj));
             if (this.BindObj != null)
             {
-                ObnoVo.Wnd_Arrow.Instance.ArrowUI(obj, 2);
+                Wnd_Arrow.Instance.ArrowUI(obj, 2);
                 FairyGUI.Window.NoMove = true;
             }
         }
@@ -72,7 +72,7 @@ namespace ObnoVo
                 this.BindObj.onClick.RemoveCapture(new FairyGUI.EventCallback1(this.OnClickObj));
                 this.BindObj = null;
             }
-            UnityEngine.Vector3 vector = ObnoVo.MapCamera.Instance.MainCamera.WorldToScreenPoint(pos);
+            UnityEngine.Vector3 vector = MapCamera.Instance.MainCamera.WorldToScreenPoint(pos);
             vector.y = UnityEngine.Screen.height - vector.y;
             pos = this.UIInfo.GlobalToLocal(vector);
             pos.x -= w / 2f;
@@ -125,7 +125,7 @@ namespace ObnoVo
             }
             if (this.BindObj != null)
             {
-                ObnoVo.Wnd_Arrow.Instance.Hide();
+                Wnd_Arrow.Instance.Hide();
                 FairyGUI.Window.NoMove = false;
                 this.BindObj.onClick.RemoveCapture(new FairyGUI.EventCallback1(this.OnClickObj));
                 this.BindObj = null;

@@ -117,7 +117,7 @@ namespace ObnoVo
 
         protected override void OnUpdate()
         {
-            UnityEngine.Camera mainCamera = ObnoVo.MapCamera.Instance.MainCamera;
+            UnityEngine.Camera mainCamera = MapCamera.Instance.MainCamera;
             if (this.thing != null)
             {
                 if (this.thing.InDark)

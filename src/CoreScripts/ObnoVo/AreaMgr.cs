@@ -562,7 +562,7 @@ namespace ObnoVo
             Instance = null;
         }
 
-        public void ShowAllArea(string type)
+        public void ShowAllArea(string type = null)
         {
             MapRender.Instance.CleanTileData(g_emTileMapType.SelectUI);
             if (string.IsNullOrEmpty(type))

@@ -1060,7 +1060,7 @@ public class Panel_ThingInfo : Panel_Base
         }
 
         AreaRoom room = area as AreaRoom;
-        if (room.FengShui == g_emFengShui.Null)
+        if (room.FengShui == g_emFengshuiRank.None)
         {
             return null;
         }
@@ -1584,11 +1584,11 @@ public class Panel_ThingInfo : Panel_Base
     private void UpdateBuff()
     {
         Npc npc = thing as Npc;
-        List<Modifier.ModifierBase> lis = npc.PropertyMgr.m_lisModifiers;
+        List<ObnoVo.Modifier.ModifierBase> lis = npc.PropertyMgr.m_lisModifiers;
         int index = -1;
         for (int i = 0; i < lis.Count; i++)
         {
-            Modifier.ModifierBase d = lis[i];
+            ObnoVo.Modifier.ModifierBase d = lis[i];
             if (!d.IsVaild)
             {
                 continue;

@@ -98,7 +98,7 @@ namespace ObnoVo
                     break;
                 case g_emUICommandType.Dismantle:
                     BuildingThing b = t as BuildingThing;
-                    if ((b.BuildingState <= BuildingState.Chantier && b.BuildingState != default(BuildingState)) || (t.def.Building.BeMade != null && t.def.Building.BeMade.CostStuffCount <= 0 &&  t.def.Building.BeMade.CostItems == null))
+                    if ((b.BuildingState <= g_emBuildingState.WaitMoveHere && b.BuildingState != default(g_emBuildingState)) || (t.def.Building.BeMade != null && t.def.Building.BeMade.CostStuffCount <= 0 &&  t.def.Building.BeMade.CostItems == null))
                     {
                        ThingMgr.Instance.RemoveThing(t, true);
                     }
@@ -142,7 +142,7 @@ namespace ObnoVo
                             if (t2.ThingType == g_emThingType.Building && t2.def.Building.IsVirtualBuilding <= 0)
                             {
                                 BuildingThing b1 = t2 as BuildingThing;
-                                if ((b1.BuildingState <= BuildingState.Chantier && b1.BuildingState != default(BuildingState)) ||
+                                if ((b1.BuildingState <= g_emBuildingState.WaitMoveHere && b1.BuildingState != default(g_emBuildingState)) ||
                                     (t2.def.Building.BeMade != null && t2.def.Building.BeMade.CostStuffCount <= 0 &&
                                      t2.def.Building.BeMade.CostItems == null))
                                     ThingMgr.Instance.RemoveThing(t2, true);
@@ -285,7 +285,7 @@ namespace ObnoVo
                     }
                     Npc npc = t as Npc;
                     if (npc == null){ return false;}
-                    if (npc.IsHide ||npc.IsDeath ||!npc.IsValid ||npc.IsPlayerThing || npc.IsCorpse ||npc.Race.RaceType != Data.g_emRaceType.Beast)
+                    if (npc.IsHide ||npc.IsDeath ||!npc.IsValid ||npc.IsPlayerThing || npc.IsCorpse ||npc.Race.RaceType != g_emNpcRaceType.Animal)
                     {
                         return false;
                     }
@@ -299,7 +299,7 @@ namespace ObnoVo
                     {
                         return false;
                     }
-                    if (t.def.Plant.Kind == g_emPlantKind.Mine || t.def.Plant.Kind == g_emPlantKind.Object || (t as PlantThing).PlantState == PlantState.Seed )
+                    if (t.def.Plant.Kind == g_emPlantKind.Mine || t.def.Plant.Kind == g_emPlantKind.Object || (t as PlantThing).PlantState == g_emPlantState.Hide )
                     {
                         return false;
                     }
@@ -323,7 +323,7 @@ namespace ObnoVo
                         return false;
                     }
                     PlantThing pt = t as PlantThing;
-                    if (pt.GetHarvestValue() == 0 || pt.PlantState == PlantState.Seed)
+                    if (pt.GetHarvestValue() == 0 || pt.PlantState == g_emPlantState.Hide)
                     {
                         return false;
                     }

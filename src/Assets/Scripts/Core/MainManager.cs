@@ -189,7 +189,7 @@ namespace ObnoVo
         /// <summary>
         /// 手动存档
         /// </summary>
-        public void DoSave(string name)
+        public void DoSave(string name = null)
         {
             savetime = 0;
 

@@ -108,7 +108,7 @@ public class Wnd_TipPopPanel : FairyGUI.Window
     private void UpdateBuilding()
     {
         BuildingThing build = thing as BuildingThing;
-        if (World.Instance.Fengshui && build.FengShui != g_emFengShuiState.None)
+        if (World.Instance.Fengshui && build.FengShui != g_emFengshuiRank.None)
         {
             UIInfo.m_Type.selectedIndex = 1;
             UIInfo.m_fengshui.m_Fs.selectedIndex = (int)build.FengShui;
@@ -194,7 +194,7 @@ public class Wnd_TipPopPanel : FairyGUI.Window
             ft2=true;
             ft+=string.Format("\n拥有者:{0}",ids);
         }
-        if (build.def.Building.ProduceKind!=g_emWorkStyle.None)
+        if (build.def.Building.ProduceKind!=g_emProduceKind.None)
         {
             ft2=true;
             ft+=string.Format("\n所属工作:{0}",GameDefine.GetWorkName(GameDefine.ProdeceLinkWork[build.def.Building.ProduceKind]));
@@ -260,7 +260,7 @@ public class Wnd_TipPopPanel : FairyGUI.Window
                     }
                 }
                 str += string.Format("<font color=#D06508>[植 物]</font>\n生长效率:{0:N1}%", plant.GrowEfficiency * 100);
-                if (plant.WitherReason != g_emWitherReason.None)
+                if (plant.WitherReason != g_emPlantWitherReason.None)
                 {
                     str += string.Format("[color=#FF0000]{0}[/color]", GameDefine.GetWitherReason(plant.WitherReason));
                 }

@@ -306,7 +306,7 @@ public class Wnd_BrokenNeck : Window
 			else
 			{
 				UIInfo.m_n217.visible = true;
-				if (npc.PropertyMgr.Practice.Gong.ElementKind == g_emElementType.C)
+				if (npc.PropertyMgr.Practice.Gong.ElementKind == g_emElementKind.None)
 				{
 					UIInfo.m_cloudelement.m_Fouls.selectedIndex = 0;
 				}
