@@ -1,7 +1,6 @@
 namespace ObnoVo
 {
     using System;
-    using Assets.USecurity;
 
     public partial class GlobleDataMgr
     {
@@ -12,7 +11,7 @@ namespace ObnoVo
         {
             if (s_UserKey == null)
             {
-                s_UserKey = Md5.ComputeHash(string.Format("{0}@{1}", Environment.UserName, Environment.MachineName));
+                s_UserKey = Assets.USecurity.Md5.ComputeHash(string.Format("{0}@{1}", Environment.UserName, Environment.MachineName));
             }
             return s_UserKey;
         }
