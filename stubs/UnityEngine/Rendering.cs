@@ -307,6 +307,8 @@ namespace UnityEngine
             triangles = null;
         }
 
+        public void SetVertices(List<Vector3> inVertices) { vertices = inVertices.ToArray(); }
+        public void SetColors(List<Color> inColors) { colors = inColors.ToArray(); }
         public void SetIndices(int[] indices, MeshTopology topology, int submesh) { triangles = indices; }
         public void RecalculateBounds() { }
     }
