@@ -28,6 +28,8 @@ namespace CreativeSpore.SuperTilemapEditor
         {
             if (Material == null)
                 Material = new Material(Shader.Find("Sprites/Default"));
+            if (Tileset == null)
+                Tileset = new Tileset();
         }
 
         static int Key(int x, int y)

@@ -23,15 +23,19 @@ namespace CreativeSpore.SuperTilemapEditor
             return tile;
         }
 
-        // null when no brush has this id
+        // a brush the scene doesn't describe is made, without frames, when first asked for
         public TilesetBrush FindBrush(int brushId)
         {
-            foreach (TilesetBrush brush in Brushes)
+            foreach (TilesetBrush b in Brushes)
             {
-                if (brush.Id == brushId)
-                    return brush;
+                if (b.Id == brushId)
+                    return b;
             }
-            return null;
+            TilesetBrush brush = new TilesetBrush();
+            brush.Id = brushId;
+            brush.Tileset = this;
+            Brushes.Add(brush);
+            return brush;
         }
     }
 }
