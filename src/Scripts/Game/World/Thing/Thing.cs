@@ -887,7 +887,10 @@ namespace ObnoVo
             }
             m_fHp = MaxHp;
             AddLing(ling);
-            Quality = Mathf.Clamp01(World.RandomRange(0.1f, 0.9f) + quality);
+            //制作者给出的品质（没有时随机），加上配方的基础品质
+            ThingBeMadeData made = def.Item != null ? def.Item.BeMade : (def.Building != null ? def.Building.BeMade : null);
+            float bq = made != null && made.Quality > float.MinValue ? made.Quality : 0f;
+            Quality = Mathf.Clamp01(bq + (quality > 0 ? quality : World.RandomRange(0.1f, 0.9f)));
             OnInheritFromStuff(stuff, n, cost, true);
         }
 
