@@ -26,6 +26,8 @@ namespace ObnoVo
         public Dictionary<string, int> m_mapBuildings = new Dictionary<string, int>();
         public Dictionary<string, int> m_mapBuildingTags = new Dictionary<string, int>();
 
+        //变化过的物品，Step时统一通知界面
+        private HashSet<string> m_setChanged = new HashSet<string>();
         private float m_fCheckTime;
 
         public WorldWarehouse()
@@ -45,12 +47,14 @@ namespace ObnoVo
         public void Step(float dt)
         {
             m_fCheckTime += dt;
-            if (m_fCheckTime < 10f)
+            if (m_fCheckTime < 0.5f || m_setChanged.Count == 0)
                 return;
             m_fCheckTime = 0;
-            if (GameWatch.Instance != null && GameWatch.Instance.Achievement != null)
+            var names = new List<string>(m_setChanged);
+            m_setChanged.Clear();
+            foreach (var n in names)
             {
-                GameWatch.Instance.Achievement.CheckAchievement(g_emAchievementCountKind.Food_Count, FoodCount);
+                EventMgr.Instance.EventTrigger(g_emEvent.WarehouseItemChange, null, n);
             }
         }
 
@@ -83,9 +87,9 @@ namespace ObnoVo
             {
                 GetData(m_mapItemLables, item.def.Item.Lable, true)[0] += add;
             }
-            if (notify && EventMgr.Instance != null)
+            if (notify)
             {
-                EventMgr.Instance.EventTrigger(g_emEvent.WarehouseItemChange, item, item.def.Name);
+                m_setChanged.Add(item.def.Name);
             }
         }
 
