@@ -557,22 +557,22 @@ namespace ObnoVo
         {
             { float.MinValue, "PracticeElement1" }, { 0.2f, "PracticeElement2" }, { 0.5f, "PracticeElement3" }, { 1f, "PracticeElement4" },
         };
-        //季节对修炼和突破的影响[五行-1][春 夏 秋 冬 春]
+        //季节对修炼和突破的影响[五行-1][季节点0-8：春初 春末 夏初 夏末 秋初 秋末 冬初 冬末 春初]
         public static float[][] mapSeasonPractice = new float[][]
         {
-            new float[] { 0.9f, 0.8f, 1.2f, 1f, 0.9f },
-            new float[] { 1.2f, 1f, 0.9f, 0.8f, 1.2f },
-            new float[] { 1f, 0.9f, 0.8f, 1.2f, 1f },
-            new float[] { 1f, 1.2f, 0.9f, 0.8f, 1f },
-            new float[] { 1f, 1.1f, 1f, 0.9f, 1f },
+            new float[] { 0.9f, 0.9f, 0.8f, 0.8f, 1.2f, 1.2f, 1f, 1f, 0.9f },
+            new float[] { 1.2f, 1.2f, 1f, 1f, 0.9f, 0.9f, 0.8f, 0.8f, 1.2f },
+            new float[] { 1f, 1f, 0.9f, 0.9f, 0.8f, 0.8f, 1.2f, 1.2f, 1f },
+            new float[] { 1f, 1f, 1.2f, 1.2f, 0.9f, 0.9f, 0.8f, 0.8f, 1f },
+            new float[] { 1f, 1f, 1.1f, 1.1f, 1f, 1f, 0.9f, 0.9f, 1f },
         };
         public static float[][] mapSeasonBroken = new float[][]
         {
-            new float[] { 0f, -0.05f, 0.1f, 0.05f, 0f },
-            new float[] { 0.1f, 0.05f, 0f, -0.05f, 0.1f },
-            new float[] { 0.05f, 0f, -0.05f, 0.1f, 0.05f },
-            new float[] { 0.05f, 0.1f, 0f, -0.05f, 0.05f },
-            new float[] { 0.05f, 0.05f, 0.05f, 0f, 0.05f },
+            new float[] { 0f, 0f, -0.05f, -0.05f, 0.1f, 0.1f, 0.05f, 0.05f, 0f },
+            new float[] { 0.1f, 0.1f, 0.05f, 0.05f, 0f, 0f, -0.05f, -0.05f, 0.1f },
+            new float[] { 0.05f, 0.05f, 0f, 0f, -0.05f, -0.05f, 0.1f, 0.1f, 0.05f },
+            new float[] { 0.05f, 0.05f, 0.1f, 0.1f, 0f, 0f, -0.05f, -0.05f, 0.05f },
+            new float[] { 0.05f, 0.05f, 0.05f, 0.05f, 0.05f, 0.05f, 0f, 0f, 0.05f },
         };
         //秘法随机等级
         public static SortedList<float, int> EsotericaRandomLevel = new SortedList<float, int>
@@ -595,13 +595,13 @@ namespace ObnoVo
         public static g_emElementRelation CheckElementRelation(g_emElementKind a, g_emElementKind b)
         {
             int ia = (int)a, ib = (int)b;
-            if (ia >= 1 && ia <= 5 && ib >= 1 && ib <= 5 && ia != ib)
-            {
-                if (ReverseElementBornMap[ia] == ib || ReverseElementBornMap[ib] == ia)
-                    return g_emElementRelation.Born;
-                return g_emElementRelation.Contrary;
-            }
-            return g_emElementRelation.Same;
+            if (ia < 1 || ia > 5 || ib < 1 || ib > 5)
+                return g_emElementRelation.None;
+            if (ia == ib)
+                return g_emElementRelation.Same;
+            if (ReverseElementBornMap[ia] == ib || ReverseElementBornMap[ib] == ia)
+                return g_emElementRelation.Born;
+            return g_emElementRelation.Contrary;
         }
 
         public static Color GetElementColor(g_emElementKind kind)

@@ -189,7 +189,7 @@ namespace ObnoVo
         /// <summary>
         /// 手动存档
         /// </summary>
-        public void DoSave(string name)
+        public void DoSave(string name = null)
         {
             savetime = 0;
 
@@ -528,7 +528,7 @@ namespace ObnoVo
         {
             if (m_mapManager.TryGetValue(typeof(T).ToString(), out var manager))
             {
-                return (T) manager;
+                return (T)(object) manager;
             }
 
             return default(T);
