@@ -13,10 +13,5 @@ namespace ObnoVo
         public AreaBuildingWorkSpace() : base(null)
         {
         }
-
-        public override void OnRemove()
-        {
-            Building = null;
-        }
     }
 }
