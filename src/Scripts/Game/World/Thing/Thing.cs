@@ -522,14 +522,19 @@ namespace ObnoVo
         #endregion
 
         #region 房间，命令
+        //有顶（墙或屋顶建筑给的RoofDef）且在地图上登记着时画出屋顶
         public void ShowRoof()
         {
-            bool show = !string.IsNullOrEmpty(RoofDef) && AtG;
-            if (show && MapRender.Instance != null)
+            bool show = !string.IsNullOrEmpty(RoofDef) && AtG && IsThingsDataAdd;
+            if (MapRender.Instance != null && Key > 0 && !string.IsNullOrEmpty(RoofDef))
             {
-                ThingDef roof = ThingMgr.Instance.GetDef(g_emThingType.Building, RoofDef);
-                ThingDef stuff = string.IsNullOrEmpty(RoofStuff) ? null : ThingMgr.Instance.GetDef(g_emThingType.Item, RoofStuff);
-                int tile = stuff != null && stuff.Item.BeMaterial != null && stuff.Item.BeMaterial.BuildingTileIDWhenBeMain != 0 ? stuff.Item.BeMaterial.BuildingTileIDWhenBeMain : roof.TileID;
+                int tile = 0;
+                if (show)
+                {
+                    ThingDef roof = ThingMgr.Instance.GetDef(g_emThingType.Building, RoofDef);
+                    ThingDef stuff = string.IsNullOrEmpty(RoofStuff) ? null : ThingMgr.Instance.GetDef(g_emThingType.Item, RoofStuff);
+                    tile = stuff != null && stuff.Item.BeMaterial != null && stuff.Item.BeMaterial.BuildingTileIDWhenBeMain > 0 ? stuff.Item.BeMaterial.BuildingTileIDWhenBeMain : roof.TileID;
+                }
                 MapRender.Instance.SetTileData(g_emTileMapType.PlantBuildingRoof, Key, 0, tile, g_emThingDir.Down);
             }
             OnShowRoof(show);
@@ -749,6 +754,7 @@ namespace ObnoVo
             if (def.CastShadow > 0) CastOrCleanShadow(true);
             map.Things.RemoveThing(this);
             RemoveObstacle();
+            if (!string.IsNullOrEmpty(RoofDef)) ShowRoof();
             SetLight(true);
             SetHeat(true);
             SetElement(true);
