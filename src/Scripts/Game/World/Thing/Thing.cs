@@ -750,11 +750,12 @@ namespace ObnoVo
                 SpaceThing = null;
             }
             if (FightBody != null && ThingType != g_emThingType.Npc) FightBody.OnPickUp();
-            OnPickUp();
             if (def.CastShadow > 0) CastOrCleanShadow(true);
+            //先从地图上注销，OnPickUp里重查房间时已不算这面墙
             map.Things.RemoveThing(this);
             RemoveObstacle();
             if (!string.IsNullOrEmpty(RoofDef)) ShowRoof();
+            OnPickUp();
             SetLight(true);
             SetHeat(true);
             SetElement(true);
