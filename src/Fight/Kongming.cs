@@ -1,4 +1,5 @@
 using UnityEngine;
+using ObnoVo;
 
 public class Kongming : MonoBehaviour
 {

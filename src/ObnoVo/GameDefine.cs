@@ -520,10 +520,10 @@ namespace ObnoVo
         };
 
         //金丹品级(一品最好)的灵气下限
-        public static float[] GoldDanValue = new float[] { 9000f, 8000f, 7000f, 6000f, 5000f, 4000f, 3000f, 2000f, 1000f };
+        public static float[] GoldDanValue = new float[] { 18000f, 16000f, 14000f, 12000f, 10000f, 8000f, 6000f, 4000f, 2000f };
         public static SortedList<float, float> GoldDanLevel = new SortedList<float, float>
         {
-            { float.MinValue, 9 }, { 1000f, 9 }, { 2000f, 8 }, { 3000f, 7 }, { 4000f, 6 }, { 5000f, 5 }, { 6000f, 4 }, { 7000f, 3 }, { 8000f, 2 }, { 9000f, 1 },
+            { float.MinValue, 9 }, { 4000f, 8 }, { 6000f, 7 }, { 8000f, 6 }, { 10000f, 5 }, { 12000f, 4 }, { 14000f, 3 }, { 16000f, 2 }, { 18000f, 1 },
         };
         //金丹对突破的影响[品级][元婴前,元婴后]
         public static float[][] GlodDanEffectBroken = new float[][]

@@ -63,7 +63,7 @@ namespace ObnoVo
                 }
                 else
                 {
-                    var head = USecurity.AES.Encrypt(JsonConvert.SerializeObject(new SaveHead() { V = float.Parse(Application.version), M = mode, T = true }), "SAVE_HEAD_KEY_PLACEHOLDER");
+                    var head = Assets.USecurity.AES.Encrypt(JsonConvert.SerializeObject(new SaveHead() { V = float.Parse(Application.version), M = mode, T = true }), "SAVE_HEAD_KEY_PLACEHOLDER");
                     int length = 100 - head.Length;
                     for(int i =0; i < length; i++)
                     {
@@ -118,7 +118,7 @@ namespace ObnoVo
         }
         void BuildSaveFile(Stream st, string path, float v, g_emGameMode mode)
         {
-            var head = USecurity.AES.Encrypt(JsonConvert.SerializeObject(new SaveHead() { V = v, M = mode }), "SAVE_HEAD_KEY_PLACEHOLDER");
+            var head = Assets.USecurity.AES.Encrypt(JsonConvert.SerializeObject(new SaveHead() { V = v, M = mode }), "SAVE_HEAD_KEY_PLACEHOLDER");
             if(System.IntPtr.Size == 4)
             {
                 System.GC.Collect();

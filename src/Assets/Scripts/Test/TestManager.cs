@@ -205,7 +205,7 @@ namespace ObnoVo
                     GUILayout.Label(MapRender.Instance.Fog.GetFogValue(UI_WorldLayer.Instance.MousePostion).ToString(), new GUILayoutOption[0]);
                     string s = string.Empty;
                     float[] kinds = map.GetElementProportion(key);
-                    for (g_emElementKind kind = g_emElementKind.None; kind <= g_emElementKind.Water; kind++)
+                    for (g_emElementKind kind = g_emElementKind.None; kind <= g_emElementKind.Chaos; kind++)
                     {
                         float power = map.GetElementPower(key, kind);
                         s += string.Format("{0}:{1:N2}% {2:N2}%|", kind, kinds[(int)kind] * 100, power * 100);

@@ -163,7 +163,7 @@ namespace ObnoVo
                         if (!isValid || isindark)
                             break;
                         SelectThings.Add(map.Things.GetThingAtGrid(k, g_emThingType.Plant));
-                        if (CurSelectThing == null || CurSelectThing.def.SelectAble == 0 || ((PlantThing)CurSelectThing).PlantState == EmPlantState.None || CurSelectThing.IsHide) SelectThings.Clear();
+                        if (CurSelectThing == null || CurSelectThing.def.SelectAble == 0 || ((PlantThing)CurSelectThing).PlantState == g_emPlantState.Hide || CurSelectThing.IsHide) SelectThings.Clear();
                         else
                         {
                             lastsort = g_emSelectThingSort.Plant;

@@ -148,7 +148,7 @@ public class Panel_BuildingProduceList : Panel_Base
     {
         UI_Bnt_ProduceItem button = context.sender as UI_Bnt_ProduceItem;
         int index = m_list.GetChildIndex(button);
-        BuildingProduceData produce = Building.ProduceMachine.m_lisProduceList[index];
+        BuildingProduce.BuildingProduceData produce = Building.ProduceMachine.m_lisProduceList[index];
 
         if (produce.progress == 0 && !produce.getting)
         {
