@@ -44,10 +44,10 @@ namespace ObnoVo
         }
         public override void Step(float dt)
         {
-            if (Time.time - LuaBehaviour.lastGCTime > GCInterval)
+            if (Time.time - lastGCTime > GCInterval)
             {
                 luaEnv.Tick();
-                LuaBehaviour.lastGCTime = Time.time;
+                lastGCTime = Time.time;
             }
         }
 
