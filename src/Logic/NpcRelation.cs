@@ -208,7 +208,7 @@ namespace ObnoVo
                 {
                     if (npc != Mgr.me)
                     {
-                        CleanNpcMask(Mgr.me);
+                        npc.PropertyMgr.RelationData.CleanNpcMask(Mgr.me);
                     }
                 }
             }
@@ -1794,7 +1794,7 @@ namespace ObnoVo
         public void CleanNpcMask(Npc npc)
         {
             RemoveNpcRelationShip(npc);
-            m_mapRelations.Remove(npc.Key);
+            m_mapRelations.Remove(npc.ID);
             foreach (var item in m_mapBeFavour)
             {
                 item.Value.Remove(npc);

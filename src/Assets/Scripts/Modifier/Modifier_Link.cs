@@ -51,7 +51,7 @@ namespace ObnoVo.Modifier
                 ml = ml.GetLink().PropertyMgr.FindModifier("SysNewYearLink") as Modifier_Link;
             }
 
-            return ml.Mgr.me;
+            return ml == null ? linkNpc : ml.Mgr.me;
         }
 
         protected override void OnEnter()

@@ -636,7 +636,7 @@ namespace ObnoVo
                 ModifierBase same = m_lisModifiers.Find((ModifierBase mb) => { return mb.def == m.def && mb.IsVaild; });
                 if (same != null)
                 {
-                    if ( m.Stack < m.def.MaxStack)
+                    if ( same.Stack < m.def.MaxStack)
                     {
                         same.UpdateStack(stack);
                     }

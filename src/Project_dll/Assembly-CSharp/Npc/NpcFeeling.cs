@@ -297,7 +297,7 @@ namespace ObnoVo
 			this.curTime += dt;
 			if (curTime >= 5)
 			{
-				if (curTime == 9999)
+				if (curTime >= 9999)
 					curTime = World.RandomRange(0, 5);
 				else curTime = 0;
 
@@ -618,7 +618,7 @@ namespace ObnoVo
 					me.PropertyMgr.MoodData.RemoveMoodByGroup("BottleNeck");
 
 				if (me.CanDoAction && me.PropertyMgr.Practice.GodCount <= 0)
-					LookAround(me.CheckSpecialFlag(g_emNpcSpecailFlag.LostEye) < 2);
+					LookAround(me.CheckSpecialFlag(g_emNpcSpecailFlag.LostEye) >= 2);
 			}
 		}
 

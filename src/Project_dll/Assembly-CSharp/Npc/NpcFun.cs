@@ -56,7 +56,7 @@ namespace ObnoVo
         public float GetTired(string typename)
         {
             float temp = -0.2f;
-            m_mapTired.TryGetValue(typename, out temp);
+            if (!m_mapTired.TryGetValue(typename, out temp)) temp = -0.2f;
             return temp;
         }
 

@@ -1096,7 +1096,7 @@ namespace ObnoVo
 		private void EffectPartFunction(NpcBodyPart part,float v)
 		{
             if (part.Integrity == 0) return;
-			if (part.def.Function.Count > 0)
+			if (part.def.Function != null && part.def.Function.Count > 0)
 			{
 
                 for (int i = 0; i < part.def.Function.Count; i++)
