@@ -436,11 +436,12 @@ namespace ObnoVo
                             data.StageP = 0;
 
                             PlaceData placedata = GetPlaceData(data.Place);
+                            bool frist = placedata.ArrivedCount == 0;
                             placedata.ArrivedCount += (int)(1 + npc.GetProperty("ExperienceFindSpeedAddV"));
 
                             PlaceDef def = GetPlaceDef(data.Place);
                             TryUnlock(placedata, def, data.NpcID);
-                            if (placedata.ArrivedCount == 0)
+                            if (frist)
                             {
                                 placedata.ArrivedCount = 1;
                                 if (def.Links != null && def.Links.Count > 0 )

@@ -300,7 +300,7 @@ namespace ObnoVo.Fight
         {
             IFaBaoTarget findt = null;
             if (IsPractice) return findt;
-            var findfb = FightMgr.Instance.FabaoMgr.GetFabaosByCamp((Camp == g_emFightCamp.Player || Camp == g_emFightCamp.Friend) ? g_emFightCamp.Enemy : g_emFightCamp.Friend);
+            var findfb = FightMgr.Instance.FabaoMgr.GetFabaosByCamp((Camp == g_emFightCamp.Player || Camp == g_emFightCamp.Friend) ? g_emFightCamp.Enemy : g_emFightCamp.Player);
             if (findfb != null)
             {
                 float weight = float.MinValue;
@@ -334,7 +334,7 @@ namespace ObnoVo.Fight
             {
                 return findt;
             }
-            var findew = FightMgr.Instance.GetFightBodys((Camp == g_emFightCamp.Player || Camp == g_emFightCamp.Friend) ? g_emFightCamp.Enemy : g_emFightCamp.Friend);
+            var findew = FightMgr.Instance.GetFightBodys((Camp == g_emFightCamp.Player || Camp == g_emFightCamp.Friend) ? g_emFightCamp.Enemy : g_emFightCamp.Player);
             if (findew != null)
             {
                 float weight = float.MinValue;

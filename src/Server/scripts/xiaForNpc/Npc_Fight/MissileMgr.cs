@@ -211,7 +211,7 @@ namespace ObnoVo.Fight
         {
             if (r > 0)
             {
-                List<FightBody> fbs = FightMgr.Instance.GetFightBodyByRadius(Skilldef.TargetCamp == g_emFightSkillTargetTeam.Enemy ? g_emFightCamp.Player : g_emFightCamp.Enemy, bezier.GetPointAtTime(1), r);
+                List<FightBody> fbs = FightMgr.Instance.GetFightBodyByRadius((Skilldef.TargetCamp == g_emFightSkillTargetTeam.Enemy) == (ThingMgr.Instance.FindThingByID(Caster)?.Camp == g_emFightCamp.Enemy) ? g_emFightCamp.Player : g_emFightCamp.Enemy, bezier.GetPointAtTime(1), r);
                 Thing caster = ThingMgr.Instance.FindThingByID(Caster);
                 if (caster!=null)
                 {
