@@ -243,7 +243,7 @@ namespace ObnoVo.Fight
 					GameDefine.RandomDamage(Target.BindThing as Npc, GetFightDamages_Element(skilldef.Element), 1f, npc.GetName() +"释放的" + skilldef.DisplayName);
 				}
 				
-				if ((skilldef.Element == g_emElementKind.Huo) && !(Target.BindThing as Npc).IsFlying)
+				if ((skilldef.Element == g_emElementKind.Huo) && (Target.BindThing as Npc)?.IsFlying != true)
 				{
 					//火伤引燃地面
 					if (World.RandomRate(0.2f))
