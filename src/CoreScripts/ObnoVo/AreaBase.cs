@@ -93,8 +93,16 @@ namespace ObnoVo
                 if (map.Things.GetThingAtGrid(key, g_emThingType.Building) == null) m_lisFreeSpace.Add(space);
                 space.FindThingAtGrid();
             }
+            //格子上原有的东西进入区域
+            var things = map.Things.GetThingsAtGrid(key);
+            if (things != null)
+            {
+                foreach (var t in new List<Thing>(things))
+                {
+                    if (t.ThingType != g_emThingType.Space) ThingEnter(key, t);
+                }
+            }
             OnAddGird(key);
-            if (AreaMgr.Instance.Showing == def.Name) Show(true, false);
         }
 
         public void DoForeachAdd()
@@ -108,6 +116,14 @@ namespace ObnoVo
         public void RemoveGrid(int key)
         {
             if (!m_lisGrids.Contains(key)) return;
+            var things = map.Things.GetThingsAtGrid(key);
+            if (things != null)
+            {
+                foreach (var t in new List<Thing>(things))
+                {
+                    if (t.ThingType != g_emThingType.Space) ThingLeave(key, t);
+                }
+            }
             OnRemoveGird(key);
             SpaceThing space = m_lisSpace.Find(t => t.Key == key);
             if (space != null)
@@ -137,6 +153,12 @@ namespace ObnoVo
         {
             OnThingLeave(key, t);
             if (t.ThingType == g_emThingType.Building) OnBuildingLeave(key, t as BuildingThing);
+        }
+
+        public int RandomGrid()
+        {
+            if (m_lisGrids.Count == 0) return 0;
+            return m_lisGrids[World.RandomRange(0, m_lisGrids.Count)];
         }
 
         //随机一个npc能走到的格子，没有返回0

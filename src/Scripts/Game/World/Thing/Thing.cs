@@ -95,6 +95,7 @@ namespace ObnoVo
         protected SL_Thing m_cLoadData;
         protected MapEffectSourceData m_cLingAddion;
         protected MapEffectSourceData m_cHeatSource;
+        protected LightData m_cLightData;
         float m_fDynamicAdd;
         float m_fDynamicTime;
 
@@ -162,8 +163,18 @@ namespace ObnoVo
         }
         public SpaceThing SpaceThing
         {
-            get { return m_SpaceID > 0 ? ThingMgr.Instance.FindThingByID(m_SpaceID) as SpaceThing : null; }
+            get
+            {
+                SpaceThing s = m_SpaceID > 0 ? ThingMgr.Instance.FindThingByID(m_SpaceID) as SpaceThing : null;
+                return s != null && s.IsValid ? s : null;
+            }
             set { m_SpaceID = value != null ? value.ID : 0; }
+        }
+
+        //优先级：命令查找时优先处理，1为普通
+        public void SetPriority(int p)
+        {
+            Priority = p;
         }
 
         public void SetHide(bool value)
@@ -204,8 +215,7 @@ namespace ObnoVo
             SpaceThing space = SpaceThing;
             if (space != null && add != 0)
             {
-                if (add > 0) space.Lock.Lock(ID, add);
-                else space.Lock.UnLock(ID, Mathf.Min(-add, space.Lock.GetOwerCout(ID)));
+                space.Lock.ChangeTotalCount(space.Lock.ToltalCount - add, false);
             }
             if (add != 0)
             {
@@ -280,6 +290,7 @@ namespace ObnoVo
         {
             m_cDef = d;
             InitDefData();
+            OnInit(d, true);
         }
         #endregion
 
@@ -291,9 +302,10 @@ namespace ObnoVo
         public void AddHealth(float v, g_emDamageSource source = g_emDamageSource.None)
         {
             if (!IsValid || v == 0) return;
+            float old = m_fHp;
             Hp = Mathf.Max(0, m_fHp + v);
             OnAddHp(v);
-            if (m_fHp <= 0)
+            if (old > 0 && m_fHp <= 0)
             {
                 OnDeath(source);
             }
@@ -322,7 +334,8 @@ namespace ObnoVo
         #region 灵气
         public float LingV { get { return m_fLingV; } }
         public float DynamicLing { get; private set; }
-        public virtual float MaxLing { get { return (def != null && def.LingMax > 0 ? def.LingMax : 0) + Accommodate * 100f * Mathf.Max(1, Count); } }
+        //没有容纳上限的东西为9999999（界面按此显示为不限）
+        public virtual float MaxLing { get { return def != null && def.LingMax > 0 ? def.LingMax : 9999999f; } }
         public float Accommodate { get { return (def != null && def.Ling != null ? def.Ling.Accommodate : 0) + AccommodateAddv; } }
         public float Attenuation { get { return def != null && def.Ling != null ? def.Ling.Attenuation : 0; } }
         public float Absorption { get { return def != null && def.Ling != null ? def.Ling.Absorption : 0; } }
@@ -340,7 +353,7 @@ namespace ObnoVo
 
         public void SetLing(bool remove)
         {
-            if (def == null || def.Ling == null || map == null) return;
+            if (def == null || def.Ling == null || map == null || (!remove && Key <= 0)) return;
             if (remove)
             {
                 if (m_nLingSourceID > 0) map.Ling.RemoveLingSource(m_nLingSourceID);
@@ -385,7 +398,7 @@ namespace ObnoVo
                 map.Effect.RemoveEffectSource(ElementSource);
                 ElementSource = null;
             }
-            if (remove || def == null || def.Element == null) return;
+            if (remove || def == null || def.Element == null || Key <= 0) return;
             g_emElementKind kind = def.Element.Kind != g_emElementKind.None ? def.Element.Kind : ElementKind;
             if (kind < g_emElementKind.Jin || kind > g_emElementKind.Tu) return;
             float v = def.Element.Value * scale;
@@ -401,8 +414,9 @@ namespace ObnoVo
                 map.Effect.RemoveEffectSource(LightSource);
                 LightSource = null;
             }
-            if (data == null && def != null) data = def.Light;
-            if (remove || data == null || data.Value == 0) return;
+            if (data == null) data = m_cLightData != null ? m_cLightData : (def != null ? def.Light : null);
+            if (remove || data == null || data.Value == 0 || Key <= 0) return;
+            m_cLightData = data;
             LightColor = data.Color;
             LightSource = map.Effect.AddEffectSource(Key, g_emMapEffectKind.Light, data.Value, data.Failing, data.FailRadius, data.Radius);
         }
@@ -415,7 +429,7 @@ namespace ObnoVo
                 map.Effect.RemoveEffectSource(m_cHeatSource);
                 m_cHeatSource = null;
             }
-            if (remove || def == null || def.Heat == null) return;
+            if (remove || def == null || def.Heat == null || Key <= 0) return;
             m_cHeatSource = map.Effect.AddEffectSource(Key, g_emMapEffectKind.Tempture, def.Heat.Value, def.Heat.Failing, def.Heat.FailRadius, def.Heat.Radius);
         }
         #endregion
@@ -448,7 +462,7 @@ namespace ObnoVo
             }
         }
 
-        //阻挡：通行代价，法术与弹道同样以此为准
+        //阻挡：按碰撞类型加通行代价（NoPass不可通行，Slow减速），建筑完工后才有
         public void SetMissileObstacle(bool remove)
         {
             if (remove)
@@ -459,7 +473,7 @@ namespace ObnoVo
             if (m_lisLastObstacle != null || def == null || map == null) return;
             int cost = def.ColliderKind == g_emColliderKind.NoPass ? 1000 : (def.ColliderKind == g_emColliderKind.Slow ? 10 : 0);
             m_lisLastObstacle = GetObstacleKeys();
-            m_nObstacleCost = def.BlockMissile > 0 ? Mathf.Max(cost, 1000) : cost;
+            m_nObstacleCost = cost;
             if (m_nObstacleCost == 0) return;
             foreach (var k in m_lisLastObstacle)
             {
@@ -497,6 +511,13 @@ namespace ObnoVo
 
         public virtual void CastOrCleanShadow(bool clean = false)
         {
+            if (MapRender.Instance == null || MapRender.Instance.Shadow == null) return;
+            var keys = clean && m_lisLastObstacle != null ? m_lisLastObstacle : GetObstacleKeys();
+            foreach (var k in keys)
+            {
+                if (clean) MapRender.Instance.Shadow.RemoveGridShadow(k, ID);
+                else MapRender.Instance.Shadow.AddGridShadow(k, ID, def.ShadowSize.x, def.ShadowSize.y);
+            }
         }
         #endregion
 
@@ -562,12 +583,25 @@ namespace ObnoVo
 
         public void RemoveCommand(string name, bool log = true)
         {
-            CommandMgr.Instance.RemoveCommandByThing(this, name, !log);
+            if (log)
+            {
+                KLog.Dbg("{0} remove command {1}", ID, name);
+            }
+            CommandMgr.Instance.RemoveCommandByThing(this, name);
         }
 
         public CommandSimpleAction AddSimpleActionCommand(float dt, string ani, string dec, string flag = null, float keep = 0, Command bingcmd = null, int maxdid = 0, string icon = null, string cmd = "SimpleAction")
         {
-            return AddCommand(cmd, dt, ani, dec, flag, keep, bingcmd, maxdid, icon) as CommandSimpleAction;
+            CommandSimpleAction c = AddCommand(cmd, maxdid) as CommandSimpleAction;
+            if (c == null) return null;
+            c.Dt = dt;
+            c.Ani = ani;
+            c.Dec = dec;
+            c.Flag = flag;
+            c.Keep = keep > 0 ? world.TolSecond + keep : 0;
+            c.bingcmd = bingcmd != null ? bingcmd.ID : 0;
+            if (!string.IsNullOrEmpty(icon)) c.Icon = icon;
+            return c;
         }
         #endregion
 
@@ -617,20 +651,8 @@ namespace ObnoVo
             {
                 if (key != old)
                 {
-                    if (ThingType == g_emThingType.Npc)
-                    {
-                        m_nKey = key;
-                        map.Things.UpdateThingKey(this, old);
-                    }
-                    else
-                    {
-                        map.Things.RemoveThing(this);
-                        m_nKey = key;
-                        map.Things.AddThing(this);
-                    }
                     Pos = GridMgr.Inst.Grid2Postion(key);
-                    if (map.CheckGridWalkAble(key)) LastWalkable = key;
-                    OnChangeKey(old);
+                    MoveKey(key);
                     OnMoved();
                 }
             }
@@ -641,9 +663,11 @@ namespace ObnoVo
                 m_bAtG = true;
                 Pos = GridMgr.Inst.Grid2Postion(key);
                 if (map.CheckGridWalkAble(key)) LastWalkable = key;
-                map.Things.AddThing(this);
-                if (FightBody != null && ThingType != g_emThingType.Npc) FightBody.OnPutDown();
+                //建筑放下即完工时在OnPutToGround里自己登记
                 OnPutToGround();
+                map.Things.AddThing(this);
+                if (CheckWorkingAfterPutdown()) DoPreWorking();
+                if (FightBody != null && ThingType != g_emThingType.Npc) FightBody.OnPutDown();
                 if (old != key) OnChangeKey(old);
             }
             if (draw) Draw();
@@ -657,15 +681,40 @@ namespace ObnoVo
                 int key = GridMgr.Inst.Postion2Key(pos);
                 if (key != Key && GridMgr.Inst.KeyVaild(key))
                 {
-                    int old = m_nKey;
-                    m_nKey = key;
-                    if (map.CheckGridWalkAble(key)) LastWalkable = key;
-                    if (AtG && IsThingsDataAdd) map.Things.UpdateThingKey(this, old);
-                    OnChangeKey(old);
+                    MoveKey(key);
                 }
             }
             OnMoved();
             if (AtG && m_bFrishRender) OnDraw(false);
+        }
+
+        //换格子：重新登记，光和热跟到新格子
+        void MoveKey(int key)
+        {
+            int old = m_nKey;
+            if (AtG && IsThingsDataAdd && ThingType != g_emThingType.Npc)
+            {
+                map.Things.RemoveThing(this);
+                m_nKey = key;
+                map.Things.AddThing(this);
+            }
+            else
+            {
+                m_nKey = key;
+                if (AtG && IsThingsDataAdd) map.Things.UpdateThingKey(this, old);
+            }
+            if (map.CheckGridWalkAble(key)) LastWalkable = key;
+            if (LightSource != null) SetLight(false);
+            if (m_cHeatSource != null) SetHeat(false);
+            if (ThingType == g_emThingType.Npc && AtG)
+            {
+                //走进走出建筑（门）
+                BuildingThing b = old > 0 ? map.Things.GetThingAtGrid(old, g_emThingType.Building) as BuildingThing : null;
+                if (b != null && b.Helper != null) b.Helper.OnNpcLeave(this as Npc);
+                b = map.Things.GetThingAtGrid(key, g_emThingType.Building) as BuildingThing;
+                if (b != null && b.Helper != null) b.Helper.OnNpcEnter(this as Npc);
+            }
+            OnChangeKey(old);
         }
 
         public void Rot(g_emThingDir dir)
@@ -697,13 +746,13 @@ namespace ObnoVo
             }
             if (FightBody != null && ThingType != g_emThingType.Npc) FightBody.OnPickUp();
             OnPickUp();
+            if (def.CastShadow > 0) CastOrCleanShadow(true);
             map.Things.RemoveThing(this);
             RemoveObstacle();
             SetLight(true);
             SetHeat(true);
             SetElement(true);
             SetLing(true);
-            CastOrCleanShadow(true);
             if (IsSelected) Selected(false);
             ClearDraw();
             LeaveRoom();
@@ -771,7 +820,8 @@ namespace ObnoVo
             IsSelected = select;
             if (select && SelectObj == null)
             {
-                SelectObj = UnityEngine.Object.Instantiate(Resources.Load("SelectObj")) as GameObject;
+                UnityEngine.Object res = Resources.Load("SelectObj");
+                if (res != null) SelectObj = UnityEngine.Object.Instantiate(res) as GameObject;
             }
             if (SelectObj != null)
             {
@@ -786,6 +836,10 @@ namespace ObnoVo
             {
                 m_bAtG = false;
                 SetPostion(Key, true, true);
+            }
+            if (Bag != null)
+            {
+                Bag.AfterLoad(this);
             }
             if (m_cLoadData != null && m_cLoadData.AtRoomID > 0 && AtRoom == null)
             {
