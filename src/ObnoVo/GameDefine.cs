@@ -595,9 +595,7 @@ namespace ObnoVo
         public static g_emElementRelation CheckElementRelation(g_emElementKind a, g_emElementKind b)
         {
             int ia = (int)a, ib = (int)b;
-            if (ia < 1 || ia > 5 || ib < 1 || ib > 5)
-                return g_emElementRelation.None;
-            if (ia == ib)
+            if (ia < 1 || ia > 5 || ib < 1 || ib > 5 || ia == ib)
                 return g_emElementRelation.Same;
             if (ReverseElementBornMap[ia] == ib || ReverseElementBornMap[ib] == ia)
                 return g_emElementRelation.Born;

@@ -122,12 +122,12 @@ public class Wnd_GameMain : Window
 		{
 			this.MainMenu.AddItem("存档并返回", delegate
 			{
-				MainManager.Instance.DoAutoSave(g_emAutoSaveType.AutoBack);
+				MainManager.Instance.DoAutoSave((int)g_emAutoSaveType.AutoBack);
 			});
 
 			this.MainMenu.AddItem("存档并退出", delegate
 			{
-				MainManager.Instance.DoAutoSave(g_emAutoSaveType.AutoExit);
+				MainManager.Instance.DoAutoSave((int)g_emAutoSaveType.AutoExit);
 			});
 
 			this.MainMenu.AddItem("数据与成就", delegate

@@ -28,7 +28,7 @@ namespace ObnoVo{
                     EventMgr.Instance.EventTrigger(g_emEvent.FristMeet, this.npcs[k], new object[] { this.npcs[m] });
                 }
             }
-            Wnd_NpcGentrate.Instance.Show(new object[] { frist });
+            Wnd_NpcGentrate.Instance.ShowOrUpdate(new object[] { frist });
             Wnd_NpcGentrate.Instance.InitData(this);
         }
 
