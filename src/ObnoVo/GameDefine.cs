@@ -258,7 +258,7 @@ namespace ObnoVo
             if (!sWorkNames.TryGetValue(kind, out name))
                 name = kind.ToString();
             g_emNpcSkillType sk;
-            if (skill && BehaviourLinkSkill.TryGetValue(kind, out sk))
+            if (skill && BehaviourLinkSkill.TryGetValue(kind, out sk) && GetSkillName(sk) != name)
                 name = string.Format("{0}({1})", name, GetSkillName(sk));
             return name;
         }
@@ -290,6 +290,8 @@ namespace ObnoVo
             { g_emBodyPartKind.Flesh, "血肉" },
             { g_emBodyPartKind.Organ, "脏腑" },
             { g_emBodyPartKind.Meridian, "经脉" },
+            { g_emBodyPartKind.Body, "躯干" },
+            { g_emBodyPartKind.Head, "头部" },
         };
 
         //按伤害包给人物造成伤病，每项以其Rate*ratep的概率发生
@@ -517,6 +519,8 @@ namespace ObnoVo
             { g_emPracticeResourceType.Ling, "灵气" },
             { g_emPracticeResourceType.Experience, "历练" },
             { g_emPracticeResourceType.Understand, "悟性" },
+            { g_emPracticeResourceType.Stage, "修为" },
+            { g_emPracticeResourceType.Age, "寿元" },
         };
 
         //金丹品级(一品最好)的灵气下限
