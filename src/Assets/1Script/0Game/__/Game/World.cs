@@ -504,7 +504,7 @@ namespace ObnoVo
                 DayCount ++;
 
                 YearDayCount++;
-                if (YearDayCount> Weather.YearLength)
+                if (YearDayCount>= Weather.YearLength)
                 {
                     YearDayCount = 0;
                     YearCount++;
