@@ -20,7 +20,7 @@ public class NpcMagicBnt : ThingUIActionBntBase
         }
         else
         {
-            Act = DoAct;
+            Act = (t, a) => DoAct(t, a);
         }
     }
     bool CheckVaild(Thing t, AreaBase a)
@@ -93,7 +93,7 @@ public class NpcMagicBnt : ThingUIActionBntBase
             return bnt;
         }
         var demandDef = PracticeMgr.Instance.GetMagicDef(magic);
-        bnt = new NpcMagicBnt(demandDef.CMD, demandDef.CostLing, demandDef.CostAge);
+        bnt = new NpcMagicBnt(demandDef.CMD, demandDef.CostLing, demandDef.CostAge, demandDef.CostGong);
         sMagicData[magic] = bnt;
         bnt.Name = demandDef.DisplayName;
         bnt.Desc = demandDef.Desc;
