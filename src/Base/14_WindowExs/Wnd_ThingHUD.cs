@@ -147,7 +147,7 @@ namespace ObnoVo
                             this.UIInfo.m_Progress.visible = false;
                         }
 
-                        this.visible = false;
+                        this.visible = true;
                     }
                     else
                     {
