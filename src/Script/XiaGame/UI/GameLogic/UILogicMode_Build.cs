@@ -470,7 +470,7 @@ namespace ObnoVo
                         break;
                     }
 
-                    if (World.Instance.map.IsInDark(key))
+                    if (World.Instance.map.IsInDark(k))
                     {
                         issingle = false;
                         break;
