@@ -178,7 +178,7 @@ namespace ObnoVo
             if (!GameMain.Instance.TeachMode && Input.GetKeyDown(KeyCode.Escape))
             {
                 Window w = GRoot.inst.GetTopWindow();
-                if (w.closeButton != null)
+                if (w != null && w.closeButton != null)
                 {
                     w.Hide();
                 }
