@@ -29,7 +29,7 @@ namespace ObnoVo
             return ret;
         }
 
-        //数值或者lua表达式
+        //数值、人物的属性名或者lua表达式
         public static float GetValueFromSting(string s, Npc npc)
         {
             if (string.IsNullOrEmpty(s))
@@ -37,6 +37,11 @@ namespace ObnoVo
             float v;
             if (float.TryParse(s, out v))
                 return v;
+            bool property = char.IsLetter(s[0]);
+            for (int i = 1; i < s.Length && property; i++)
+                property = char.IsLetterOrDigit(s[i]) || s[i] == '_';
+            if (property)
+                return npc.GetProperty(s);
             return Convert.ToSingle(LuaMgr.Instance.NpcDoLuaWithResult(npc, s));
         }
 
