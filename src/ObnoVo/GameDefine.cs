@@ -29,7 +29,7 @@ namespace ObnoVo
             return ret;
         }
 
-        //数值或者lua表达式
+        //数值、人物的属性名或者lua表达式
         public static float GetValueFromSting(string s, Npc npc)
         {
             if (string.IsNullOrEmpty(s))
@@ -37,6 +37,11 @@ namespace ObnoVo
             float v;
             if (float.TryParse(s, out v))
                 return v;
+            bool property = char.IsLetter(s[0]);
+            for (int i = 1; i < s.Length && property; i++)
+                property = char.IsLetterOrDigit(s[i]) || s[i] == '_';
+            if (property)
+                return npc.GetProperty(s);
             return Convert.ToSingle(LuaMgr.Instance.NpcDoLuaWithResult(npc, s));
         }
 
@@ -258,7 +263,7 @@ namespace ObnoVo
             if (!sWorkNames.TryGetValue(kind, out name))
                 name = kind.ToString();
             g_emNpcSkillType sk;
-            if (skill && BehaviourLinkSkill.TryGetValue(kind, out sk))
+            if (skill && BehaviourLinkSkill.TryGetValue(kind, out sk) && GetSkillName(sk) != name)
                 name = string.Format("{0}({1})", name, GetSkillName(sk));
             return name;
         }
@@ -290,6 +295,8 @@ namespace ObnoVo
             { g_emBodyPartKind.Flesh, "血肉" },
             { g_emBodyPartKind.Organ, "脏腑" },
             { g_emBodyPartKind.Meridian, "经脉" },
+            { g_emBodyPartKind.Body, "躯干" },
+            { g_emBodyPartKind.Head, "头部" },
         };
 
         //按伤害包给人物造成伤病，每项以其Rate*ratep的概率发生
@@ -517,13 +524,15 @@ namespace ObnoVo
             { g_emPracticeResourceType.Ling, "灵气" },
             { g_emPracticeResourceType.Experience, "历练" },
             { g_emPracticeResourceType.Understand, "悟性" },
+            { g_emPracticeResourceType.Stage, "修为" },
+            { g_emPracticeResourceType.Age, "寿元" },
         };
 
         //金丹品级(一品最好)的灵气下限
-        public static float[] GoldDanValue = new float[] { 9000f, 8000f, 7000f, 6000f, 5000f, 4000f, 3000f, 2000f, 1000f };
+        public static float[] GoldDanValue = new float[] { 18000f, 16000f, 14000f, 12000f, 10000f, 8000f, 6000f, 4000f, 2000f };
         public static SortedList<float, float> GoldDanLevel = new SortedList<float, float>
         {
-            { float.MinValue, 9 }, { 1000f, 9 }, { 2000f, 8 }, { 3000f, 7 }, { 4000f, 6 }, { 5000f, 5 }, { 6000f, 4 }, { 7000f, 3 }, { 8000f, 2 }, { 9000f, 1 },
+            { float.MinValue, 9 }, { 4000f, 8 }, { 6000f, 7 }, { 8000f, 6 }, { 10000f, 5 }, { 12000f, 4 }, { 14000f, 3 }, { 16000f, 2 }, { 18000f, 1 },
         };
         //金丹对突破的影响[品级][元婴前,元婴后]
         public static float[][] GlodDanEffectBroken = new float[][]
@@ -595,9 +604,7 @@ namespace ObnoVo
         public static g_emElementRelation CheckElementRelation(g_emElementKind a, g_emElementKind b)
         {
             int ia = (int)a, ib = (int)b;
-            if (ia < 1 || ia > 5 || ib < 1 || ib > 5)
-                return g_emElementRelation.None;
-            if (ia == ib)
+            if (ia < 1 || ia > 5 || ib < 1 || ib > 5 || ia == ib)
                 return g_emElementRelation.Same;
             if (ReverseElementBornMap[ia] == ib || ReverseElementBornMap[ib] == ia)
                 return g_emElementRelation.Born;
