@@ -293,7 +293,7 @@ namespace ObnoVo
             {
                 return false;
             }
-            if(Worker.world.KongMing && Worker.world.Weather.GetLight() <= 40 && AreaMgr.Instance.CheckArea(key,"Room") == null && Worker.world.Weather.CurWeather == g_emWeather.Sunny)
+            if(Worker.world.KongMing && Worker.world.Weather.GetLight() <= 40 && AreaMgr.Instance.CheckArea(key,"Room") == null && Worker.world.Weather.CurWeather == g_emWeatherKind.None)
             {
                 toils.Add(new ToilIdle(10f, false, "放灯", "gain", true, 0f).SetFlag("Kongming"));
                 return true;

@@ -376,7 +376,7 @@ namespace ObnoVo
                 var tt  = GetTerrain(node);
                 if (tt == null) return true;
                 if (!con(tt, node)) return true;
-                if (endmode!=g_emPathEndMode.Start && map.CheckPath(key, node, endmode) == g_emPathStepRsult.Fail)
+                if (endmode!=g_emPathEndMode.Start && map.CheckPath(key, node, endmode) == 0)
                 {
                     return true;
                 }
@@ -422,7 +422,7 @@ namespace ObnoVo
                 }
             }
 
-            if (walkable && map.CheckPath(key, node, g_emPathEndMode.OnPos) <= g_emPathStepRsult.Fail)
+            if (walkable && map.CheckPath(key, node, g_emPathEndMode.OnPos) <= 0)
             {
                 return 0;
             }
