@@ -13,6 +13,7 @@ namespace FoW
         public float radius = 5;
         public bool Once;
         public int Drawed = 1;
+        public LayerMask lineOfSightMask;
         internal List<int> m_LitCells = new List<int>();
 
         void Awake()

@@ -682,6 +682,16 @@ namespace ObnoVo
         MindState,
         Demons,
     }
+    /// <summary>
+    /// 修行能量的等级(PracticeNeed.GetLevel)
+    /// </summary>
+    public enum g_PracticeLevel
+    {
+        None,
+        Full,
+        Weak,
+        Empty,
+    }
     public enum g_emNpcAniIdleKind
     {
         None,
