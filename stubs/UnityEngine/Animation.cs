@@ -16,16 +16,13 @@ namespace UnityEngine
 
     public struct AnimatorStateInfo
     {
-        internal int m_NameHash;
 
         // Nothing animates: every state stays at its start.
         public float normalizedTime { get { return 0f; } }
-        public bool IsName(string name) { return name.GetHashCode() == m_NameHash; }
     }
 
     public class Animator : Behaviour
     {
-        Dictionary<int, string> m_States = new Dictionary<int, string>();
         Dictionary<string, object> m_Params = new Dictionary<string, object>();
         Dictionary<int, float> m_LayerWeights = new Dictionary<int, float>();
 
@@ -37,33 +34,27 @@ namespace UnityEngine
         public RuntimeAnimatorController runtimeAnimatorController { get; set; }
         public float speed { get; set; }
 
-        public void Play(string stateName) { Play(stateName, 0); }
-        public void Play(string stateName, int layer) { m_States[Math.Max(0, layer)] = stateName; }
-        public void Play(string stateName, int layer, float normalizedTime) { Play(stateName, layer); }
-        public void CrossFade(string stateName, float normalizedTransitionDuration) { Play(stateName, 0); }
-        public void CrossFade(string stateName, float normalizedTransitionDuration, int layer) { Play(stateName, layer); }
+        // Nothing animates: playing a state changes nothing that can be read back.
+        public void Play(string stateName) { }
+        public void Play(string stateName, int layer, float normalizedTime) { }
+        public void CrossFade(string stateName, float normalizedTransitionDuration) { }
+        public void CrossFade(string stateName, float normalizedTransitionDuration, int layer) { }
 
         public void SetInteger(string name, int value) { m_Params[name] = value; }
-        public int GetInteger(string name) { object v; return m_Params.TryGetValue(name, out v) && v is int ? (int)v : 0; }
         public void SetFloat(string name, float value) { m_Params[name] = value; }
         public float GetFloat(string name) { object v; return m_Params.TryGetValue(name, out v) && v is float ? (float)v : 0f; }
         public void SetBool(string name, bool value) { m_Params[name] = value; }
         public bool GetBool(string name) { object v; return m_Params.TryGetValue(name, out v) && v is bool && (bool)v; }
         public void SetLayerWeight(int layerIndex, float weight) { m_LayerWeights[layerIndex] = weight; }
-        public float GetLayerWeight(int layerIndex) { float w; return m_LayerWeights.TryGetValue(layerIndex, out w) ? w : (layerIndex == 0 ? 1f : 0f); }
 
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex)
         {
-            AnimatorStateInfo info = new AnimatorStateInfo();
-            string state;
-            if (m_States.TryGetValue(layerIndex, out state)) info.m_NameHash = state.GetHashCode();
-            return info;
+            return new AnimatorStateInfo();
         }
 
         internal override Object CloneObject()
         {
             Animator copy = (Animator)base.CloneObject();
-            copy.m_States = new Dictionary<int, string>(m_States);
             copy.m_Params = new Dictionary<string, object>(m_Params);
             copy.m_LayerWeights = new Dictionary<int, float>(m_LayerWeights);
             return copy;
@@ -114,12 +105,6 @@ namespace UnityEngine
             return null;
         }
 
-        public void AddClip(AnimationClip clip, string newName)
-        {
-            clip.name = newName;
-            m_Clips.Add(clip);
-        }
-
         public bool Play(string animation)
         {
             AnimationClip c = GetClip(animation);
@@ -155,10 +140,9 @@ namespace UnityEngine
 
         public struct MinMaxGradient
         {
-            public MinMaxGradient(Color color) : this() { this.color = color; colorMin = color; colorMax = color; }
+            public MinMaxGradient(Color color) : this() { this.color = color; colorMax = color; }
 
             public Color color { get; set; }
-            public Color colorMin { get; set; }
             public Color colorMax { get; set; }
         }
 
@@ -213,14 +197,10 @@ namespace UnityEngine
     {
         public RectTransform()
         {
-            anchorMin = new Vector2(0.5f, 0.5f);
-            anchorMax = new Vector2(0.5f, 0.5f);
             pivot = new Vector2(0.5f, 0.5f);
             sizeDelta = new Vector2(100f, 100f);
         }
 
-        public Vector2 anchorMin { get; set; }
-        public Vector2 anchorMax { get; set; }
         public Vector2 pivot { get; set; }
         public Vector2 sizeDelta { get; set; }
 

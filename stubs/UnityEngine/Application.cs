@@ -11,7 +11,6 @@ namespace UnityEngine
 
         public static string version { get { return "1.0"; } }
         public static bool isPlaying { get { return true; } }
-        public static bool isEditor { get { return false; } }
         public static int targetFrameRate { get; set; }
         public static bool runInBackground { get; set; }
         public static string dataPath { get { return Path.Combine(AppContext.BaseDirectory, "data"); } }

@@ -5,9 +5,6 @@ namespace UnityEngine
     public class AudioClip : Object
     {
         public float length { get; internal set; }
-        public int samples { get { return 0; } }
-        public int channels { get { return 1; } }
-        public int frequency { get { return 44100; } }
     }
 
     public class AudioSource : Behaviour
@@ -25,9 +22,6 @@ namespace UnityEngine
         public bool loop { get; set; }
         public float volume { get; set; }
         public float pitch { get; set; }
-        public bool mute { get; set; }
-        public bool playOnAwake { get; set; }
-        public float spatialBlend { get; set; }
         public Audio.AudioMixerGroup outputAudioMixerGroup { get; set; }
 
         public bool isPlaying
@@ -59,8 +53,6 @@ namespace UnityEngine
 
         public void Pause() { m_Paused = true; }
         public void UnPause() { m_Paused = false; }
-        public void PlayOneShot(AudioClip clip) { }
-        public void PlayOneShot(AudioClip clip, float volumeScale) { }
     }
 }
 
@@ -70,7 +62,6 @@ namespace UnityEngine.Audio
     {
         internal AudioMixer m_Mixer;
 
-        public AudioMixer audioMixer { get { return m_Mixer; } }
     }
 
     // A mixer: a group for each path asked, and the exposed values set on it.
@@ -103,6 +94,5 @@ namespace UnityEngine.Audio
             return m_Values.TryGetValue(name, out value);
         }
 
-        public bool ClearFloat(string name) { return m_Values.Remove(name); }
     }
 }

@@ -2,14 +2,6 @@
 // between world, viewport and screen are plain arithmetic on its transform and size; nothing is rendered.
 namespace UnityEngine
 {
-    public enum CameraClearFlags
-    {
-        Skybox = 1,
-        SolidColor = 2,
-        Depth = 3,
-        Nothing = 4
-    }
-
     public class Camera : Behaviour
     {
         public Camera()
@@ -20,7 +12,6 @@ namespace UnityEngine
             farClipPlane = 1000f;
             orthographic = true;
             backgroundColor = new Color(0.19f, 0.3f, 0.47f, 0f);
-            cullingMask = -1;
         }
 
         // The first enabled camera tagged "MainCamera".
@@ -31,7 +22,7 @@ namespace UnityEngine
                 foreach (Object o in Engine.EnumerateObjects(typeof(Camera)))
                 {
                     Camera c = (Camera)o;
-                    if (c.enabled && c.CompareTag("MainCamera")) return c;
+                    if (c.enabled && c.tag == "MainCamera") return c;
                 }
                 return null;
             }
@@ -43,8 +34,6 @@ namespace UnityEngine
         public float nearClipPlane { get; set; }
         public float farClipPlane { get; set; }
         public Color backgroundColor { get; set; }
-        public CameraClearFlags clearFlags { get; set; }
-        public int cullingMask { get; set; }
         public float depth { get; set; }
         public RenderTexture targetTexture { get; set; }
 
@@ -86,11 +75,6 @@ namespace UnityEngine
             return ViewportToWorldPoint(new Vector3(position.x / pixelWidth, position.y / pixelHeight, position.z));
         }
 
-        public Vector3 ScreenToViewportPoint(Vector3 position)
-        {
-            return new Vector3(position.x / pixelWidth, position.y / pixelHeight, position.z);
-        }
-
         public Ray ScreenPointToRay(Vector3 position)
         {
             Vector3 near = ScreenToWorldPoint(new Vector3(position.x, position.y, nearClipPlane));
@@ -102,34 +86,20 @@ namespace UnityEngine
         public void Render() { }
     }
 
-    public enum LightType
-    {
-        Spot = 0,
-        Directional = 1,
-        Point = 2
-    }
-
     public class Light : Behaviour
     {
         public Light()
         {
             color = Color.white;
-            intensity = 1f;
-            range = 10f;
-            type = LightType.Point;
         }
 
         public Color color { get; set; }
-        public float intensity { get; set; }
-        public float range { get; set; }
-        public LightType type { get; set; }
     }
 
     public struct Resolution
     {
         public int width { get; set; }
         public int height { get; set; }
-        public int refreshRate { get; set; }
     }
 
     // A screen of 1920x1080 that nothing is shown on.
@@ -141,7 +111,6 @@ namespace UnityEngine
         public static int width { get { return s_Width; } }
         public static int height { get { return s_Height; } }
         public static bool fullScreen { get; set; }
-        public static float dpi { get { return 96f; } }
 
         public static Resolution currentResolution
         {
@@ -150,7 +119,6 @@ namespace UnityEngine
                 Resolution r = new Resolution();
                 r.width = s_Width;
                 r.height = s_Height;
-                r.refreshRate = 60;
                 return r;
             }
         }

@@ -1,7 +1,6 @@
 // Stand-in for UnityEngine.Events: the engine's delegate types.
 namespace UnityEngine.Events
 {
-    public delegate void UnityAction();
     public delegate void UnityAction<T0>(T0 arg0);
     public delegate void UnityAction<T0, T1>(T0 arg0, T1 arg1);
 }
@@ -10,28 +9,11 @@ namespace UnityEngine.Events
 {
     // A list of listeners, called in the order they were added.
     [System.Serializable]
-    public class UnityEvent
-    {
-        System.Collections.Generic.List<UnityAction> m_Calls = new System.Collections.Generic.List<UnityAction>();
-
-        public void AddListener(UnityAction call) { m_Calls.Add(call); }
-        public void RemoveListener(UnityAction call) { m_Calls.Remove(call); }
-        public void RemoveAllListeners() { m_Calls.Clear(); }
-
-        public void Invoke()
-        {
-            foreach (UnityAction a in m_Calls.ToArray()) a();
-        }
-    }
-
-    [System.Serializable]
     public abstract class UnityEvent<T0>
     {
         System.Collections.Generic.List<UnityAction<T0>> m_Calls = new System.Collections.Generic.List<UnityAction<T0>>();
 
         public void AddListener(UnityAction<T0> call) { m_Calls.Add(call); }
-        public void RemoveListener(UnityAction<T0> call) { m_Calls.Remove(call); }
-        public void RemoveAllListeners() { m_Calls.Clear(); }
 
         public void Invoke(T0 arg0)
         {

@@ -65,7 +65,6 @@ namespace UnityEngine
             Engine.RefreshActive(this);
         }
 
-        public bool CompareTag(string tag) { return this.tag == tag; }
 
         public T AddComponent<T>() where T : Component { return (T)AddComponent(typeof(T)); }
 
@@ -261,21 +260,6 @@ namespace UnityEngine
                 }
             }
             return null;
-        }
-
-        public static GameObject FindWithTag(string tag)
-        {
-            foreach (GameObject go in Engine.s_GameObjects)
-                if (!go.m_Destroyed && go.activeInHierarchy && go.tag == tag) return go;
-            return null;
-        }
-
-        public static GameObject[] FindGameObjectsWithTag(string tag)
-        {
-            List<GameObject> list = new List<GameObject>();
-            foreach (GameObject go in Engine.s_GameObjects)
-                if (!go.m_Destroyed && go.activeInHierarchy && go.tag == tag) list.Add(go);
-            return list.ToArray();
         }
 
         // Instantiate: copies the tree of 'go', filling 'map' with each original and its copy.

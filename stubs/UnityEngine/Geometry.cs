@@ -40,11 +40,6 @@ namespace UnityEngine
 
         public bool Contains(Vector3 point) { return Contains((Vector2)point); }
 
-        public bool Overlaps(Rect other)
-        {
-            return other.xMax > xMin && other.xMin < xMax && other.yMax > yMin && other.yMin < yMax;
-        }
-
         public static bool operator ==(Rect a, Rect b) { return a.Equals(b); }
         public static bool operator !=(Rect a, Rect b) { return !a.Equals(b); }
 
@@ -67,7 +62,6 @@ namespace UnityEngine
 
         public Vector3 center { get { return m_Center; } set { m_Center = value; } }
         public Vector3 size { get { return m_Extents * 2f; } set { m_Extents = value * 0.5f; } }
-        public Vector3 extents { get { return m_Extents; } set { m_Extents = value; } }
         public Vector3 min { get { return m_Center - m_Extents; } }
         public Vector3 max { get { return m_Center + m_Extents; } }
 
@@ -75,19 +69,6 @@ namespace UnityEngine
         {
             Vector3 a = min, b = max;
             return point.x >= a.x && point.x <= b.x && point.y >= a.y && point.y <= b.y && point.z >= a.z && point.z <= b.z;
-        }
-
-        public void Encapsulate(Vector3 point)
-        {
-            Vector3 a = Vector3.Min(min, point), b = Vector3.Max(max, point);
-            m_Center = (a + b) * 0.5f;
-            m_Extents = (b - a) * 0.5f;
-        }
-
-        public bool Intersects(Bounds other)
-        {
-            Vector3 a = min, b = max, c = other.min, d = other.max;
-            return a.x <= d.x && b.x >= c.x && a.y <= d.y && b.y >= c.y && a.z <= d.z && b.z >= c.z;
         }
     }
 
@@ -119,8 +100,6 @@ namespace UnityEngine
 
         public Vector3 normal { get { return m_Normal; } }
         public float distance { get { return m_Distance; } }
-
-        public float GetDistanceToPoint(Vector3 point) { return Vector3.Dot(m_Normal, point) + m_Distance; }
 
         public bool Raycast(Ray ray, out float enter)
         {

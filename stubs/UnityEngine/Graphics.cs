@@ -3,7 +3,6 @@ namespace UnityEngine
 {
     public static class GL
     {
-        public const int LINES = 1;
         public const int QUADS = 7;
 
         public static void PushMatrix() { }

@@ -23,18 +23,8 @@ namespace UnityEngine
     public static class Input
     {
         public static bool GetKey(KeyCode key) { return false; }
-        public static bool GetKey(string name) { return false; }
         public static bool GetKeyDown(KeyCode key) { return false; }
-        public static bool GetKeyDown(string name) { return false; }
-        public static bool GetKeyUp(KeyCode key) { return false; }
-        public static bool GetMouseButton(int button) { return false; }
-        public static bool GetMouseButtonDown(int button) { return false; }
-        public static bool GetMouseButtonUp(int button) { return false; }
-        public static float GetAxis(string axisName) { return 0f; }
-        public static bool anyKey { get { return false; } }
         public static bool anyKeyDown { get { return false; } }
         public static Vector3 mousePosition { get { return new Vector3(Screen.width / 2, Screen.height / 2, 0f); } }
-        public static Vector2 mouseScrollDelta { get { return Vector2.zero; } }
-        public static int touchCount { get { return 0; } }
     }
 }

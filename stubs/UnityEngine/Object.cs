@@ -35,8 +35,6 @@ namespace UnityEngine
 
         public HideFlags hideFlags { get; set; }
 
-        public int GetInstanceID() { return m_InstanceID; }
-
         static bool IsAlive(Object o) { return (object)o != null && !o.m_Destroyed; }
 
         public static implicit operator bool(Object exists) { return IsAlive(exists); }
@@ -157,20 +155,6 @@ namespace UnityEngine
             foreach (Object o in Engine.EnumerateObjects(type))
                 return o;
             return null;
-        }
-
-        public static T[] FindObjectsOfType<T>() where T : Object
-        {
-            List<T> list = new List<T>();
-            foreach (Object o in Engine.EnumerateObjects(typeof(T))) list.Add((T)o);
-            return list.ToArray();
-        }
-
-        public static Object[] FindObjectsOfType(Type type)
-        {
-            List<Object> list = new List<Object>();
-            foreach (Object o in Engine.EnumerateObjects(type)) list.Add(o);
-            return list.ToArray();
         }
     }
 }

@@ -19,16 +19,6 @@ namespace UnityEngine
 
         public static float Range(float min, float max) { return min + (max - min) * value; }
 
-        public static Vector2 insideUnitCircle
-        {
-            get
-            {
-                float a = value * Mathf.PI * 2f;
-                float r = Mathf.Sqrt(value);
-                return new Vector2(Mathf.Cos(a) * r, Mathf.Sin(a) * r);
-            }
-        }
-
         public static Color ColorHSV() { return ColorHSV(0f, 1f, 0f, 1f, 0f, 1f, 1f, 1f); }
 
         public static Color ColorHSV(float hueMin, float hueMax, float saturationMin, float saturationMax, float valueMin, float valueMax, float alphaMin, float alphaMax)

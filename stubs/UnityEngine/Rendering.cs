@@ -59,17 +59,6 @@ namespace UnityEngine
         public Rect rect { get { return m_Rect; } }
         public Rect textureRect { get { return m_Rect; } }
         public Vector2 pivot { get { return m_Pivot; } }
-        public float pixelsPerUnit { get { return m_PixelsPerUnit; } }
-
-        public Bounds bounds
-        {
-            get
-            {
-                Vector2 size = m_Rect.size / m_PixelsPerUnit;
-                Vector2 center = size * 0.5f - m_Pivot / m_PixelsPerUnit;
-                return new Bounds(center, size);
-            }
-        }
     }
 
     public class Shader : Object
@@ -88,7 +77,6 @@ namespace UnityEngine
             return s;
         }
 
-        public static int PropertyToID(string name) { return name.GetHashCode(); }
     }
 
     // A material holds its shader and the properties set on it, and gives them back.
@@ -111,7 +99,6 @@ namespace UnityEngine
         internal Material() { }
 
         public Shader shader { get; set; }
-        public int renderQueue { get; set; }
 
         public Color color
         {
@@ -139,9 +126,6 @@ namespace UnityEngine
         public int GetInt(string name) { return (int)Get<float>(name, 0f); }
         public void SetColor(string name, Color value) { m_Props[name] = value; }
         public Color GetColor(string name) { return Get<Color>(name, Color.white); }
-        public void SetVector(string name, Vector4 value) { m_Props[name] = value; }
-        public Vector4 GetVector(string name) { return Get<Vector4>(name, Vector4.zero); }
-        public bool HasProperty(string name) { return m_Props.ContainsKey(name); }
 
         // Nothing is drawn: there is no pass to set.
         public bool SetPass(int pass) { return true; }
@@ -164,15 +148,12 @@ namespace UnityEngine
         public int sortingOrder { get; set; }
         public bool receiveShadows { get; set; }
         public Rendering.ShadowCastingMode shadowCastingMode { get; set; }
-        public bool isVisible { get { return enabled && gameObject.activeInHierarchy; } }
 
         public Renderer()
         {
             enabled = true;
             sortingLayerName = "Default";
         }
-
-        public Bounds bounds { get { return new Bounds(transform.position, Vector3.zero); } }
 
         public Material sharedMaterial
         {
@@ -182,12 +163,6 @@ namespace UnityEngine
                 if (m_Materials.Length == 0) m_Materials = new Material[1];
                 m_Materials[0] = value;
             }
-        }
-
-        public Material[] sharedMaterials
-        {
-            get { return (Material[])m_Materials.Clone(); }
-            set { m_Materials = (Material[])value.Clone(); }
         }
 
         // The renderer's own copies of its materials, made the first time they are asked for.
@@ -242,7 +217,6 @@ namespace UnityEngine
         public Sprite sprite { get; set; }
         public Color color { get; set; }
         public bool flipX { get; set; }
-        public bool flipY { get; set; }
         public Vector2 size { get; set; }
     }
 
@@ -253,7 +227,6 @@ namespace UnityEngine
     public class SkinnedMeshRenderer : Renderer
     {
         public SkinQuality quality { get; set; }
-        public Mesh sharedMesh { get; set; }
     }
 
     public class LineRenderer : Renderer
@@ -265,7 +238,6 @@ namespace UnityEngine
         public float widthMultiplier { get; set; }
         public Color startColor { get; set; }
         public Color endColor { get; set; }
-        public bool useWorldSpace { get; set; }
         public bool loop { get; set; }
 
         public int positionCount
@@ -275,19 +247,13 @@ namespace UnityEngine
         }
 
         public void SetPosition(int index, Vector3 position) { m_Positions[index] = position; }
-        public Vector3 GetPosition(int index) { return m_Positions[index]; }
 
-        public void SetPositions(Vector3[] positions)
-        {
-            for (int i = 0; i < positions.Length && i < m_Positions.Length; i++) m_Positions[i] = positions[i];
-        }
     }
 
     public class TrailRenderer : Renderer
     {
         public float time { get; set; }
         public float widthMultiplier { get; set; }
-        public bool emitting { get; set; }
 
         public void Clear() { }
     }
@@ -310,13 +276,11 @@ namespace UnityEngine
         public void SetVertices(List<Vector3> inVertices) { vertices = inVertices.ToArray(); }
         public void SetColors(List<Color> inColors) { colors = inColors.ToArray(); }
         public void SetIndices(int[] indices, MeshTopology topology, int submesh) { triangles = indices; }
-        public void RecalculateBounds() { }
     }
 
     public class MeshFilter : Component
     {
         public Mesh mesh { get; set; }
-        public Mesh sharedMesh { get { return mesh; } set { mesh = value; } }
     }
 
     public class TextAsset : Object

@@ -44,16 +44,10 @@ namespace UnityEngine
         public static int GetInt(string key, int defaultValue) { return defaultValue; }
         public static string GetString(string key) { return ""; }
         public static string GetString(string key, string defaultValue) { return defaultValue; }
-        public static bool HasKey(string key) { return false; }
-    }
-
-    public class AssetBundle : Object
-    {
     }
 
     public class AssetBundleCreateRequest : AsyncOperation
     {
-        public AssetBundle assetBundle { get { return null; } }
     }
 }
 

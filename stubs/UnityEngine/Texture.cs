@@ -43,7 +43,6 @@ namespace UnityEngine
         public virtual int height { get { return m_Height; } set { m_Height = value; } }
         public FilterMode filterMode { get; set; }
         public TextureWrapMode wrapMode { get; set; }
-        public int anisoLevel { get; set; }
         public Vector2 texelSize { get { return new Vector2(1f / Mathf.Max(1, m_Width), 1f / Mathf.Max(1, m_Height)); } }
 
         internal Color32[] Pixels
@@ -105,11 +104,6 @@ namespace UnityEngine
             return Pixels[Index(x, y)];
         }
 
-        public Color GetPixelBilinear(float u, float v)
-        {
-            return GetPixel(Mathf.FloorToInt(u * m_Width), Mathf.FloorToInt(v * m_Height));
-        }
-
         public void SetPixel(int x, int y, Color color)
         {
             if (x < 0 || y < 0 || x >= m_Width || y >= m_Height) return;
@@ -133,7 +127,6 @@ namespace UnityEngine
             return r;
         }
 
-        public Color32[] GetPixels32() { return (Color32[])Pixels.Clone(); }
 
         public void SetPixels(Color[] colors)
         {
@@ -148,24 +141,10 @@ namespace UnityEngine
                     SetPixel(x + i, y + j, colors[j * blockWidth + i]);
         }
 
-        public void SetPixels32(Color32[] colors)
-        {
-            Color32[] p = Pixels;
-            for (int i = 0; i < p.Length && i < colors.Length; i++) p[i] = Store(colors[i]);
-        }
-
         // Nothing to upload: the pixels are kept here.
         public void Apply() { }
         public void Apply(bool updateMipmaps) { }
         public void Apply(bool updateMipmaps, bool makeNoLongerReadable) { }
-
-        public bool Resize(int width, int height)
-        {
-            m_Width = width;
-            m_Height = height;
-            m_Pixels = null;
-            return true;
-        }
 
         public void LoadRawTextureData(byte[] data)
         {
@@ -184,26 +163,6 @@ namespace UnityEngine
                     default: p[i] = new Color32(data[o], data[o + 1], data[o + 2], data[o + 3]); break;
                 }
             }
-        }
-
-        public byte[] GetRawTextureData()
-        {
-            int bpp = BytesPerPixel();
-            Color32[] p = Pixels;
-            byte[] data = new byte[p.Length * bpp];
-            for (int i = 0; i < p.Length; i++)
-            {
-                int o = i * bpp;
-                switch (m_Format)
-                {
-                    case TextureFormat.Alpha8: data[o] = p[i].a; break;
-                    case TextureFormat.R8: data[o] = p[i].r; break;
-                    case TextureFormat.RGB24: data[o] = p[i].r; data[o + 1] = p[i].g; data[o + 2] = p[i].b; break;
-                    case TextureFormat.ARGB32: data[o] = p[i].a; data[o + 1] = p[i].r; data[o + 2] = p[i].g; data[o + 3] = p[i].b; break;
-                    default: data[o] = p[i].r; data[o + 1] = p[i].g; data[o + 2] = p[i].b; data[o + 3] = p[i].a; break;
-                }
-            }
-            return data;
         }
 
         int BytesPerPixel()
@@ -319,9 +278,6 @@ namespace UnityEngine
 
         public bool Create() { return true; }
 
-        public void Release() { m_Pixels = null; }
-
-        public bool IsCreated() { return true; }
     }
 
     public class UnityException : Exception

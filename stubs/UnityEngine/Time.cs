@@ -7,21 +7,18 @@ namespace UnityEngine
         static double s_Time;
         static double s_FixedTime;
         static double s_UnscaledTime;
-        static double s_LevelLoadTime;
         static float s_DeltaTime;
         static bool s_InFixedStep;
         static float s_TimeScale = 1f;
 
         public static float fixedDeltaTime = 1f / 30f;
-        public static float maximumDeltaTime = 1f / 3f;
+        const float maximumDeltaTime = 1f / 3f;
 
         public static float time { get { return (float)(s_InFixedStep ? s_FixedTime : s_Time); } }
-        public static float fixedTime { get { return (float)s_FixedTime; } }
         public static float deltaTime { get { return s_InFixedStep ? fixedDeltaTime : s_DeltaTime; } }
         public static float unscaledDeltaTime { get; private set; }
         public static float unscaledTime { get { return (float)s_UnscaledTime; } }
         public static float realtimeSinceStartup { get { return (float)s_UnscaledTime; } }
-        public static float timeSinceLevelLoad { get { return (float)(s_Time - s_LevelLoadTime); } }
         public static int frameCount { get; private set; }
 
         public static float timeScale
@@ -52,11 +49,6 @@ namespace UnityEngine
         internal static void EndFixedSteps()
         {
             s_InFixedStep = false;
-        }
-
-        internal static void LevelLoaded()
-        {
-            s_LevelLoadTime = s_Time;
         }
     }
 }

@@ -84,20 +84,10 @@ namespace UnityEngine
         public Vector3 forward
         {
             get { return rotation * Vector3.forward; }
-            set { rotation = LookRotation(value); }
         }
 
         public Vector3 up { get { return rotation * Vector3.up; } }
         public Vector3 right { get { return rotation * Vector3.right; } }
-
-        static Quaternion LookRotation(Vector3 forward)
-        {
-            forward = forward.normalized;
-            float dot = Vector3.Dot(Vector3.forward, forward);
-            if (dot > 0.999999f) return Quaternion.identity;
-            if (dot < -0.999999f) return Quaternion.AngleAxis(180f, Vector3.up);
-            return Quaternion.AngleAxis(Vector3.Angle(Vector3.forward, forward), Vector3.Cross(Vector3.forward, forward));
-        }
 
         public Vector3 TransformPoint(Vector3 p)
         {
@@ -105,7 +95,6 @@ namespace UnityEngine
             return m_Parent == null ? v : m_Parent.TransformPoint(v);
         }
 
-        public Vector3 TransformPoint(float x, float y, float z) { return TransformPoint(new Vector3(x, y, z)); }
 
         public Vector3 InverseTransformPoint(Vector3 p)
         {
@@ -114,16 +103,8 @@ namespace UnityEngine
             return new Vector3(Div(v.x, m_LocalScale.x), Div(v.y, m_LocalScale.y), Div(v.z, m_LocalScale.z));
         }
 
-        public Vector3 InverseTransformPoint(float x, float y, float z) { return InverseTransformPoint(new Vector3(x, y, z)); }
 
         public Vector3 TransformDirection(Vector3 d) { return rotation * d; }
-        public Vector3 InverseTransformDirection(Vector3 d) { return Quaternion.Inverse(rotation) * d; }
-
-        public Vector3 TransformVector(Vector3 v)
-        {
-            Vector3 r = m_LocalRotation * Vector3.Scale(m_LocalScale, v);
-            return m_Parent == null ? r : m_Parent.TransformVector(r);
-        }
 
         static float Div(float a, float b) { return b == 0f ? 0f : a / b; }
 
@@ -143,19 +124,8 @@ namespace UnityEngine
 
         public void Translate(float x, float y, float z) { Translate(new Vector3(x, y, z), Space.Self); }
 
-        public void Rotate(Vector3 eulers) { Rotate(eulers, Space.Self); }
 
-        public void Rotate(Vector3 eulers, Space relativeTo)
-        {
-            Quaternion q = Quaternion.Euler(eulers);
-            if (relativeTo == Space.Self) m_LocalRotation = m_LocalRotation * q;
-            else rotation = q * rotation;
-        }
 
-        public void Rotate(float xAngle, float yAngle, float zAngle) { Rotate(new Vector3(xAngle, yAngle, zAngle), Space.Self); }
-
-        public void LookAt(Vector3 worldPosition) { forward = worldPosition - position; }
-        public void LookAt(Transform target) { LookAt(target.position); }
 
         public Transform parent
         {
@@ -221,31 +191,7 @@ namespace UnityEngine
             return cur;
         }
 
-        public Transform FindChild(string n) { return Find(n); }
 
-        public bool IsChildOf(Transform p)
-        {
-            for (Transform t = this; t != null; t = t.m_Parent)
-                if (t == p) return true;
-            return false;
-        }
-
-        public int GetSiblingIndex() { return m_Parent == null ? 0 : m_Parent.m_Children.IndexOf(this); }
-
-        public void SetSiblingIndex(int index)
-        {
-            if (m_Parent == null) return;
-            m_Parent.m_Children.Remove(this);
-            m_Parent.m_Children.Insert(Mathf.Clamp(index, 0, m_Parent.m_Children.Count), this);
-        }
-
-        public void SetAsFirstSibling() { SetSiblingIndex(0); }
-        public void SetAsLastSibling() { SetSiblingIndex(int.MaxValue); }
-
-        public void DetachChildren()
-        {
-            foreach (Transform c in m_Children.ToArray()) c.SetParent(null, true);
-        }
 
         public IEnumerator GetEnumerator() { return m_Children.ToArray().GetEnumerator(); }
     }

@@ -11,12 +11,9 @@ namespace UnityEngine.UI
         public Graphic()
         {
             color = Color.white;
-            raycastTarget = true;
         }
 
         public Color color { get; set; }
-        public bool raycastTarget { get; set; }
-        public RectTransform rectTransform { get { return transform as RectTransform; } }
     }
 
     public class Text : Graphic
@@ -24,11 +21,9 @@ namespace UnityEngine.UI
         public Text()
         {
             text = "";
-            fontSize = 14;
         }
 
         public string text { get; set; }
-        public int fontSize { get; set; }
     }
 
     public class ScrollRect : UIBehaviour
@@ -44,8 +39,6 @@ namespace UnityEngine.UI
 
         public RectTransform content { get; set; }
         public RectTransform viewport { get; set; }
-        public bool horizontal { get; set; }
-        public bool vertical { get; set; }
 
         public ScrollRectEvent onValueChanged
         {
@@ -53,6 +46,5 @@ namespace UnityEngine.UI
             set { m_OnValueChanged = value; }
         }
 
-        public Vector2 normalizedPosition { get; set; }
     }
 }

@@ -18,11 +18,7 @@ namespace UnityEngine.SceneManagement
         internal int m_Handle;
 
         public string name { get { return m_Name; } }
-        public int buildIndex { get { return SceneManager.s_Order.IndexOf(m_Name); } }
-        public bool isLoaded { get { return m_Handle != 0 && m_Handle == SceneManager.s_ActiveScene.m_Handle; } }
         public bool IsValid() { return m_Handle != 0; }
-
-        public GameObject[] GetRootGameObjects() { return Engine.RootObjects().ToArray(); }
     }
 
     public static class SceneManager
@@ -44,7 +40,6 @@ namespace UnityEngine.SceneManagement
 
         public static Scene GetActiveScene() { return s_ActiveScene; }
 
-        public static int sceneCountInBuildSettings { get { return s_Order.Count; } }
 
         // In a frame the load happens at its end, as in the engine; outside a frame at once.
         public static void LoadScene(string sceneName)
@@ -60,12 +55,6 @@ namespace UnityEngine.SceneManagement
 
         public static void LoadScene(int sceneBuildIndex) { LoadScene(s_Order[sceneBuildIndex]); }
 
-        public static AsyncOperation LoadSceneAsync(string sceneName)
-        {
-            LoadScene(sceneName);
-            return new AsyncOperation();
-        }
-
         internal static void LoadPending()
         {
             if (s_Pending == null) return;
@@ -77,7 +66,6 @@ namespace UnityEngine.SceneManagement
             scene.m_Name = sceneName;
             scene.m_Handle = ++s_NextHandle;
             s_ActiveScene = scene;
-            Time.LevelLoaded();
             s_Builders[sceneName]();
             if (sceneLoaded != null) sceneLoaded(scene, LoadSceneMode.Single);
         }
