@@ -20,7 +20,7 @@ namespace ObnoVo
         private static Dictionary<Type, FieldInfo[]> m_mapInheritFields = new Dictionary<Type, FieldInfo[]>();
 
         /// <summary>
-        /// 用父定义和本类的静态 _Base 填补 child 中未设置的字段（null、int.MinValue、float.MinValue 等），
+        /// 用父定义和本类的静态 _Base 填补 child 中未设置的字段（null、int.MinValue、float.MinValue、为 0 的枚举等），
         /// 就地修改并返回同一个实例。带 _Base 的子对象（如 ThingDef.Item）逐字段递归继承。ignore 中的字段不继承
         /// </summary>
         public static T InheritClass<T>(T child, T parent, List<string> ignore = null)
@@ -67,7 +67,8 @@ namespace ObnoVo
         }
 
         /// <summary>
-        /// 字段未设置：引用为 null，数值为 MinValue，结构体为默认值；枚举和布尔无法判断，视为已设置
+        /// 字段未设置：引用为 null，数值为 MinValue，枚举为 0，结构体为默认值；布尔无法判断，视为已设置
+        /// （所以子定义要把枚举设回 0 得另用标记，如 ThingDef.NoElementKind）
         /// </summary>
         private static bool IsUnset(Type t, object v)
         {
@@ -81,6 +82,8 @@ namespace ObnoVo
                 return (double)v == double.MinValue;
             if (t == typeof(long))
                 return (long)v == long.MinValue;
+            if (t.IsEnum)
+                return Convert.ToInt64(v) == 0;
             if (t.IsValueType && !t.IsPrimitive && !t.IsEnum && t != typeof(decimal))
                 return v.Equals(Activator.CreateInstance(t));
             return false;
