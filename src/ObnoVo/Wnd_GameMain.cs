@@ -9,7 +9,7 @@ public class Wnd_GameMain : Window
 {
 	public enum g_emMainMsgKind
 	{
-		Error = 3,//主菜单按钮序号
+		Error = 1,//主菜单按钮序号：工作
 	}
 
 	public UI_WindowGameMain UIInfo;
