@@ -184,7 +184,7 @@ namespace ObnoVo
 
         public override void Step(float dt)
         {
-            if (World.Instance == null || GameMain.Instance.TeachMode)
+            if (World.Instance == null || GameMain.Instance.TeachMode || GameMain.Instance.NoEvent)
                 return;
             int day = World.Instance.DayCount;
             if (day != m_Data.LastTryDay)
