@@ -522,14 +522,19 @@ namespace ObnoVo
         #endregion
 
         #region 房间，命令
+        //有顶（墙或屋顶建筑给的RoofDef）且在地图上登记着时画出屋顶
         public void ShowRoof()
         {
-            bool show = !string.IsNullOrEmpty(RoofDef) && AtG;
-            if (show && MapRender.Instance != null)
+            bool show = !string.IsNullOrEmpty(RoofDef) && AtG && IsThingsDataAdd;
+            if (MapRender.Instance != null && Key > 0 && !string.IsNullOrEmpty(RoofDef))
             {
-                ThingDef roof = ThingMgr.Instance.GetDef(g_emThingType.Building, RoofDef);
-                ThingDef stuff = string.IsNullOrEmpty(RoofStuff) ? null : ThingMgr.Instance.GetDef(g_emThingType.Item, RoofStuff);
-                int tile = stuff != null && stuff.Item.BeMaterial != null && stuff.Item.BeMaterial.BuildingTileIDWhenBeMain != 0 ? stuff.Item.BeMaterial.BuildingTileIDWhenBeMain : roof.TileID;
+                int tile = 0;
+                if (show)
+                {
+                    ThingDef roof = ThingMgr.Instance.GetDef(g_emThingType.Building, RoofDef);
+                    ThingDef stuff = string.IsNullOrEmpty(RoofStuff) ? null : ThingMgr.Instance.GetDef(g_emThingType.Item, RoofStuff);
+                    tile = stuff != null && stuff.Item.BeMaterial != null && stuff.Item.BeMaterial.BuildingTileIDWhenBeMain > 0 ? stuff.Item.BeMaterial.BuildingTileIDWhenBeMain : roof.TileID;
+                }
                 MapRender.Instance.SetTileData(g_emTileMapType.PlantBuildingRoof, Key, 0, tile, g_emThingDir.Down);
             }
             OnShowRoof(show);
@@ -745,10 +750,12 @@ namespace ObnoVo
                 SpaceThing = null;
             }
             if (FightBody != null && ThingType != g_emThingType.Npc) FightBody.OnPickUp();
-            OnPickUp();
             if (def.CastShadow > 0) CastOrCleanShadow(true);
+            //先从地图上注销，OnPickUp里重查房间时已不算这面墙
             map.Things.RemoveThing(this);
             RemoveObstacle();
+            if (!string.IsNullOrEmpty(RoofDef)) ShowRoof();
+            OnPickUp();
             SetLight(true);
             SetHeat(true);
             SetElement(true);
@@ -887,7 +894,10 @@ namespace ObnoVo
             }
             m_fHp = MaxHp;
             AddLing(ling);
-            Quality = Mathf.Clamp01(World.RandomRange(0.1f, 0.9f) + quality);
+            //制作者给出的品质（没有时随机），加上配方的基础品质
+            ThingBeMadeData made = def.Item != null ? def.Item.BeMade : (def.Building != null ? def.Building.BeMade : null);
+            float bq = made != null && made.Quality > float.MinValue ? made.Quality : 0f;
+            Quality = Mathf.Clamp01(bq + (quality > 0 ? quality : World.RandomRange(0.1f, 0.9f)));
             OnInheritFromStuff(stuff, n, cost, true);
         }
 
