@@ -44,8 +44,8 @@ namespace ObnoVo
         public string DisplayName;
         public string MaleName;             //对方是男性时的称呼
         public string FemaleName;           //对方是女性时的称呼
-        public string YoungMaleName;        //对方是年幼男性时的称呼
-        public string YoungFemaleName;      //对方是年幼女性时的称呼
+        public string ElderMaleName;        //对方是年长男性时的称呼
+        public string ElderFemaleName;      //对方是年长女性时的称呼
         public string Opposite;             //对方对我的关系
         public string Favour;               //关系带来的好感
         public float InCache = float.MinValue;          //生成人物时缓存此关系的概率(大于1时为数量)
@@ -68,16 +68,17 @@ namespace ObnoVo
         //other对me而言的称呼
         public string GetRelationName(Npc me, Npc other)
         {
-            return GetRelationName(me, other.Sex, other.Age < me.Age);
+            return GetRelationName(me, other.Sex, other.Age >= me.Age);
         }
 
-        public string GetRelationName(Npc me, g_emNpcSex sex, bool young)
+        //elder：对方不比我年幼(名字缓存中Y为0)
+        public string GetRelationName(Npc me, g_emNpcSex sex, bool elder)
         {
             string name = null;
             if (sex == g_emNpcSex.Female)
-                name = young && !string.IsNullOrEmpty(YoungFemaleName) ? YoungFemaleName : FemaleName;
+                name = elder && !string.IsNullOrEmpty(ElderFemaleName) ? ElderFemaleName : FemaleName;
             else
-                name = young && !string.IsNullOrEmpty(YoungMaleName) ? YoungMaleName : MaleName;
+                name = elder && !string.IsNullOrEmpty(ElderMaleName) ? ElderMaleName : MaleName;
             return string.IsNullOrEmpty(name) ? DisplayName : name;
         }
     }
