@@ -218,7 +218,7 @@ namespace ObnoVo.Modifier
                         {
                             this.lisGiveLables = new List<LableData>();
                         }
-                        this.lisGiveLables.Add(new LableData(favourLable));
+                        this.lisGiveLables.Add(new LableData(favourLable) { OwnerID = npc.ID });
                     }
                 }
             }
@@ -405,7 +405,7 @@ namespace ObnoVo.Modifier
                                 {
                                     this.lisGiveLables = new List<LableData>();
                                 }
-                                this.lisGiveLables.Add(new LableData(favourLable));
+                                this.lisGiveLables.Add(new LableData(favourLable) { OwnerID = npc.ID });
                             }
                         }
                     }
@@ -568,7 +568,7 @@ namespace ObnoVo.Modifier
                     Npc npc = ThingMgr.Instance.FindThingByID(item.OwnerID) as Npc;
                     if (npc != null)
                     {
-                        npc.PropertyMgr.RelationData.RemoveFavour(this.Mgr.me, item.Name);
+                        this.Mgr.me.PropertyMgr.RelationData.RemoveFavour(npc, item.Name);
                     }
                 }
             }
