@@ -402,14 +402,14 @@ namespace ObnoVo
             new string[] { "2", "林", "小雨" },
         };
 
-        //按财富等级装备人物：品阶下限 品阶上限 材质 品质
+        //按财富等级装备人物：品质加成下限 上限 最低品阶 最高品阶
         public static Dictionary<g_emNpcRichLable, float[]> mapNpcMakeRichData = new Dictionary<g_emNpcRichLable, float[]>
         {
-            { g_emNpcRichLable.Poorest, new float[] { 0.1f, 0.3f, 0, 0 } },
-            { g_emNpcRichLable.Poor, new float[] { 0.2f, 0.4f, 1, 1 } },
-            { g_emNpcRichLable.Normal, new float[] { 0.3f, 0.6f, 2, 2 } },
-            { g_emNpcRichLable.Rich, new float[] { 0.5f, 0.8f, 3, 3 } },
-            { g_emNpcRichLable.Richest, new float[] { 0.7f, 1f, 4, 4 } },
+            { g_emNpcRichLable.Poorest, new float[] { 0f, 0.1f, 0, 1 } },
+            { g_emNpcRichLable.Poor, new float[] { 0f, 0.2f, 0, 2 } },
+            { g_emNpcRichLable.Normal, new float[] { 0.1f, 0.3f, 1, 4 } },
+            { g_emNpcRichLable.Rich, new float[] { 0.2f, 0.5f, 3, 6 } },
+            { g_emNpcRichLable.Richest, new float[] { 0.4f, 0.8f, 5, 9 } },
         };
 
         //敌人强度：总战力下限 上限 最高境界 领头数 领头境界上限
