@@ -583,10 +583,10 @@ namespace ObnoVo
             new float[] { 0.05f, 0.05f, 0.1f, 0.1f, 0f, 0f, -0.05f, -0.05f, 0.05f },
             new float[] { 0.05f, 0.05f, 0.05f, 0.05f, 0.05f, 0.05f, 0f, 0f, 0.05f },
         };
-        //秘法随机等级
+        //秘法数值的随机档次(0少量 1较多 2大量 3巨量)，按0到16的随机数
         public static SortedList<float, int> EsotericaRandomLevel = new SortedList<float, int>
         {
-            { float.MinValue, 1 }, { 3f, 2 }, { 6f, 3 }, { 9f, 4 }, { 12f, 5 },
+            { float.MinValue, 0 }, { 5f, 1 }, { 10f, 2 }, { 14f, 3 },
         };
         //法宝灵气对品阶的提升
         public static SortedList<float, float> Ling2FabaoRate = new SortedList<float, float>
