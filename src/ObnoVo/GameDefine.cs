@@ -710,14 +710,18 @@ namespace ObnoVo
             return g_emFengshuiRank.Worst;
         }
 
+        //建筑风水值是其所在处五行之力的比例(约-2到3)
         public static g_emFengshuiRank GetBuildingFengshui(float value)
         {
-            return Value2Fengshui(value, 1f);
+            return Value2Fengshui(value, 0.5f);
         }
 
+        //房间风水值是建筑风水、布局与朝向之和，没有风水建筑的房间为-99999
         public static g_emFengshuiRank GetRoomFengshui(float value)
         {
-            return Value2Fengshui(value, 3f);
+            if (value <= -9999f)
+                return g_emFengshuiRank.None;
+            return Value2Fengshui(value, 2f);
         }
 
         public static Dictionary<g_emRoomKind, RoomKindData> m_RoomKindData = new Dictionary<g_emRoomKind, RoomKindData>
@@ -732,13 +736,14 @@ namespace ObnoVo
             { g_emRoomKind.StorageRoom, new RoomKindData { Name = "仓库", Dir = g_emThingDir.Up } },
         };
 
+        //房间布局：家具占地的比例越大越拥挤
         public static SortedList<float, float> LayoutValueLevel = new SortedList<float, float>
         {
-            { float.MinValue, -3f }, { 0.2f, -1f }, { 0.4f, 0f }, { 0.6f, 1f }, { 0.8f, 2f },
+            { float.MinValue, 1f }, { 0.15f, 2f }, { 0.3f, 0f }, { 0.45f, -1f }, { 0.6f, -3f },
         };
         public static SortedList<float, string> LayoutValueDesc = new SortedList<float, string>
         {
-            { float.MinValue, "拥挤不堪" }, { 0.2f, "拥挤" }, { 0.4f, "适中" }, { 0.6f, "宽敞" }, { 0.8f, "十分宽敞" },
+            { float.MinValue, "宽敞" }, { 0.15f, "适中" }, { 0.3f, "略挤" }, { 0.45f, "拥挤" }, { 0.6f, "拥挤不堪" },
         };
         public static SortedList<float, string> ImpressionValueDesc = new SortedList<float, string>
         {
