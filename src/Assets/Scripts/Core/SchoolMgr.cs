@@ -105,7 +105,14 @@ namespace ObnoVo
                 float v = 0;
                 foreach (var kv in m_mapUnitFengshui)
                     v += Rank2Value(kv.Value);
-                return GameDefine.GetBuildingFengshui(v / m_mapUnitFengshui.Count);
+                v /= m_mapUnitFengshui.Count;
+                if (v >= 2.5f) return g_emFengshuiRank.Best;
+                if (v >= 1.5f) return g_emFengshuiRank.VeryGood;
+                if (v >= 0.5f) return g_emFengshuiRank.Good;
+                if (v > -0.5f) return g_emFengshuiRank.Normal;
+                if (v > -1.5f) return g_emFengshuiRank.Bad;
+                if (v > -2.5f) return g_emFengshuiRank.VeryBad;
+                return g_emFengshuiRank.Worst;
             }
         }
 
