@@ -373,9 +373,13 @@ namespace ObnoVo
             return m_lisUnLockBuildings.Contains(name);
         }
 
+        //无风水(None)的建筑和房间不计入
         public void SetUnitFengshui(int id, g_emFengshuiRank rank)
         {
-            m_mapUnitFengshui[id] = rank;
+            if (rank == g_emFengshuiRank.None)
+                m_mapUnitFengshui.Remove(id);
+            else
+                m_mapUnitFengshui[id] = rank;
         }
 
         public void RemoveUnitFengshui(int id)
