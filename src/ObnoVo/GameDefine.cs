@@ -908,7 +908,7 @@ namespace ObnoVo
         };
         public static SortedList<float, string> LightDesc = new SortedList<float, string>
         {
-            { float.MinValue, "黑暗" }, { 0.3f, "昏暗" }, { 0.6f, "明亮" },
+            { float.MinValue, "黑暗" }, { 50f, "昏暗" }, { 120f, "明亮" },
         };
 
         public static Color FireColor = new Color(0.35f, 0.2f, 0.15f);
