@@ -566,7 +566,7 @@ namespace ObnoVo
         {
             { float.MinValue, "PracticeElement1" }, { 0.2f, "PracticeElement2" }, { 0.5f, "PracticeElement3" }, { 1f, "PracticeElement4" },
         };
-        //季节对修炼和突破的影响[五行-1][季节点0-8：春初 春末 夏初 夏末 秋初 秋末 冬初 冬末 春初]
+        //季节对修炼和突破的影响[五行-1，混沌不受季节影响][季节点0-8：春初 春末 夏初 夏末 秋初 秋末 冬初 冬末 春初]
         public static float[][] mapSeasonPractice = new float[][]
         {
             new float[] { 0.9f, 0.9f, 0.8f, 0.8f, 1.2f, 1.2f, 1f, 1f, 0.9f },
@@ -574,6 +574,7 @@ namespace ObnoVo
             new float[] { 1f, 1f, 0.9f, 0.9f, 0.8f, 0.8f, 1.2f, 1.2f, 1f },
             new float[] { 1f, 1f, 1.2f, 1.2f, 0.9f, 0.9f, 0.8f, 0.8f, 1f },
             new float[] { 1f, 1f, 1.1f, 1.1f, 1f, 1f, 0.9f, 0.9f, 1f },
+            new float[] { 1f, 1f, 1f, 1f, 1f, 1f, 1f, 1f, 1f },
         };
         public static float[][] mapSeasonBroken = new float[][]
         {
@@ -582,6 +583,7 @@ namespace ObnoVo
             new float[] { 0.05f, 0.05f, 0f, 0f, -0.05f, -0.05f, 0.1f, 0.1f, 0.05f },
             new float[] { 0.05f, 0.05f, 0.1f, 0.1f, 0f, 0f, -0.05f, -0.05f, 0.05f },
             new float[] { 0.05f, 0.05f, 0.05f, 0.05f, 0.05f, 0.05f, 0f, 0f, 0.05f },
+            new float[] { 0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f },
         };
         //秘法数值的随机档次(0少量 1较多 2大量 3巨量)，按0到16的随机数
         public static SortedList<float, int> EsotericaRandomLevel = new SortedList<float, int>
