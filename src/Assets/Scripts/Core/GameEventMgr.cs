@@ -280,6 +280,13 @@ namespace ObnoVo
                 KLog.Warn("Cant find GameEvent:" + id);
                 return null;
             }
+            //故事和lua都以一个人物为主角，没有指定时随机一个本门人物
+            if (npc == null && World.Instance != null && (!string.IsNullOrEmpty(d.Story) || !string.IsNullOrEmpty(d.Lua)))
+            {
+                List<Npc> npcs = World.Instance.map.Things.GetPlayerActiveNpcs();
+                if (npcs.Count > 0)
+                    npc = npcs[World.RandomRange(0, npcs.Count)];
+            }
             if (!string.IsNullOrEmpty(d.Lua))
             {
                 if (npc != null)
