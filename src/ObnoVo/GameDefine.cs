@@ -402,14 +402,14 @@ namespace ObnoVo
             new string[] { "2", "林", "小雨" },
         };
 
-        //按财富等级装备人物：品阶下限 品阶上限 材质 品质
+        //按财富等级装备人物：品质加成下限 上限 最低品阶 最高品阶
         public static Dictionary<g_emNpcRichLable, float[]> mapNpcMakeRichData = new Dictionary<g_emNpcRichLable, float[]>
         {
-            { g_emNpcRichLable.Poorest, new float[] { 0.1f, 0.3f, 0, 0 } },
-            { g_emNpcRichLable.Poor, new float[] { 0.2f, 0.4f, 1, 1 } },
-            { g_emNpcRichLable.Normal, new float[] { 0.3f, 0.6f, 2, 2 } },
-            { g_emNpcRichLable.Rich, new float[] { 0.5f, 0.8f, 3, 3 } },
-            { g_emNpcRichLable.Richest, new float[] { 0.7f, 1f, 4, 4 } },
+            { g_emNpcRichLable.Poorest, new float[] { 0f, 0.1f, 0, 1 } },
+            { g_emNpcRichLable.Poor, new float[] { 0f, 0.2f, 0, 2 } },
+            { g_emNpcRichLable.Normal, new float[] { 0.1f, 0.3f, 1, 4 } },
+            { g_emNpcRichLable.Rich, new float[] { 0.2f, 0.5f, 3, 6 } },
+            { g_emNpcRichLable.Richest, new float[] { 0.4f, 0.8f, 5, 9 } },
         };
 
         //敌人强度：总战力下限 上限 最高境界 领头数 领头境界上限
@@ -566,7 +566,7 @@ namespace ObnoVo
         {
             { float.MinValue, "PracticeElement1" }, { 0.2f, "PracticeElement2" }, { 0.5f, "PracticeElement3" }, { 1f, "PracticeElement4" },
         };
-        //季节对修炼和突破的影响[五行-1][季节点0-8：春初 春末 夏初 夏末 秋初 秋末 冬初 冬末 春初]
+        //季节对修炼和突破的影响[五行-1，混沌不受季节影响][季节点0-8：春初 春末 夏初 夏末 秋初 秋末 冬初 冬末 春初]
         public static float[][] mapSeasonPractice = new float[][]
         {
             new float[] { 0.9f, 0.9f, 0.8f, 0.8f, 1.2f, 1.2f, 1f, 1f, 0.9f },
@@ -574,6 +574,7 @@ namespace ObnoVo
             new float[] { 1f, 1f, 0.9f, 0.9f, 0.8f, 0.8f, 1.2f, 1.2f, 1f },
             new float[] { 1f, 1f, 1.2f, 1.2f, 0.9f, 0.9f, 0.8f, 0.8f, 1f },
             new float[] { 1f, 1f, 1.1f, 1.1f, 1f, 1f, 0.9f, 0.9f, 1f },
+            new float[] { 1f, 1f, 1f, 1f, 1f, 1f, 1f, 1f, 1f },
         };
         public static float[][] mapSeasonBroken = new float[][]
         {
@@ -582,11 +583,12 @@ namespace ObnoVo
             new float[] { 0.05f, 0.05f, 0f, 0f, -0.05f, -0.05f, 0.1f, 0.1f, 0.05f },
             new float[] { 0.05f, 0.05f, 0.1f, 0.1f, 0f, 0f, -0.05f, -0.05f, 0.05f },
             new float[] { 0.05f, 0.05f, 0.05f, 0.05f, 0.05f, 0.05f, 0f, 0f, 0.05f },
+            new float[] { 0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f, 0f },
         };
-        //秘法随机等级
+        //秘法数值的随机档次(0少量 1较多 2大量 3巨量)，按0到16的随机数
         public static SortedList<float, int> EsotericaRandomLevel = new SortedList<float, int>
         {
-            { float.MinValue, 1 }, { 3f, 2 }, { 6f, 3 }, { 9f, 4 }, { 12f, 5 },
+            { float.MinValue, 0 }, { 5f, 1 }, { 10f, 2 }, { 14f, 3 },
         };
         //法宝灵气对品阶的提升
         public static SortedList<float, float> Ling2FabaoRate = new SortedList<float, float>
@@ -710,14 +712,18 @@ namespace ObnoVo
             return g_emFengshuiRank.Worst;
         }
 
+        //建筑风水值是其所在处五行之力的比例(约-2到3)
         public static g_emFengshuiRank GetBuildingFengshui(float value)
         {
-            return Value2Fengshui(value, 1f);
+            return Value2Fengshui(value, 0.5f);
         }
 
+        //房间风水值是建筑风水、布局与朝向之和，没有风水建筑的房间为-99999
         public static g_emFengshuiRank GetRoomFengshui(float value)
         {
-            return Value2Fengshui(value, 3f);
+            if (value <= -9999f)
+                return g_emFengshuiRank.None;
+            return Value2Fengshui(value, 2f);
         }
 
         public static Dictionary<g_emRoomKind, RoomKindData> m_RoomKindData = new Dictionary<g_emRoomKind, RoomKindData>
@@ -732,13 +738,14 @@ namespace ObnoVo
             { g_emRoomKind.StorageRoom, new RoomKindData { Name = "仓库", Dir = g_emThingDir.Up } },
         };
 
+        //房间布局：家具占地的比例越大越拥挤
         public static SortedList<float, float> LayoutValueLevel = new SortedList<float, float>
         {
-            { float.MinValue, -3f }, { 0.2f, -1f }, { 0.4f, 0f }, { 0.6f, 1f }, { 0.8f, 2f },
+            { float.MinValue, 1f }, { 0.15f, 2f }, { 0.3f, 0f }, { 0.45f, -1f }, { 0.6f, -3f },
         };
         public static SortedList<float, string> LayoutValueDesc = new SortedList<float, string>
         {
-            { float.MinValue, "拥挤不堪" }, { 0.2f, "拥挤" }, { 0.4f, "适中" }, { 0.6f, "宽敞" }, { 0.8f, "十分宽敞" },
+            { float.MinValue, "宽敞" }, { 0.15f, "适中" }, { 0.3f, "略挤" }, { 0.45f, "拥挤" }, { 0.6f, "拥挤不堪" },
         };
         public static SortedList<float, string> ImpressionValueDesc = new SortedList<float, string>
         {
@@ -903,7 +910,7 @@ namespace ObnoVo
         };
         public static SortedList<float, string> LightDesc = new SortedList<float, string>
         {
-            { float.MinValue, "黑暗" }, { 0.3f, "昏暗" }, { 0.6f, "明亮" },
+            { float.MinValue, "黑暗" }, { 50f, "昏暗" }, { 120f, "明亮" },
         };
 
         public static Color FireColor = new Color(0.35f, 0.2f, 0.15f);
