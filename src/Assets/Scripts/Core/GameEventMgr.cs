@@ -184,7 +184,7 @@ namespace ObnoVo
 
         public override void Step(float dt)
         {
-            if (World.Instance == null || GameMain.Instance.TeachMode)
+            if (World.Instance == null || GameMain.Instance.TeachMode || GameMain.Instance.NoEvent)
                 return;
             int day = World.Instance.DayCount;
             if (day != m_Data.LastTryDay)
@@ -279,6 +279,13 @@ namespace ObnoVo
             {
                 KLog.Warn("Cant find GameEvent:" + id);
                 return null;
+            }
+            //故事和lua都以一个人物为主角，没有指定时随机一个本门人物
+            if (npc == null && World.Instance != null && (!string.IsNullOrEmpty(d.Story) || !string.IsNullOrEmpty(d.Lua)))
+            {
+                List<Npc> npcs = World.Instance.map.Things.GetPlayerActiveNpcs();
+                if (npcs.Count > 0)
+                    npc = npcs[World.RandomRange(0, npcs.Count)];
             }
             if (!string.IsNullOrEmpty(d.Lua))
             {
