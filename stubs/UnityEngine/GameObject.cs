@@ -170,6 +170,7 @@ namespace UnityEngine
         public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
         {
             results.Clear();
+            if (!includeInactive && !m_IsAsset && !activeInHierarchy) return;
             CollectInChildren(typeof(T), includeInactive, delegate(Component c) { results.Add((T)(object)c); });
         }
 
@@ -178,6 +179,7 @@ namespace UnityEngine
         public Component[] GetComponentsInChildren(Type type, bool includeInactive)
         {
             List<Component> list = new List<Component>();
+            if (!includeInactive && !m_IsAsset && !activeInHierarchy) return list.ToArray();
             CollectInChildren(type, includeInactive, list.Add);
             return list.ToArray();
         }
