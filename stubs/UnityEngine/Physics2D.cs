@@ -10,7 +10,6 @@ namespace UnityEngine
         internal static List<Collider2D> s_All = new List<Collider2D>();
 
         public Vector2 offset { get; set; }
-        public bool isTrigger { get; set; }
 
         public Collider2D()
         {
@@ -37,15 +36,6 @@ namespace UnityEngine
             float dx = Math.Max(r.xMin - center.x, Math.Max(0f, center.x - r.xMax));
             float dy = Math.Max(r.yMin - center.y, Math.Max(0f, center.y - r.yMax));
             return dx * dx + dy * dy <= radius * radius;
-        }
-
-        public Bounds bounds
-        {
-            get
-            {
-                Rect r = WorldBox;
-                return new Bounds(new Vector3(r.center.x, r.center.y, transform.position.z), new Vector3(r.width, r.height, 0f));
-            }
         }
     }
 
