@@ -13,6 +13,7 @@ namespace FoW
         public float radius = 5;
         public bool Once;
         public int Drawed = 1;
+        // layers that block sight; held only, sight here is not blocked
         public LayerMask lineOfSightMask;
         internal List<int> m_LitCells = new List<int>();
 
