@@ -19,6 +19,7 @@ namespace FoW
 
         void Awake()
         {
+            m_LitCells = new List<int>(); // a copy made by Instantiate lights cells of its own
             registeredUnits.Add(this);
         }
 

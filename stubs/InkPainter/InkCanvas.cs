@@ -10,6 +10,11 @@ namespace Es.InkPainter
         public bool Painted;
         Dictionary<string, RenderTexture> m_Textures = new Dictionary<string, RenderTexture>();
 
+        void Awake()
+        {
+            m_Textures = new Dictionary<string, RenderTexture>(); // not shared with the original of a copy
+        }
+
         public RenderTexture GetPaintMainTexture(string materialName)
         {
             RenderTexture rt;

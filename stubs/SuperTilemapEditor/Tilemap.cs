@@ -26,6 +26,9 @@ namespace CreativeSpore.SuperTilemapEditor
 
         void Awake()
         {
+            // a copy made by Instantiate starts with the tiles of its original, in maps of its own
+            m_TileData = new Dictionary<int, uint>(m_TileData);
+            m_TileColor = new Dictionary<int, Color>(m_TileColor);
             if (Material == null)
                 Material = new Material(Shader.Find("Sprites/Default"));
             if (Tileset == null)

@@ -10,6 +10,13 @@ namespace CreativeSpore.SuperTilemapEditor
         List<Tilemap> m_Tilemaps = new List<Tilemap>();
         int m_ChildCount = -1;
 
+        void Awake()
+        {
+            // a copy made by Instantiate finds its own children
+            m_Tilemaps = new List<Tilemap>();
+            m_ChildCount = -1;
+        }
+
         public List<Tilemap> Tilemaps
         {
             get
