@@ -12,6 +12,7 @@ namespace DG.Tweening
         internal int m_loops = 1;
         internal Ease m_ease = Ease.OutQuad;
         internal float m_elapsed;
+        int m_lastLoop;
         internal bool m_playing = true;
         internal bool m_complete;
         internal bool m_killed;
@@ -91,7 +92,6 @@ namespace DG.Tweening
             m_lastLoop = loop;
             Evaluate((t - loop * m_duration) / m_duration);
         }
-        int m_lastLoop;
 
         // fraction: 0..1 of one loop
         internal abstract void Evaluate(float fraction);
