@@ -197,10 +197,9 @@ namespace ObnoVo
             return true;
         }
 
+        //开始时触发生物剧情，由各Toil按自己的剧情名实现
         protected virtual void OnNpcStoryTrigger()
         {
-            if (Job != null && Job.jobdef != null && npc != null)
-                NpcMgr.Instance.TriggerNpcStory(Job.jobdef.Name, npc);
         }
 
         protected virtual void OnGetSaveData(SL_Toil data)
