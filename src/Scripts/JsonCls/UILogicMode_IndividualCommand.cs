@@ -193,7 +193,19 @@ namespace ObnoVo
                     }
                 case g_emIndividualCommandType.CastSkill:
                     {
-                        npc.CastSkill((string)m_oParam, GetNpc(key, npc), key);
+                        string skill = (string)m_oParam;
+                        ObnoVo.Fight.FightSkillDef skilldef = ObnoVo.Fight.FightMgr.Instance.GetSkillDef(skill);
+                        //手选单位的技能必须点中一个目标，手选点或范围的技能以点中的格子为目标
+                        Thing target = null;
+                        if (ObnoVo.Fight.FightDefine.SelectHelpers[skilldef.SelectType].Type == ObnoVo.Fight.g_emFightSkillTargetType.Thing)
+                        {
+                            target = GetNpc(key);
+                            if (target == null)
+                                target = GetBuilding(key);
+                            if (target == null)
+                                return false;
+                        }
+                        npc.CastSkill(skill, target, key);
                         return true;
                     }
                 case g_emIndividualCommandType.BrokenNeck:
