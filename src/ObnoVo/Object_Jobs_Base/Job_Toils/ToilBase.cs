@@ -36,9 +36,10 @@ namespace ObnoVo
         {
         }
 
+        //开始时播放的动作，空则保持当前动作（如进入建筑后的工作动作）
         public virtual string ToilAnimation
         {
-            get { return "Idle"; }
+            get { return string.Empty; }
         }
 
         public virtual bool AlwaysSave
