@@ -29,11 +29,6 @@ namespace ObnoVo
             m_cPendingJob = job;
         }
 
-        public override string ToilAnimation
-        {
-            get { return string.Empty; }
-        }
-
         void OnChildFinish(JobBase job, g_emJobToilState state)
         {
             job.EventJobFinish -= OnChildFinish;

@@ -29,11 +29,6 @@ namespace ObnoVo
             dirty = !clean;
         }
 
-        public override string ToilAnimation
-        {
-            get { return string.Empty; }
-        }
-
         protected override void OnGetSaveData(SL_Toil data)
         {
             if (item != null)

@@ -39,11 +39,6 @@ namespace ObnoVo
             this.flag = flag;
         }
 
-        public override string ToilAnimation
-        {
-            get { return string.Empty; }
-        }
-
         protected override void OnEnterToil(KStateQUnit unit)
         {
             unit.IsFinished = true;
