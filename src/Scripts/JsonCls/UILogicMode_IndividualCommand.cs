@@ -26,11 +26,6 @@ namespace ObnoVo
         g_emNpcSpecailFlag m_eCheckFlag;
         int lastkey;
 
-        public g_emIndividualCommandType CommandType
-        {
-            get { return m_eType; }
-        }
-
         public override void OnModeEnter(params object[] objs)
         {
             m_cOwner = null;
