@@ -92,6 +92,14 @@ namespace ObnoVo
             KStateQUnit unit = m_cState.CurState;
             if (!unit.IsEntered)
             {
+                //开始前已被FinishToil结束，跳过
+                if (unit.IsFinished)
+                {
+                    State = m_bDid ? g_emJobToilState.Succeeded : g_emJobToilState.Interrupt;
+                    if (FinishEvent != null)
+                        FinishEvent(this, State);
+                    return;
+                }
                 State = g_emJobToilState.Runing;
                 m_bDid = false;
                 unit.Enter();
