@@ -334,7 +334,7 @@ namespace ObnoVo
                     v.Desc = ptb.GetValue<string>(i, "Desc");
                     v.BeginYear = ptb.GetValue<int>(i, "BeginYear");
                     v.NotJoinGameStart = ptb.GetValue<int>(i, "NotJoinGameStart") > 0;
-                    for (int bi = 0; bi < (int)g_emNpcBasePropertyType.Count; ++bi)
+                    for (int bi = 0; bi < v.BaseProperty.Length; ++bi)
                     {
                         v.BaseProperty[bi] = ptb.GetValue<int>(i, ((g_emNpcBasePropertyType)bi).ToString());
                     }
