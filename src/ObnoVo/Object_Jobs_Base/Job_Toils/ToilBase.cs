@@ -36,9 +36,10 @@ namespace ObnoVo
         {
         }
 
+        //开始时播放的动作，空则保持当前动作（如进入建筑后的工作动作）
         public virtual string ToilAnimation
         {
-            get { return "Idle"; }
+            get { return string.Empty; }
         }
 
         public virtual bool AlwaysSave
@@ -91,6 +92,14 @@ namespace ObnoVo
             KStateQUnit unit = m_cState.CurState;
             if (!unit.IsEntered)
             {
+                //开始前已被FinishToil结束，跳过
+                if (unit.IsFinished)
+                {
+                    State = m_bDid ? g_emJobToilState.Succeeded : g_emJobToilState.Interrupt;
+                    if (FinishEvent != null)
+                        FinishEvent(this, State);
+                    return;
+                }
                 State = g_emJobToilState.Runing;
                 m_bDid = false;
                 unit.Enter();
@@ -197,10 +206,9 @@ namespace ObnoVo
             return true;
         }
 
+        //开始时触发生物剧情，由各Toil按自己的剧情名实现
         protected virtual void OnNpcStoryTrigger()
         {
-            if (Job != null && Job.jobdef != null && npc != null)
-                NpcMgr.Instance.TriggerNpcStory(Job.jobdef.Name, npc);
         }
 
         protected virtual void OnGetSaveData(SL_Toil data)
