@@ -13,11 +13,13 @@ namespace FoW
         public float radius = 5;
         public bool Once;
         public int Drawed = 1;
+        // layers that block sight; held only, sight here is not blocked
         public LayerMask lineOfSightMask;
         internal List<int> m_LitCells = new List<int>();
 
         void Awake()
         {
+            m_LitCells = new List<int>(); // a copy made by Instantiate lights cells of its own
             registeredUnits.Add(this);
         }
 
