@@ -1,0 +1,38 @@
+using System;
+using System.Reflection;
+using FairyGUI;
+using UnityEngine;
+
+// Starts the game in this process as the launcher does, with the command line the Steam build is started with.
+public static class Game
+{
+    public static void Start(string scene)
+    {
+        typeof(Environment).GetField("s_commandLineArgs", BindingFlags.Static | BindingFlags.NonPublic)
+            .SetValue(null, new[] { "Launcher", "-st" });
+        Launcher.Start(scene);
+    }
+
+    // Runs frames until found gives something, at most the given number of frames.
+    public static T RunUntil<T>(Func<T> found, int frames) where T : class
+    {
+        for (int i = 0; i < frames; i++)
+        {
+            T t = found();
+            if (t != null) return t;
+            Engine.Frame();
+        }
+        return found();
+    }
+
+    // The shown window of the kind whose frame title or text holds the given words.
+    public static T FindWindow<T>(Func<T, bool> match) where T : Window
+    {
+        for (int i = 0; i < GRoot.inst.numChildren; i++)
+        {
+            T w = GRoot.inst.GetChildAt(i) as T;
+            if (w != null && w.isShowing && match(w)) return w;
+        }
+        return null;
+    }
+}
