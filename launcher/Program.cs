@@ -4,6 +4,7 @@
 // launcher [-st|-wg] [MainMenu|GameWorld] [--frames N] [--seconds S]; what it doesn't read goes to the game.
 using System;
 using System.Reflection;
+using CreativeSpore.SuperTilemapEditor;
 using FairyGUI;
 using UnityEngine;
 using UnityEngine.SceneManagement;
@@ -48,12 +49,17 @@ public static class Launcher
     }
 
     // The game's scene: GameMain (a game behind the main menu, as the editor starts it, confirming its own
-    // character window), the map's renderer with its render objects, the camera, the effect pool and the fog.
+    // character window), the map's renderer with its render objects (a tilemap for each layer of the map, and
+    // under each brush), the camera, the effect pool and the fog.
     static void BuildGameWorld()
     {
         GameObject root = new GameObject("GameMain");
         root.AddComponent<GameMain>().NoCreateNpc = true;
-        Fill(new GameObject("MapRender").AddComponent<MapRender>());
+        MapRender render = Fill(new GameObject("MapRender").AddComponent<MapRender>());
+        foreach (string layer in Enum.GetNames(typeof(ObnoVo.g_emTileMapType)))
+            new GameObject(layer, typeof(Tilemap)).transform.SetParent(render.Tilemaps.transform);
+        foreach (Component helper in new Component[] { render.Terrain1, render.Terrain2, render.LingShow, render.FloorSnowShow })
+            helper.gameObject.AddComponent<Tilemap>();
         Fill(new GameObject("MapCamera").AddComponent<MapCamera>());
         new GameObject("EffectPool").AddComponent<ObnoVo.EffectPool>();
     }
