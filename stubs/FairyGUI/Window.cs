@@ -9,6 +9,8 @@ namespace FairyGUI
 	{
 		/// <summary>While set, windows can't be dragged.</summary>
 		public static bool NoMove;
+		// The game's copy of FairyGUI tells the game's global events when a window opens: the game listens here.
+		public static event Action<Window> onOpened;
 		public bool bringToFontOnClick = UIConfig.bringWindowToFrontOnClick;
 		public bool modal;
 		GComponent _contentPane;
@@ -78,7 +80,11 @@ namespace FairyGUI
 			bool wasShowing = isShowing;
 			GRoot.inst.ShowWindow(this);
 			if (!wasShowing)
+			{
 				OnShown(objs);
+				if (onOpened != null)
+					onOpened(this);
+			}
 			OnShowUpdate(objs);
 		}
 

@@ -10,6 +10,9 @@ namespace FoW
     public class FogOfWar : MonoBehaviour
     {
         public static FogOfWar current { get; private set; }
+        // With bSendMessage, the game's fork of FoW tells the game's global events of each cell a unit unfogs
+        // (the cell's key, the unit's OwnerID): the game listens here.
+        public static event Action<int, int> onUnfogged;
 
         // world size of the map and its offset
         public float mapSize = 128;
@@ -153,6 +156,7 @@ namespace FoW
                         int i = Drawer.Index(c.x + dx, c.y + dy);
                         if (i < 0)
                             continue;
+                        bool fogged = Drawer.IsFogged(i);
                         if (unit.Once)
                         {
                             Drawer.AddUnitLight(i, 1);
@@ -162,6 +166,8 @@ namespace FoW
                         {
                             Drawer.See(i, now);
                         }
+                        if (fogged && bSendMessage && onUnfogged != null)
+                            onUnfogged(i, unit.OwnerID);
                     }
                 }
             }

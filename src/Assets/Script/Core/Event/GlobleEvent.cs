@@ -24,6 +24,13 @@ public class GlobleEvent
         public object[] Objs;
     }
 
+    //雾和窗口(插件)的消息转为全局事件
+    private GlobleEvent()
+    {
+        FoW.FogOfWar.onUnfogged += delegate (int key, int id) { PushEvent(g_emGlobleEventType.Fog_Open, key, id); };
+        FairyGUI.Window.onOpened += delegate (FairyGUI.Window w) { PushEvent(g_emGlobleEventType.OpenWindow, w); };
+    }
+
     private Dictionary<g_emGlobleEventType, Action<object[]>> m_mapEvents = new Dictionary<g_emGlobleEventType, Action<object[]>>();
     private Queue<EventData> m_queEvents = new Queue<EventData>();
 
