@@ -4,7 +4,7 @@ using ObnoVo;
 using ObnoVo.SaveLoad;
 using Xunit;
 
-public class CommandJsonTests
+public class JsonTests
 {
     // A command's work parameters saved with the game's commands (SL_CMDs) through GameWatch's JSON settings
     // and read back keep their kinds: a thing comes back as the same thing by its ID, an int, a list.
@@ -28,5 +28,18 @@ public class CommandJsonTests
         Assert.Equal(42, c.WorkParam0);
         Assert.Equal(new List<int> { 3, 1, 2 }, c.WorkParam1);
         Assert.Null(c.WorkParam2);
+    }
+
+    // A def is saved by its name and kind and read back as ThingMgr's own def, the fields after it kept.
+    [Fact]
+    public void ADefIsSavedByName()
+    {
+        Rules.Watch();
+        ThingDef marble = Rules.Things().GetDef(g_emThingType.Item, "Item_Marble");
+        Dictionary<string, ThingDef> saved = new Dictionary<string, ThingDef> { { "a", marble }, { "b", ThingMgr.WoodDef } };
+        string js = JsonConvert.SerializeObject(saved, GameWatch.JsonSetting);
+        Dictionary<string, ThingDef> back = JsonConvert.DeserializeObject<Dictionary<string, ThingDef>>(js, GameWatch.JsonSetting);
+        Assert.Same(marble, back["a"]);
+        Assert.Same(ThingMgr.WoodDef, back["b"]);
     }
 }
