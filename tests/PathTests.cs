@@ -7,7 +7,8 @@ public class PathTests
 {
     // A 7x7 map made walkable as Map._Init does, with a wall at x = 3 from y = 0 to 5 (an obstacle as
     // Map.AddNodeWalkCost raises it): the path from (0,0) to (6,0) goes round the wall's end step by step,
-    // without cutting a corner; with the gap closed there is none.
+    // without cutting a corner; a search with a stop (as exploring stops at the first dark grid) ends at the first
+    // grid that stops it; with the gap closed there is no path.
     [Fact]
     public void APathGoesRoundAWallAndNoneWhenClosed()
     {
@@ -33,6 +34,9 @@ public class PathTests
             Assert.True(astar.GetNode(n.x, from.y).walkable && astar.GetNode(from.x, n.y).walkable);
             from = n;
         }
+        List<int> stopped = astar.FindGridPath(astar.GetNode(0, 0), astar.GetNode(6, 0), false, (x, y) => y == 6);
+        Assert.Equal(6, astar.GetNode(stopped[stopped.Count - 1]).y);
+        Assert.True(stopped.Count < path.Count);
         Block(astar.GetNode(3, 6));
         Assert.Null(astar.FindGridPathEx(astar.GetNode(0, 0), astar.GetNode(6, 0)));
     }
