@@ -30,6 +30,8 @@ public static class Launcher
     // Registers the scenes, adds the UI package and loads the first scene.
     public static void Start(string scene)
     {
+        System.Globalization.CultureInfo.DefaultThreadCurrentCulture = System.Globalization.CultureInfo.InvariantCulture;
+        System.Threading.Thread.CurrentThread.CurrentCulture = System.Globalization.CultureInfo.InvariantCulture;
         SceneManager.Register("MainMenu", BuildMainMenu);
         SceneManager.Register("GameWorld", BuildGameWorld);
         UIPackage.AddPackage("InGame");
@@ -40,7 +42,19 @@ public static class Launcher
     public static void Run(int frames, float seconds)
     {
         for (int f = 0; !Engine.HasQuit && (frames < 0 || f < frames) && (seconds < 0f || Time.time < seconds); f++)
+        {
             Engine.Frame();
+            if (SceneManager.GetActiveScene().name == "GameWorld") ClosePlayersWindows();
+        }
+    }
+
+    // No one plays a headless game: a window that stops the game to wait for the player is closed, as the
+    // player would close it, so that the game goes on.
+    static void ClosePlayersWindows()
+    {
+        if (ObnoVo.MainManager.Instance == null || ObnoVo.MainManager.Instance.Runing || Wnd_GameMain.Instance == null || !Wnd_GameMain.Instance.isShowing) return;
+        Window top = GRoot.inst.GetTopWindow();
+        if (top != null && top != Wnd_GameMain.Instance) top.Hide();
     }
 
     static void BuildMainMenu()
@@ -50,7 +64,7 @@ public static class Launcher
 
     // The game's scene: GameMain (a game behind the main menu, as the editor starts it, confirming its own
     // character window), the map's renderer with its render objects (a tilemap for each layer of the map, and
-    // under each brush), the camera, the effect pool and the fog.
+    // under each brush), the main camera, the effect pool and the fog.
     static void BuildGameWorld()
     {
         GameObject root = new GameObject("GameMain");
@@ -60,7 +74,7 @@ public static class Launcher
             new GameObject(layer, typeof(Tilemap)).transform.SetParent(render.Tilemaps.transform);
         foreach (Component helper in new Component[] { render.Terrain1, render.Terrain2, render.LingShow, render.FloorSnowShow })
             helper.gameObject.AddComponent<Tilemap>();
-        Fill(new GameObject("MapCamera").AddComponent<MapCamera>());
+        Fill(new GameObject("MapCamera").AddComponent<MapCamera>()).MainCamera.tag = "MainCamera";
         new GameObject("EffectPool").AddComponent<ObnoVo.EffectPool>();
     }
 

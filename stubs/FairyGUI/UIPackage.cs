@@ -182,6 +182,7 @@ namespace FairyGUI
 			else
 				child = UIObjectFactory.NewObject(e.name);
 			child.name = e.GetAttribute("name");
+			child.visible = e.GetAttribute("visible") != "false";
 			GComboBox combo = child as GComboBox;
 			if (combo != null && e.GetAttribute("items") != null)
 			{
