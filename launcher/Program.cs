@@ -42,10 +42,13 @@ public static class Launcher
     public static void Run(int frames, float seconds)
     {
         for (int f = 0; !Engine.HasQuit && (frames < 0 || f < frames) && (seconds < 0f || Time.time < seconds); f++)
-        {
-            Engine.Frame();
-            if (SceneManager.GetActiveScene().name == "GameWorld") ClosePlayersWindows();
-        }
+            Frame();
+    }
+
+    public static void Frame()
+    {
+        Engine.Frame();
+        if (SceneManager.GetActiveScene().name == "GameWorld") ClosePlayersWindows();
     }
 
     // No one plays a headless game: a window that stops the game to wait for the player is closed, as the

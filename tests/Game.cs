@@ -13,14 +13,14 @@ public static class Game
         Launcher.Start(scene);
     }
 
-    // Runs frames until found gives something, at most the given number of frames.
+    // Runs frames as the launcher does until found gives something, at most the given number of frames.
     public static T RunUntil<T>(Func<T> found, int frames) where T : class
     {
         for (int i = 0; i < frames; i++)
         {
             T t = found();
             if (t != null) return t;
-            Engine.Frame();
+            Launcher.Frame();
         }
         return found();
     }
