@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using ObnoVo;
 using Xunit;
@@ -10,10 +11,10 @@ public class GameWorldTests
     public void ANewGameHasItsDisciplesAtWork()
     {
         Game.Start("GameWorld");
-        Game.RunUntil(() => MainManager.Instance != null && MainManager.Instance.Runing && ThingMgr.Instance.NpcList.Count > 0 ? "" : null, 3000);
-        Game.RunUntil(() => ThingMgr.Instance.NpcList.All(n => n.JobEngine.CurJob != null) ? "" : null, 600);
-        Assert.NotEmpty(ThingMgr.Instance.NpcList);
-        foreach (Npc npc in ThingMgr.Instance.NpcList)
+        List<Npc> disciples = Game.RunUntil(() => MainManager.Instance != null && MainManager.Instance.Runing && World.Instance != null && World.Instance.map.Things.GetPlayerActiveNpcs().Count > 0 ? new List<Npc>(World.Instance.map.Things.GetPlayerActiveNpcs()) : null, 3000);
+        Assert.NotNull(disciples);
+        Game.RunUntil(() => disciples.All(n => n.JobEngine.CurJob != null) ? "" : null, 600);
+        foreach (Npc npc in disciples)
         {
             Assert.True(World.Instance.map.CheckKeyVaild(npc.Key));
             Assert.NotNull(npc.JobEngine.CurJob);
