@@ -11,6 +11,7 @@ public class GameWorldTests
     public void ANewGameHasItsDisciplesAtWork()
     {
         Game.Start("GameWorld");
+        GameWatch.Instance.NormalBegin = false; // as a process that starts in GameWorld has it, whatever the main menu's test set
         List<Npc> disciples = Game.RunUntil(() => MainManager.Instance != null && MainManager.Instance.Runing && World.Instance != null && World.Instance.map.Things.GetPlayerActiveNpcs().Count > 0 ? new List<Npc>(World.Instance.map.Things.GetPlayerActiveNpcs()) : null, 3000);
         Assert.NotNull(disciples);
         Game.RunUntil(() => disciples.All(n => n.JobEngine.CurJob != null) ? "" : null, 600);
