@@ -561,7 +561,8 @@ namespace ObnoVo
 
         public Command AddCommandIfNotExist(string name, params object[] objs)
         {
-            if (CheckCommandSingle(name) != null) return null;
+            Command c = CheckCommandSingle(name);
+            if (c != null) return c;
             return AddCommand(name, objs);
         }
 
