@@ -561,8 +561,8 @@ namespace ObnoVo
 
         public Command AddCommandIfNotExist(string name, params object[] objs)
         {
-            if (CheckCommandSingle(name) != null) return null;
-            return AddCommand(name, objs);
+            Command cmd = CheckCommandSingle(name);
+            return cmd != null ? cmd : AddCommand(name, objs);
         }
 
         public List<Command> CheckCommand(string name, bool log = true)
@@ -588,7 +588,7 @@ namespace ObnoVo
 
         public void RemoveCommand(string name, bool log = true)
         {
-            if (log)
+            if (log && CheckCommandSingle(name) != null)
             {
                 KLog.Dbg("{0} remove command {1}", ID, name);
             }
