@@ -561,8 +561,9 @@ namespace ObnoVo
 
         public Command AddCommandIfNotExist(string name, params object[] objs)
         {
-            Command cmd = CheckCommandSingle(name);
-            return cmd != null ? cmd : AddCommand(name, objs);
+            Command c = CheckCommandSingle(name);
+            if (c != null) return c;
+            return AddCommand(name, objs);
         }
 
         public List<Command> CheckCommand(string name, bool log = true)
