@@ -589,7 +589,7 @@ namespace ObnoVo
 
         public void RemoveCommand(string name, bool log = true)
         {
-            if (log)
+            if (log && CheckCommandSingle(name) != null)
             {
                 KLog.Dbg("{0} remove command {1}", ID, name);
             }
