@@ -10,8 +10,8 @@ namespace FoW
     public class FogOfWar : MonoBehaviour
     {
         public static FogOfWar current { get; private set; }
-        // With bSendMessage, the game's fork of FoW tells the game's global events of each cell a unit unfogs
-        // (the cell's key, the unit's OwnerID): the game listens here.
+        // With bSendMessage, the game's fork of FoW tells the game's global events of each cell it unfogs (the
+        // cell's key, the OwnerID of the unit that saw it or 0): the game listens here.
         public static event Action<int, int> onUnfogged;
 
         // world size of the map and its offset
@@ -75,7 +75,11 @@ namespace FoW
 
         public void Unfog(int x, int y)
         {
-            Drawer.Unfog(Drawer.Index(x, y));
+            int i = Drawer.Index(x, y);
+            bool fogged = Drawer.IsFogged(i);
+            Drawer.Unfog(i);
+            if (fogged && i >= 0 && bSendMessage && onUnfogged != null)
+                onUnfogged(i, 0);
         }
 
         // a room lights the cell
