@@ -85,6 +85,7 @@ namespace ObnoVo.JsonConver
                         } else if (fd [1] == "P")
                         {
                             PropertyInfo pi = objectType.GetProperty (fd [0], flag);
+                            if (pi != null) pi = pi.DeclaringType.GetProperty (fd [0], flag); // a private setter is reached from the declaring class
                             if (pi != null)
                             {
                                 pi.SetValue (class_lid, serializer.Deserialize (reader, pi.PropertyType), null);
