@@ -40,6 +40,11 @@ public class Wnd_Message : Window
 		return wnd_Message;
 	}
 
+	public static Wnd_Message Show(string promptText, MessageShowType bnt, Action<string> act = null, bool modal = false, string title = null, int mode = 0, int minlenght = 0, string txt = "")
+	{
+		return Show(promptText, (int)bnt, act, modal, title, mode, minlenght, txt);
+	}
+
 	public static Wnd_Message ShowSlider(string tit, int bnt = 0, Action<float> act = null, bool modal = false, Func<float, string> Desc = null, float max = 100f)
 	{
 		Wnd_Message wnd_Message = new Wnd_Message();

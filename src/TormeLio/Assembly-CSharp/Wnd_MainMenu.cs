@@ -78,7 +78,7 @@ public class Wnd_MainMenu : Window
             {
                 if (GlobleDataMgr.Instance.NewCount == 0)
                 {
-                    Wnd_Message.Show("我们强烈建议您先进行一次[color=#D06508]新人模式[/color]。\n新人模式下会使用我们预制好的地图和角色开局，这会让您更加容易上手并熟悉游戏。\n当然这并不是必须的,确定要使用经典模式吗？", (int)MessageShowType.TwoBtn, delegate (string rs)
+                    Wnd_Message.Show("我们强烈建议您先进行一次[color=#D06508]新人模式[/color]。\n新人模式下会使用我们预制好的地图和角色开局，这会让您更加容易上手并熟悉游戏。\n当然这并不是必须的,确定要使用经典模式吗？", MessageShowType.TwoBtn, delegate (string rs)
                     {
                         if (rs == "1")
                         {
@@ -119,13 +119,13 @@ public class Wnd_MainMenu : Window
             //经典模式
             UIInfo.m_n6.onClick.Add(delegate
             {
-                Wnd_Message.Show("经典模式需要先完成基础教学才能解锁", (int)MessageShowType.OnlyOkBtn);
+                Wnd_Message.Show("经典模式需要先完成基础教学才能解锁", MessageShowType.OnlyOkBtn);
             });
 
             //创建简单模式开始游戏
             UIInfo.m_n64.onClick.Add(delegate
             {
-                Wnd_Message.Show("新人模式需要先完成基础教学才能解锁", (int)MessageShowType.OnlyOkBtn);
+                Wnd_Message.Show("新人模式需要先完成基础教学才能解锁", MessageShowType.OnlyOkBtn);
             });
         }
 
@@ -157,7 +157,7 @@ public class Wnd_MainMenu : Window
         {
             if (UIInfo.m_n16.selectedIndex == 0)
             {
-                Wnd_Message.Show("波澜不惊不能开启真仙模式", (int)MessageShowType.OnlyOkBtn);
+                Wnd_Message.Show("波澜不惊不能开启真仙模式", MessageShowType.OnlyOkBtn);
                 UIInfo.m_n35.selected = false;
                 return;
             }
@@ -167,7 +167,7 @@ public class Wnd_MainMenu : Window
                 {
                     if (GlobleDataMgr.Instance.NewCount < 5)
                     {
-                        Wnd_Message.Show("我们强烈建议您在进行真仙模式前尽可能的熟悉游戏，真仙模式下您将会面临极大的挑战。\n确定要打开真仙模式吗？", (int)MessageShowType.TwoBtn, delegate (string rs)
+                        Wnd_Message.Show("我们强烈建议您在进行真仙模式前尽可能的熟悉游戏，真仙模式下您将会面临极大的挑战。\n确定要打开真仙模式吗？", MessageShowType.TwoBtn, delegate (string rs)
                         {
                             if (rs != "1") UIInfo.m_n35.selected = false;
                         });
@@ -232,7 +232,7 @@ public class Wnd_MainMenu : Window
                 var item = UIInfo.m_n22.GetChildAt(UIInfo.m_n22.selectedIndex).asButton;
                 if ((bool)item.data2)
                 {
-                    Wnd_Message.Show("该存档的版本号过低，我们无法保证数据的正确性。\n继续尝试读取该存档么？", (int)MessageShowType.TwoBtn, delegate (string rs)
+                    Wnd_Message.Show("该存档的版本号过低，我们无法保证数据的正确性。\n继续尝试读取该存档么？", MessageShowType.TwoBtn, delegate (string rs)
                     {
                         if (rs == "1")
                         {
@@ -288,7 +288,7 @@ public class Wnd_MainMenu : Window
         //地图种子
         UIInfo.m_n59.onClick.Add(delegate
         {
-            Wnd_Message.Show(GameWatch.Instance.Seed, (int)MessageShowType.TwoBtn, delegate (string rs)
+            Wnd_Message.Show(GameWatch.Instance.Seed, MessageShowType.TwoBtn, delegate (string rs)
             {
                 if (string.IsNullOrEmpty(rs)) return;
                 GameWatch.Instance.Seed = rs;
@@ -344,7 +344,7 @@ public class Wnd_MainMenu : Window
         GameKey = PlayerPrefs.GetString("GameKey");
         if (string.IsNullOrEmpty(GameKey))
         {
-            Wnd_Message.Show(string.Empty, (int)MessageShowType.OnlyOkBtn, delegate (string key)
+            Wnd_Message.Show(string.Empty, MessageShowType.OnlyOkBtn, delegate (string key)
             {
                 GameKey = key;
                 GameWatch.Instance.StartCoroutine(_CheckGameKey());
@@ -362,7 +362,7 @@ public class Wnd_MainMenu : Window
 
         var filename = $@"https://keys.example/gamekey/keys/{hash}.txt";
 
-        var wnd = Wnd_Message.Show("验证激活码中……", (int)MessageShowType.NoBtn);
+        var wnd = Wnd_Message.Show("验证激活码中……", MessageShowType.NoBtn);
 
         WWW w = new WWW(filename);
 
@@ -374,7 +374,7 @@ public class Wnd_MainMenu : Window
         {
             PlayerPrefs.DeleteKey("GameKey");
             PlayerPrefs.Save();
-            Wnd_Message.Show("激活码错误或者网络异常", (int)MessageShowType.OnlyOkBtn, (r) => { Application.Quit(); });
+            Wnd_Message.Show("激活码错误或者网络异常", MessageShowType.OnlyOkBtn, (r) => { Application.Quit(); });
         }
         else
         {
@@ -470,7 +470,7 @@ public class Wnd_MainMenu : Window
         var component = context.sender.parent;
         string name = (string)component.data;
         string fileName = GFileUtil.LocateFile(string.Format("/saves/{0}.save", name));
-        Wnd_Message.Show(string.Format("确定要删除存档{0}吗？这将不可逆转。", name), (int)MessageShowType.TwoBtn, delegate (string rs)
+        Wnd_Message.Show(string.Format("确定要删除存档{0}吗？这将不可逆转。", name), MessageShowType.TwoBtn, delegate (string rs)
         {
             if (rs == "1")
             {
@@ -484,7 +484,7 @@ public class Wnd_MainMenu : Window
     {
         if (GameWatch.Instance.Error == g_emGameError.LoadFail)
         {
-            Wnd_Message.Show("非常抱歉！存档读取失败。\n愤怒的您可能会责怪开发团队，您的确有理由这样做，这本不应该发生。\n我们非常抱歉！请尝试读取旧的存档。\n如果需要支持或者报告问题，请发送邮件至:support@studio.example。", (int)MessageShowType.OnlyOkBtn, null, false);
+            Wnd_Message.Show("非常抱歉！存档读取失败。\n愤怒的您可能会责怪开发团队，您的确有理由这样做，这本不应该发生。\n我们非常抱歉！请尝试读取旧的存档。\n如果需要支持或者报告问题，请发送邮件至:support@studio.example。", MessageShowType.OnlyOkBtn, null, false);
             GameWatch.Instance.Error = g_emGameError.None;
         }
 
