@@ -66,12 +66,15 @@ public static class Launcher
     }
 
     // The game's scene: GameMain (a game behind the main menu, as the editor starts it, confirming its own
-    // character window), the map's renderer with its render objects (a tilemap for each layer of the map, and
-    // under each brush), the main camera, the effect pool and the fog.
+    // character window and putting down the biome's begin items, the colony's first food and water), the map's
+    // renderer with its render objects (a tilemap for each layer of the map, and under each brush), the main
+    // camera, the effect pool and the fog.
     static void BuildGameWorld()
     {
         GameObject root = new GameObject("GameMain");
-        root.AddComponent<GameMain>().NoCreateNpc = true;
+        GameMain main = root.AddComponent<GameMain>();
+        main.NoCreateNpc = true;
+        main.BeginItem = true;
         MapRender render = Fill(new GameObject("MapRender").AddComponent<MapRender>());
         foreach (string layer in Enum.GetNames(typeof(ObnoVo.g_emTileMapType)))
             new GameObject(layer, typeof(Tilemap)).transform.SetParent(render.Tilemaps.transform);
