@@ -182,6 +182,8 @@ namespace ObnoVo
 
             state.CurState.Enter();
             OnEnterJob(state.CurState);
+            //第一个Toil随Job开始：已完成的（如走到脚下的格子）当即结束Job
+            Step(0f);
         }
 
         /// <summary>
