@@ -5,7 +5,6 @@ using System.Globalization;
 using System.IO;
 using System.Reflection;
 using System.Text;
-using System.Xml.Serialization;
 using Newtonsoft.Json;
 using UnityEngine;
 
@@ -107,7 +106,7 @@ namespace ObnoVo
             List<FieldInfo> list = new List<FieldInfo>();
             foreach (FieldInfo f in t.GetFields(BindingFlags.Public | BindingFlags.Instance))
             {
-                if (f.IsInitOnly || f.IsLiteral || f.IsDefined(typeof(XmlIgnoreAttribute), true))
+                if (f.IsInitOnly || f.IsLiteral)
                     continue;
                 list.Add(f);
             }
