@@ -843,7 +843,7 @@ namespace ObnoVo
             if (AtG && Key > 0)
             {
                 m_bAtG = false;
-                SetPostion(Key, true, true);
+                SetPostion(Key, true, ThingType != g_emThingType.Npc); //Npc在OnAfterLoad里InitNpc后自己绘制
             }
             if (Bag != null)
             {
