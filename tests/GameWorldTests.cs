@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using ObnoVo;
+using ObnoVo.UI.InGame;
 using Xunit;
 
 public class GameWorldTests
@@ -19,6 +20,29 @@ public class GameWorldTests
         {
             Assert.True(World.Instance.map.CheckKeyVaild(npc.Key));
             Assert.NotNull(npc.JobEngine.CurJob);
+        }
+    }
+
+    // Teach mode, as the main menu's teach button starts it: the GameWorld scene loads the teach save and the
+    // teacher's first lesson is shown over the running world.
+    [Fact]
+    public void TeachModeLoadsItsSaveAndTeaches()
+    {
+        Game.Start("GameWorld");
+        GameWatch.Instance.NormalBegin = true;
+        GameWatch.Instance.LoadFile = ".Teach.";
+        try
+        {
+            Wnd_TalkPanel talk = Game.RunUntil(() => Game.FindWindow<Wnd_TalkPanel>(w => ((UI_WindowTalk)w.contentPane).m_Title.text == "教学"), 600);
+            Assert.NotNull(talk);
+            Assert.Equal(g_emGameError.None, GameWatch.Instance.Error);
+            Assert.True(GameMain.Instance.TeachMode);
+            Assert.Equal(96, World.Instance.map.Size);
+            Assert.NotEmpty(World.Instance.map.Things.GetPlayerActiveNpcs());
+        }
+        finally
+        {
+            GameWatch.Instance.LoadFile = null;
         }
     }
 }
