@@ -35,6 +35,7 @@ public class GameWorldTests
         {
             Wnd_TalkPanel talk = Game.RunUntil(() => Game.FindWindow<Wnd_TalkPanel>(w => ((UI_WindowTalk)w.contentPane).m_Title.text == "教学"), 600);
             Assert.NotNull(talk);
+            Assert.Equal(UILogicMgr.Instance.GetTeacherData(20001), typeof(Wnd_TalkPanel).GetField("Txt", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(talk));
             Assert.Equal(g_emGameError.None, GameWatch.Instance.Error);
             Assert.True(GameMain.Instance.TeachMode);
             Assert.Equal(96, World.Instance.map.Size);

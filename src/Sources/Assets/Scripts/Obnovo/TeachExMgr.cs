@@ -8,7 +8,7 @@ namespace ObnoVo
     public class TeachExMgr : IManagerModule
     {
         public static TeachExMgr Instance { get; private set; }
-        const int TEACH_BEGIN = 10001;
+        const int TEACH_BEGIN = 20001;
 
         public bool IsLockInput { get; private set; }
 
