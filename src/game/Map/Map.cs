@@ -833,7 +833,7 @@ namespace ObnoVo
             AStarUtils astar = Astar;
             if (fogpath)
                 astar = FogAstar;
-            if (mode == g_emPathEndMode.OnPos)
+            if (mode == g_emPathEndMode.OnPos || mode == g_emPathEndMode.Immediately)
             {
                 var  endnode = astar.GetNode(tkey);
                 if (endnode == null || endnode.links.Count == 0 || (!endnode.walkable))
