@@ -47,8 +47,9 @@ namespace ObnoVo
                 item = npc.ItemInHand;
             if (item == null && !drink)
             {
-                m_bDid = false;
-                unit.IsFinished = true;
+                //当前位置吃土
+                item = npc.Bag.AddItem("Item_GuanyinMud", 1);
+                npc.PickItem(item, false);
             }
         }
 
