@@ -22,4 +22,23 @@ public class JobTests
         Assert.False(CommandMgr.Instance.ThingHaveCommand(plant));
         Assert.NotSame(job, worker.JobEngine.CurJob);
     }
+
+    // A starving disciple with no food in reach eats from the fertile ground where he stands, as his own
+    // EatFood order sends him (WorkParam2 2): the meal is eaten and his hunger eased.
+    [Fact]
+    public void AStarvingDiscipleEatsFromTheGround()
+    {
+        Map map = Colony.Running();
+        Npc npc = map.Things.GetPlayerActiveNpcs()[0];
+        Command cmd = npc.CheckCommandSingle("EatFood");
+        cmd.WorkParam0 = 4;
+        cmd.WorkParam1 = npc.Key;
+        cmd.WorkParam2 = 2;
+        float food = npc.Needs.GetNeedValue(g_emNeedType.Food);
+        JobBase job = JobMgr.Instance.CreateJob("JobEatFood", cmd);
+        npc.JobEngine.BeginJobImmediately(job);
+        Game.RunUntil(() => job.IsFinished ? "" : null, 600);
+        Assert.True(job.Did);
+        Assert.True(npc.Needs.GetNeedValue(g_emNeedType.Food) > food);
+    }
 }
