@@ -184,7 +184,7 @@ namespace ObnoVo
                 yield return new WaitUntil(() =>
                 {
                     RandomAndExpand(ddepthwater, SizeScale - 1, 2 * SizeScale - 1, 13 + 6 * SizeScale, 5, 3, CheckConNoBorn, null);
-                    OutLine(ddepthwater, depthwater, 1, 100, 0, CheckCon);
+                    OutLine(ddepthwater, depthwater, 1, 100, 0, CheckConNoBorn);
                     OutLine(depthwater, depthwater, 1, 10 + 6 * SizeScale, 0, CheckConNoBorn);
                     OutLine(depthwater, shallowwater, 4, 50 + 12 * SizeScale, 0, CheckCon);
                     Optimize(shallowwater, 2, 6, 1, CheckCon);
