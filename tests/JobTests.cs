@@ -1,3 +1,4 @@
+using System.Linq;
 using ObnoVo;
 using Xunit;
 
@@ -40,5 +41,38 @@ public class JobTests
         Game.RunUntil(() => job.IsFinished ? "" : null, 600);
         Assert.True(job.Did);
         Assert.True(npc.Needs.GetNeedValue(g_emNeedType.Food) > food);
+    }
+
+    // Hungry and thirsty disciples, in the colony as the GameWorld scene starts it with the biome's first food
+    // and water, find them, eat and drink.
+    [Fact]
+    public void HungryDisciplesEatAndDrink()
+    {
+        Map map = Colony.Running();
+        var disciples = map.Things.GetPlayerActiveNpcs().ToList();
+        foreach (Npc npc in disciples)
+        {
+            npc.Needs.GetNeed(g_emNeedType.Food).ChangeValue(25);
+            npc.Needs.GetNeed(g_emNeedType.Water).ChangeValue(25);
+        }
+        Game.RunUntil(() => disciples.All(n => n.Needs.GetNeedValue(g_emNeedType.Food) > 50 && n.Needs.GetNeedValue(g_emNeedType.Water) > 50) ? "" : null, 4000);
+        foreach (Npc npc in disciples)
+        {
+            Assert.True(npc.Needs.GetNeedValue(g_emNeedType.Food) > 50);
+            Assert.True(npc.Needs.GetNeedValue(g_emNeedType.Water) > 50);
+        }
+    }
+
+    // What frees an idle disciple standing on a walkable cell: JobFree's stroll to a cell (path end Immediately)
+    // finds its path, and the walk to a walkable cell, begun when he has stood still too long, ends as it starts.
+    [Fact]
+    public void AnIdleDiscipleIsNotHeldOnHisCell()
+    {
+        Map map = Colony.Running();
+        Npc npc = map.Things.GetPlayerActiveNpcs().First(n => n.InBuilding == null && map.CheckGridWalkAble(n.Key));
+        int key = Colony.FreeKeys(map, npc.Key, 1)[0];
+        Assert.Equal(key, map.CheckPath(npc, key, g_emPathEndMode.Immediately, false, false));
+        npc.JobEngine.BeginJob(new JobGoToWalkable());
+        Assert.Null(npc.JobEngine.CurJob);
     }
 }
