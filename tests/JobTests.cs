@@ -75,4 +75,19 @@ public class JobTests
         npc.JobEngine.BeginJob(new JobGoToWalkable());
         Assert.Null(npc.JobEngine.CurJob);
     }
+
+    // The player's "Hunting" order on an animal: a disciple takes it, fights the animal bare-handed (his race's
+    // attack), wounds and kills it, and butchers the carcass.
+    [Fact]
+    public void ADiscipleHuntsAnOrderedAnimal()
+    {
+        Map map = Colony.Running();
+        Npc npc = map.Things.GetPlayerActiveNpcs()[0];
+        Npc rabbit = ThingMgr.Instance.AddNpc("Rabbit", Colony.FreeKeys(map, npc.Key, 3)[2], map, ObnoVo.Fight.g_emFightCamp.None);
+        Assert.NotNull(rabbit.AddCommandIfNotExist("Hunting", true));
+        Game.RunUntil(() => rabbit.IsDeath ? "" : null, 4000);
+        Assert.True(rabbit.IsDeath);
+        Game.RunUntil(() => rabbit.IsValid ? null : "", 3000);
+        Assert.False(rabbit.IsValid);
+    }
 }
