@@ -6,10 +6,12 @@ using UnityEngine;
 // Starts the game in this process as the launcher does, with the command line the Steam build is started with.
 public static class Game
 {
+    // The map's seed is set first, as the main menu's map-seed button sets it, so that every run plays the same maps.
     public static void Start(string scene)
     {
         typeof(Environment).GetField("s_commandLineArgs", BindingFlags.Static | BindingFlags.NonPublic)
             .SetValue(null, new[] { "Launcher", "-st" });
+        GameWatch.Instance.Seed = "49589";
         Launcher.Start(scene);
     }
 
