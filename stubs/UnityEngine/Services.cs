@@ -1,5 +1,5 @@
 // Stand-in for the engine's network services: WWW (no network: every request fails at once, error set,
-// text empty), RemoteSettings (no remote values ever arrive), Analytics (nothing is sent), AssetBundle requests.
+// no text), RemoteSettings (no remote values ever arrive), Analytics (nothing is sent), AssetBundle requests.
 using System;
 using System.Collections.Generic;
 
@@ -15,7 +15,8 @@ namespace UnityEngine
         public bool isDone { get { return true; } }
         public float progress { get { return 1f; } }
         public string error { get { return "Cannot connect to destination host"; } }
-        public string text { get { return ""; } }
+        // No answer arrives: a failed request has no text, so it never equals a key, an empty one included.
+        public string text { get { return null; } }
         public byte[] bytes { get { return new byte[0]; } }
         public Texture2D texture { get { return new Texture2D(2, 2); } }
         public override bool keepWaiting { get { return false; } }
