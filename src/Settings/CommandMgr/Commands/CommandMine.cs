@@ -13,7 +13,7 @@ namespace ObnoVo
 
         protected override bool CouldBeFind(Npc npc)
         {
-            int k = npc.world.map.CheckPath(npc, OwnerThing.Key);
+            int k = npc.world.map.CheckPath(npc, OwnerThing.Key, g_emPathEndMode.Touch);
             if (k == 0)
                 return false;
 
