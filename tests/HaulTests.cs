@@ -47,4 +47,48 @@ public class HaulTests
         Assert.False(rock.IsValid);
         Assert.True(Count("Item_GrayRock", false) > stone);
     }
+
+    // A storage area dragged out with the build menu's 区域 → 储存区, and stacks of four kinds dropped beside it:
+    // the disciples carry each in whole, all that was dropped is stored, each cell holds one kind, and each
+    // cell's lock total is what is left of its capacity.
+    [Fact]
+    public void ItemsAreHauledIntoAStorageAreaWithTheirCountsKept()
+    {
+        Map map = Playing();
+        Npc npc = map.Things.GetPlayerActiveNpcs()[0];
+        List<int> free = LitFreeKeys(map, npc.Key, 300);
+        int corner = free.First(k => { int[] p = GridMgr.Inst.Key2P(k); List<int> r = GridMgr.Inst.GetRectGrid(p[0], p[1], p[0] + 3, p[1] + 3); return r.Count == 16 && r.All(free.Contains); });
+        int[] c = GridMgr.Inst.Key2P(corner);
+        int far = GridMgr.Inst.P2Key(c[0] + 3, c[1] + 3);
+        try
+        {
+            UILogicMgr.Instance.ChangeMode(g_emUILogicMode.Area, null, g_emUICommandType.AreaStorage);
+            UILogicMgr.Instance.OnMapDragBegin(GridMgr.Inst.Grid2Postion(corner), corner, 0);
+            UILogicMgr.Instance.OnMapDragEnd(GridMgr.Inst.Grid2Postion(far), far, 0);
+        }
+        finally
+        {
+            UILogicMgr.Instance.ChangeMode(g_emUILogicMode.Select);
+        }
+        AreaBase area = AreaMgr.Instance.CheckArea(corner, "Storage");
+        Assert.Equal(16, area.m_lisSpace.Count);
+
+        // A stack at a time, once nothing else is being carried: carriers setting out in the same frame can reserve one
+        // empty cell (JobCarry reserves it in its second toil), and the one refused leaves its stack beside the cell
+        List<int> keys = free.Where(k => area.m_lisGrids.All(g => GridMgr.Inst.Distance(g, k) > 2)).ToList();
+        foreach (var d in new Dictionary<string, int> { { "Item_Marble", 30 }, { "Item_IronOre", 20 }, { "Item_Cloth", 50 }, { "Item_Leather", 35 } })
+        {
+            Game.RunUntil(() => map.Things.GetPlayerActiveNpcs().All(n => !(n.JobEngine.CurJob is JobCarry)) && CommandMgr.Instance.FindCommand("Carry", npc.Key, 10000, npc) == null ? "" : null, 3000);
+            int all = Count(d.Key, false) + d.Value;
+            map.DropItems(d.Key, null, d.Value, keys[0], true, true);
+            Game.RunUntil(() => Count(d.Key, true) == all ? "" : null, 3000);
+            Assert.Equal(all, Count(d.Key, true));
+        }
+        foreach (SpaceThing s in area.m_lisSpace.Where(s => s.CurThing != null))
+        {
+            Assert.Same(s.LockThingDef, s.CurThing.def);
+            Assert.Equal(s.CurThing.def.MaxStack - s.CurThing.Count, s.Lock.ToltalCount);
+            Assert.True(s.Lock.ToltalCount >= 0);
+        }
+    }
 }

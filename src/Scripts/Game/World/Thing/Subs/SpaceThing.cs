@@ -116,6 +116,12 @@ namespace ObnoVo
                 return;
             }
             if (t.AtG && t.Key != Key) t.PickUp();
+            //锁定被拒的搬运者带来的东西，别种的或放不下的，放在旁边
+            if (LockThingDef != null && t.ThingType == g_emThingType.Item && (LockThingDef != t.def || t.Count > Lock.ToltalCount))
+            {
+                map.DropItem(t as ItemThing, Key, true, true, true);
+                return;
+            }
             if (LockThingDef == null)
             {
                 LockThingDef = t.def;
