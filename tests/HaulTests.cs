@@ -91,4 +91,25 @@ public class HaulTests
             Assert.True(s.Lock.ToltalCount >= 0);
         }
     }
+
+    // The thing panel's 移除 on a ripe rice plant, as the player clicks it: a disciple removes the plant, which
+    // does not stay behind harvested as 砍伐's cut leaves it.
+    [Fact]
+    public void ThePanelsRemoveTakesAPlantAway()
+    {
+        Map map = Playing();
+        PlantThing rice = ThingMgr.Instance.AddPlantThing(LitFreeKeys(map, map.Things.GetPlayerActiveNpcs()[0].Key, 20)[5], "Plant_Rice", map);
+        rice.GrowProgress = 100f;
+        GList bnts = Wnd_GameMain.Instance.UIInfo.m_thinginfo.m_cmdbnts;
+        GObject remove = null;
+        for (int i = 0; i < 9 && remove == null; i++) // a disciple passing over the cell is selected first: the player clicks again
+        {
+            UILogicMgr.Instance.OnMapClick(GridMgr.Inst.Grid2Postion(rice.Key), rice.Key, 0);
+            remove = Enumerable.Range(0, bnts.numChildren).Select(bnts.GetChildAt).FirstOrDefault(b => b.text == "移除");
+        }
+        remove.FireClick(false);
+        Assert.NotNull(rice.CheckCommandSingle("Cutoff"));
+        Game.RunUntil(() => !rice.IsValid || rice.PlantState == g_emPlantState.HarvestedDie ? "" : null, 3000);
+        Assert.False(rice.IsValid);
+    }
 }

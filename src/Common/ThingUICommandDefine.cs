@@ -1471,9 +1471,12 @@ public class ThingUICommandDefine
 
 		private List<string> Links = new List<string>();
 
+		private object Param;
+
 		public ThingUIActionBntCMD(string cmd, object param = null, List<string> linkcmds = null)
 		{
 			CommandName = cmd;
+			Param = param;
 			Links = linkcmds;
 			Act = DoAct;
 			IsActed = CheckActed;
@@ -1484,7 +1487,7 @@ public class ThingUICommandDefine
 			List<Command> List = t.CheckCommand(CommandName, log: false);
 			if (List == null || List.Count == 0)
 			{
-				t.AddCommand(CommandName);
+				t.AddCommand(CommandName, Param);
 				if (Links != null)
 				{
 					Links.ForEach(delegate(string name)
