@@ -55,7 +55,19 @@ namespace ObnoVo
             Wnd_GM.Instance.Roots = this.Roots;
 
             GM_MenuData buy = new GM_MenuData("刷道具", null);
-
+            foreach (var item in ThingMgr.Instance.m_mapThingDefs[2])
+            {
+                if (item.Key.EndsWith("Base"))
+                {
+                    continue;
+                }
+                buy.AddChild(ThingMgr.Instance.GetDef(g_emThingType.Item, item.Key).ThingName, (md) =>
+                {
+                    ThingDef define = ThingMgr.Instance.GetDef(g_emThingType.Item, (string)md.param);
+                    WorldMgr.Instance.curWorld.map.DropItems(define.Name, null, define.MaxStack, WorldMgr.Instance.curWorld.map.RandomBronGrid(), true, true, 0f, -1f, false);
+                }, item.Key);
+            }
+            this.Roots.Insert(0, buy);
         }
 
         NpcBodyData.NpcDamage d1;
@@ -229,7 +241,40 @@ namespace ObnoVo
 
         private void InitMenu()
         {
+            GM_MenuData build = new GM_MenuData("建筑", null);
+            foreach (var item in ThingMgr.Instance.m_mapThingDefs[4])
+            {
+                if (item.Key.EndsWith("Base"))
+                {
+                    continue;
+                }
+                build.AddChild(ThingMgr.Instance.GetDef(g_emThingType.Building, item.Key).ThingName, (md) =>
+                {
+                    Map map = WorldMgr.Instance.curWorld.map;
+                    building = ThingMgr.Instance.AddBuildingThing(map.RandomBronGrid(), (string)md.param, map, ThingMgr.WoodDef.Name, g_emThingDir.Down, g_emFightCamp.None, null);
+                    building.BuildFinish(false);
+                }, item.Key);
+            }
+            this.Roots.Add(build);
 
+            this.Roots.Add(new GM_MenuData("NPC", null).AddChild("弟子", (md) =>
+            {
+                Map map = WorldMgr.Instance.curWorld.map;
+                npc = NpcRandomMechine.RandomNpc("Human");
+                NpcMgr.Instance.AddNpc(npc, map.RandomBronGrid(), map, g_emFightCamp.Player);
+            }));
+
+            this.Roots.Add(new GM_MenuData("奇遇", null).AddChild("小故事", (md) =>
+            {
+                laststory = MapStoryMgr.Instance.RandomStory(g_emExploreKind.Story);
+                MapStoryMgr.Instance.TriggerStorySelection(laststory, WorldMgr.Instance.curWorld.map.Things.RandomNpc((Npc n) => n.IsDisciple), lastplace);
+            }));
+
+            this.Roots.Add(new GM_MenuData("地点", null).AddChild("发现地点", (md) =>
+            {
+                lastplace = PlacesMgr.Instance.RandomPlaceUnOrLock(2);
+                PlacesMgr.Instance.UnLockPlace(lastplace, 0, true);
+            }));
         }
     }
 }
