@@ -1,5 +1,6 @@
 // Stands in for FairyGUI's GList: items made from the list's default item through a pool, itemRenderer/numItems,
-// selection by the items' selected state, onClickItem. A virtual list keeps all its items (nothing is drawn).
+// selection by the items' selected state (which a selection controller follows), onClickItem. A virtual list keeps
+// all its items (nothing is drawn).
 using System;
 using System.Collections.Generic;
 
@@ -16,6 +17,8 @@ namespace FairyGUI
 		public bool foldInvisibleItems;
 		public bool scrollItemToViewOnClick = true;
 		public int columnGap;
+		/// <summary>The parent's controller whose page follows the selected item.</summary>
+		public Controller selectionController;
 		Dictionary<string, Queue<GObject>> _pool = new Dictionary<string, Queue<GObject>>();
 
 		public GList()
@@ -175,6 +178,7 @@ namespace FairyGUI
 			GButton button = GetChildAt(index) as GButton;
 			if (button != null)
 				button.selected = true;
+			UpdateSelectionController(index);
 			if (scrollItToView)
 				ScrollToView(index);
 		}
@@ -216,6 +220,13 @@ namespace FairyGUI
 			scrollPane.ScrollToView(GetChildAt(index));
 		}
 
+		void UpdateSelectionController(int index)
+		{
+			GButton button = GetChildAt(index) as GButton;
+			if (selectionController != null && button != null && button.selected && index < selectionController.pageCount)
+				selectionController.selectedIndex = index;
+		}
+
 		/// <summary>Sizes the list to hold itemCount of its items, one under another, but no less than minSize.</summary>
 		public void ResizeToFit(int itemCount, int minSize = 0)
 		{
@@ -251,6 +262,7 @@ namespace FairyGUI
 					ClearSelection();
 					button.selected = true;
 				}
+				UpdateSelectionController(GetChildIndex(item));
 			}
 			if (scrollItemToViewOnClick)
 				scrollPane.ScrollToView(item);

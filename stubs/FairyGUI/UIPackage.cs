@@ -162,7 +162,11 @@ namespace FairyGUI
 					obj.AddTransition(t);
 				}
 				else
-					obj.AddChild(CreateChild(e));
+				{
+					GObject child = obj.AddChild(CreateChild(e));
+					if (e.GetAttribute("selectionController") != null)
+						((GList)child).selectionController = obj.GetController(e.GetAttribute("selectionController"));
+				}
 			}
 			obj.ConstructExtension(xml);
 			obj.ConstructFromXML(xml);
