@@ -144,7 +144,7 @@ namespace ObnoVo
         }
         public World world { get { return map != null && map.World != null ? map.World : World.Instance; } }
         public virtual bool IsHide { get { return Hide; } }
-        public virtual bool IsDeath { get { return !IsValid; } }
+        public virtual bool IsDeath { get { return !IsValid || m_fHp <= 0; } }
         public bool IsSelected { get; set; }
         public bool IsInAreaLife { get; set; }
         public bool IsThingsDataAdd { get; set; }
@@ -796,6 +796,13 @@ namespace ObnoVo
                 FightBody.Step(dt);
             }
             OnStep(dt);
+            //所占格子着了火：可燃的东西按火势被烧（人物的冷热由人物自己算）
+            if (AtG && !IsHide && Flammability > 0 && ThingType != g_emThingType.Npc && !GameMain.Instance.NoBurning)
+            {
+                int fire = 0;
+                foreach (var k in GetObstacleKeys()) fire += map.Spread.GetSpreadPower(k, g_emSpreadKind.Fire);
+                if (fire > 0) AddHealth(-fire * dt, g_emDamageSource.Fire);
+            }
         }
 
         public virtual void Render(float dt)
