@@ -35,4 +35,34 @@ public class ProduceTests
             ThingMgr.Instance.RemoveThing(bench);
         }
     }
+
+    // A farm area sown with 稻子, chosen from its panel's 种植物 button: the disciple sows a seedling that is not ripe
+    // and grows.
+    [Fact]
+    public void ASownCropGrowsAndIsNotRipeAtOnce()
+    {
+        Map map = Colony.Running();
+        int key = Colony.FreeKeys(map, map.Things.GetPlayerActiveNpcs()[0].Key, 30).First(k => map.GetFertility(k) >= 0.5f);
+        AreaPlant area = (AreaPlant)AreaMgr.Instance.CreateArea("Plant", key, map);
+        area.AddGrid(key);
+        try
+        {
+            ThingUICommandDefine.sThingUICommands[g_emSelectThingSort.PlantSpace].First(b => b.Name == "种植物").Act(null, area);
+            GList things = ((ObnoVo.UI.InGame.UI_WindowSelectThing)Wnd_SelectThing.Instance.contentPane).m_things;
+            Enumerable.Range(0, things.numChildren).Select(things.GetChildAt).First(c => (string)c.data == "Plant_Rice").FireClick(true);
+            Wnd_SelectThing.Instance.Hide();
+            PlantThing rice = Game.RunUntil(() => map.Things.GetThingAtGrid(key, g_emThingType.Plant) as PlantThing, 3000);
+            Assert.Equal("Plant_Rice", rice.def.Name);
+            Assert.False(rice.IsRiped);
+            float grow = rice.GrowProgress;
+            Assert.True(grow < 100);
+            Game.RunUntil(() => rice.GrowProgress > grow ? "" : null, 900);
+            Assert.True(rice.GrowProgress > grow);
+            Assert.False(rice.IsRiped);
+        }
+        finally
+        {
+            area.RemoveAllGrid();
+        }
+    }
 }
