@@ -428,6 +428,7 @@ namespace ObnoVo
                 {
                     CommandCarry carrycmd = CMD as CommandCarry;
                     carrycmd.FinishCount(m_nTolCarrycount);
+                    Worker.ClearHand();
                 }
             }
 
