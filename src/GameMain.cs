@@ -115,6 +115,7 @@ public class GameMain : MonoBehaviour
 		else
 		{
 			ObnoVo.World.SetRandomSeed(Seed);
+			ObnoVo.ReplayMgr.Instance.StartRecord();
 		}
 
 		if (LoadGame && !GameWatch.Instance.NormalBegin)

@@ -22,7 +22,7 @@ namespace ObnoVo
             Mode = m;
             if (Mode == g_emUILogicMode.Command || Mode == g_emUILogicMode.Area)
                 nP1 = (int)objs[0];
-            if (Mode == g_emUILogicMode.Build)
+            if (Mode == g_emUILogicMode.Build && objs.Length > 0)
             {
                 szP1 = (string)objs[0];
                 if (objs.Length > 1 && objs[1] != null)
@@ -34,7 +34,7 @@ namespace ObnoVo
 
         public override void Do()
         {
-            if (Mode == g_emUILogicMode.Build)
+            if (Mode == g_emUILogicMode.Build && szP1 != string.Empty)
             {
                 Thing relyThing = null;
                 if (nP1 > 0)
@@ -45,6 +45,8 @@ namespace ObnoVo
 
                 UILogicMgr.Instance.ChangeMode(Mode, null, szP1, def, relyThing);
             }
+            else if (Mode == g_emUILogicMode.Build)
+                UILogicMgr.Instance.ChangeMode(Mode);
             else
                 UILogicMgr.Instance.ChangeMode(Mode, null, nP1);
         }

@@ -219,15 +219,15 @@ namespace ObnoVo
         //头
         public class ReplayHead
         {
-            public float[] Params = new float[(uint)emHeadData._count];
+            public int[] Params = new int[(uint)emHeadData._count];
             public string LoadFile = string.Empty;
 
-            public float GetParam(emHeadData e)
+            public int GetParam(emHeadData e)
             {
                 return Params[(uint)e];
             }
 
-            public void SetParam(emHeadData e, float value)
+            public void SetParam(emHeadData e, int value)
             {
                 Params[(uint)e] = value;
             }
@@ -242,7 +242,7 @@ namespace ObnoVo
             public void Read(BinaryReader br)
             {
                 for (int i = 0; i < Params.Length; ++i)
-                    Params[i] = br.ReadSingle();
+                    Params[i] = br.ReadInt32();
                 LoadFile = br.ReadString();
             }
         }

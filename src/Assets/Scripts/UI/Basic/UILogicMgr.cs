@@ -390,6 +390,9 @@ namespace ObnoVo
                 
 
             m_mapModes[(int)Mode].OnModeEnter(objs);
+
+            if (ReplayMgr.Instance.State == ReplayMgr.ReplayState.Recording)
+                ReplayMgr.Instance.RecordCMD(new ReplayCommandChangeMode(mode, objs));
         }
 
         public  UILogicModeBase GetCurMode()
