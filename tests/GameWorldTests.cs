@@ -24,7 +24,9 @@ public class GameWorldTests
     }
 
     // Teach mode, as the main menu's teach button starts it: the GameWorld scene loads the teach save and the
-    // teacher's first lesson is shown over the running world.
+    // teacher's first lesson is shown in the teach window; closed, its mask points at the 砍伐 order, and the
+    // second lesson waits until the player has given that order on a tree. Frames run without the launcher's
+    // closing of the windows that wait for the player: here the player answers them.
     [Fact]
     public void TeachModeLoadsItsSaveAndTeaches()
     {
@@ -33,17 +35,47 @@ public class GameWorldTests
         GameWatch.Instance.LoadFile = ".Teach.";
         try
         {
-            Wnd_TalkPanel talk = Game.RunUntil(() => Game.FindWindow<Wnd_TalkPanel>(w => ((UI_WindowTalk)w.contentPane).m_Title.text == "教学"), 600);
-            Assert.NotNull(talk);
-            Assert.Equal(UILogicMgr.Instance.GetTeacherData(20001), typeof(Wnd_TalkPanel).GetField("Txt", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(talk));
+            Wnd_Teach teach = Played(() => Game.FindWindow<Wnd_Teach>(w => true), 600);
+            Assert.NotNull(teach);
+            Assert.Equal(UILogicMgr.Instance.GetTeacherData(20001), ((UI_WindowTeach)teach.contentPane).title);
             Assert.Equal(g_emGameError.None, GameWatch.Instance.Error);
             Assert.True(GameMain.Instance.TeachMode);
             Assert.Equal(96, World.Instance.map.Size);
             Assert.NotEmpty(World.Instance.map.Things.GetPlayerActiveNpcs());
+            ((UI_WindowTeach)teach.contentPane).m_n93.FireClick(false);
+            Assert.NotNull(Played(() => Game.FindWindow<Wnd_TeachMash>(w => true), 30));
+            UI_WindowGameMain main = (UI_WindowGameMain)Wnd_GameMain.Instance.contentPane;
+            main.m_cmds.GetChildren().Cast<FairyGUI.GButton>().First(b => b.title == "砍伐").FireClick(false);
+            Assert.False(Wnd_TeachMash.Instance.isShowing);
+            Assert.Null(Played(() => Game.FindWindow<Wnd_Teach>(w => true), 300));
+            Map map = World.Instance.map;
+            int tree = 0;
+            GridMgr.Inst.DoAroundKey(map.Things.GetPlayerActiveNpcs()[0].Key, 30, (i, k) =>
+            {
+                Thing t = map.Things.GetThingAtGrid(k, g_emThingType.Plant);
+                if (t != null && t.def.Harvest != null && t.def.Harvest.HarvestTag != null && t.def.Harvest.CheckHarvestTag(g_emHarvestTag.Cut))
+                    tree = k;
+                return tree == 0;
+            });
+            UILogicMgr.Instance.OnMapClick(World.Instance.Key2Position(tree), tree, 0);
+            teach = Played(() => Game.FindWindow<Wnd_Teach>(w => true), 30);
+            Assert.NotNull(teach);
+            Assert.Equal(UILogicMgr.Instance.GetTeacherData(20002), ((UI_WindowTeach)teach.contentPane).title);
         }
         finally
         {
             GameWatch.Instance.LoadFile = null;
         }
+    }
+
+    static T Played<T>(System.Func<T> found, int frames) where T : class
+    {
+        for (int i = 0; i < frames; i++)
+        {
+            T t = found();
+            if (t != null) return t;
+            UnityEngine.Engine.Frame();
+        }
+        return found();
     }
 }

@@ -209,12 +209,14 @@ namespace ObnoVo
         }
 
         private Dictionary<int, TeachData> mapTeacher = new Dictionary<int, TeachData>();
-        private class TeachData
+        public class TeachData
         {
             public int id;
 
             public string txt;
             public int UnLock;
+            public string Point; //教学指向的控件(名字或标题，|分隔依次点击)
+            public string Wait; //教学等待完成的新手任务ID、指令或区域(|分隔)
 
         }
 
@@ -237,6 +239,8 @@ namespace ObnoVo
                     HelpD.id = ID;
                     HelpD.txt = tabobj.GetValue<String>(i, "TXT", null);
                     HelpD.UnLock = tabobj.GetValue<int>(i, "Unlock", 0);
+                    HelpD.Point = tabobj.GetValue<String>(i, "Point", null);
+                    HelpD.Wait = tabobj.GetValue<String>(i, "Wait", null);
                     mapTeacher[ID] = HelpD;      
                 }
                 catch (Exception e)
@@ -263,6 +267,13 @@ namespace ObnoVo
                 return null;
 
             return GetTeacherData(ids[UnityEngine.Random.Range(0,ids.Count)]);
+        }
+
+        public TeachData GetTeacher(int id)
+        {
+            TeachData td = null;
+            mapTeacher.TryGetValue(id, out td);
+            return td;
         }
 
         public string GetTeacherData(int id)
