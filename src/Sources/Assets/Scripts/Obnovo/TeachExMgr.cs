@@ -48,8 +48,8 @@ namespace ObnoVo
                 UnLockInput();
                 foreach (string name in (lesson.Point ?? "").Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries))
                 {
-                    FairyGUI.GObject obj = FindObject(Wnd_GameMain.Instance.contentPane, name);
-                    if (obj != null && Instance == this)
+                    FairyGUI.GObject obj = Instance == this ? FindObject(Wnd_GameMain.Instance.contentPane, name) : null;
+                    if (obj != null)
                         yield return Wnd_TeachMash.LockObjectWait(obj);
                 }
                 string[] waits = (lesson.Wait ?? "").Split(new[] { '|' }, StringSplitOptions.RemoveEmptyEntries);
