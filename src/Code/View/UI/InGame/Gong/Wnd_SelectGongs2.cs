@@ -272,7 +272,7 @@ public class Wnd_SelectGongs2 : Window
     {
         if (this.pause == false)
         {
-            MainManager.Instance.Pause();
+            MainManager.Instance.Pause(true);
             this.pause = true;
         }
 
@@ -341,7 +341,7 @@ public class Wnd_SelectGongs2 : Window
 
         if (this.pause)
         {
-            MainManager.Instance.Play();
+            MainManager.Instance.Play(0, true);
             this.pause = false;
         }
     }
