@@ -105,7 +105,6 @@ namespace ObnoVo
                 unit.Enter();
                 GetActor();
                 npc.PlayAnimation(ToilAnimation, true);
-                OnNpcStoryTrigger();
                 OnEnterToil(unit);
                 if (IsFinished)
                     return;
@@ -114,6 +113,7 @@ namespace ObnoVo
                     Leave();
                     return;
                 }
+                OnNpcStoryTrigger();
             }
 
             if (!OnCheckCondition())
