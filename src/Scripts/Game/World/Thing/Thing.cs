@@ -326,7 +326,7 @@ namespace ObnoVo
 
         public bool ReduceDamage(FightSkillDef skill, Npc from, float addp, string weapon)
         {
-            float v = Mathf.Max(0, skill.Value) * (1f + addp);
+            float v = Mathf.Max(0, skill.Value) * (1f + addp) * (from != null ? 1f + from.GetProperty("NpcFight_SpellPowerAddP") : 1f);
             return ReduceDamage(v, from, skill.Element, g_emDamageSource.Attack, null);
         }
         #endregion
