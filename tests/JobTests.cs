@@ -90,4 +90,29 @@ public class JobTests
         Game.RunUntil(() => rabbit.IsValid ? null : "", 3000);
         Assert.False(rabbit.IsValid);
     }
+
+    // A disciple on a cell no one can walk (deep water that a stroll, walking straight, crossed): no path starts
+    // there, so the stand-still check's walk to the nearest walkable cell (JobGoToWalkable) goes straight to it.
+    [Fact]
+    public void ADiscipleOnAnUnwalkableCellWalksOffIt()
+    {
+        Map map = Colony.Running();
+        Npc npc = map.Things.GetPlayerActiveNpcs().First(n => n.InBuilding == null);
+        int home = npc.Key, key = 0;
+        GridMgr.Inst.DoAroundKey(home, 60, (i, k) =>
+        {
+            if (!map.CheckGridWalkAble(k) && map.Things.GetThingAtGrid(k, g_emThingType.Building) == null && map.Things.GetThingAtGrid(k, g_emThingType.Plant) == null) key = k;
+            return key == 0;
+        });
+        try
+        {
+            npc.SetPostion(key, true);
+            Game.RunUntil(() => map.CheckGridWalkAble(npc.Key) ? "" : null, 300);
+            Assert.True(map.CheckGridWalkAble(npc.Key));
+        }
+        finally
+        {
+            npc.SetPostion(home, true);
+        }
+    }
 }

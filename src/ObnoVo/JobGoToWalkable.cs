@@ -31,7 +31,8 @@ namespace ObnoVo
             List<ToilBase> result = new List<ToilBase>();
             if (target >= 0)
             {
-                result.Add(ToilGoto.GotoGrid(target));
+                //站在不可走的格子上时寻不到路，直接走向最近的可走格子
+                result.Add(ToilGoto.GotoGrid(target, target == Worker.Key ? g_emPathEndMode.OnPos : g_emPathEndMode.Immediately));
             }else
             {
                 result.Add(new ToilIdle(5f, false, null, null, false, 0f));

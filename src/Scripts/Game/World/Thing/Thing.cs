@@ -684,7 +684,7 @@ namespace ObnoVo
             Pos = pos;
             if (changekey)
             {
-                int key = GridMgr.Inst.Postion2Key(pos);
+                int key = world.Position2GridKey(pos);
                 if (key != Key && GridMgr.Inst.KeyVaild(key))
                 {
                     MoveKey(key);
