@@ -6,12 +6,14 @@ using UnityEngine;
 // Starts the game in this process as the launcher does, with the command line the Steam build is started with.
 public static class Game
 {
-    // The map's seed is set first, as the main menu's map-seed button sets it, so that every run plays the same maps.
+    // The map's seed is set first, as the main menu's map-seed button sets it, and the engine's random numbers (the
+    // disciples a new game draws) are seeded too, so that every run plays the same game.
     public static void Start(string scene)
     {
         typeof(Environment).GetField("s_commandLineArgs", BindingFlags.Static | BindingFlags.NonPublic)
             .SetValue(null, new[] { "Launcher", "-st" });
         GameWatch.Instance.Seed = "49589";
+        UnityEngine.Random.InitState(49589);
         Launcher.Start(scene);
     }
 
