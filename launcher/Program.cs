@@ -52,12 +52,20 @@ public static class Launcher
     }
 
     // No one plays a headless game: a window that stops the game to wait for the player is closed, as the
-    // player would close it, so that the game goes on.
+    // player would close it, so that the game goes on; the topmost first, under the main window too (a talk of
+    // the opening is left under it when the main window shows).
     static void ClosePlayersWindows()
     {
         if (ObnoVo.MainManager.Instance == null || ObnoVo.MainManager.Instance.Runing || Wnd_GameMain.Instance == null || !Wnd_GameMain.Instance.isShowing) return;
-        Window top = GRoot.inst.GetTopWindow();
-        if (top != null && top != Wnd_GameMain.Instance) top.Hide();
+        for (int i = GRoot.inst.numChildren - 1; i >= 0; i--)
+        {
+            Window w = GRoot.inst.GetChildAt(i) as Window;
+            if (w != null && w != Wnd_GameMain.Instance && w.isShowing)
+            {
+                w.Hide();
+                return;
+            }
+        }
     }
 
     static void BuildMainMenu()

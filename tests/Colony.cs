@@ -1,7 +1,8 @@
 using System.Collections.Generic;
 using ObnoVo;
 
-// The map of a running GameWorld game: the one an earlier test left running, or a new one started as the launcher does.
+// The map of a running GameWorld game, its opening over (the main window shown): the one an earlier test left running,
+// or a new one started as the launcher does.
 public static class Colony
 {
     public static Map Running()
@@ -11,7 +12,7 @@ public static class Colony
             Game.Start("GameWorld");
             GameWatch.Instance.NormalBegin = false;
         }
-        return Game.RunUntil(() => MainManager.Instance != null && MainManager.Instance.Runing && World.Instance != null && World.Instance.map.Things.GetPlayerActiveNpcs().Count > 0 ? World.Instance.map : null, 3000);
+        return Game.RunUntil(() => MainManager.Instance != null && MainManager.Instance.Runing && World.Instance != null && World.Instance.map.Things.GetPlayerActiveNpcs().Count > 0 && Wnd_GameMain.Instance.isShowing ? World.Instance.map : null, 3000);
     }
 
     // Walkable cells without a thing, nearest first around the given key.

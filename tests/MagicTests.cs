@@ -13,7 +13,6 @@ public class MagicTests
     public void ADiscipleCastsAMagicFromItsButton()
     {
         Map map = Colony.Running();
-        Game.RunUntil(() => Wnd_GameMain.Instance.isShowing && MainManager.Instance.Runing ? "" : null, 600); // the opening is over: the player can pick a disciple
         Npc npc = map.Things.GetPlayerActiveNpcs().Where(n => !n.HasSpecialFlag(g_emNpcSpecailFlag.FLAG_Healing_Intelligence)).OrderBy(n => n.PropertyMgr.Intelligence).First(); // once in a life
         g_emNpcRank rank = npc.Rank;
         float dull = Mathf.Max(0, npc.PropertyMgr.Intelligence - 4); // at 4 or less the magic surely raises it
