@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using FairyGUI;
 using ObnoVo;
@@ -6,15 +8,6 @@ using Xunit;
 
 public class HaulTests
 {
-    // The running game as the player has it: the main window shown, so that a help window the player's orders
-    // open is the top window and is closed as the player closes it.
-    static Map Playing()
-    {
-        Map map = Colony.Running();
-        Game.RunUntil(() => Wnd_GameMain.Instance.isShowing && MainManager.Instance.Runing ? "" : null, 3000);
-        return map;
-    }
-
     static List<int> LitFreeKeys(Map map, int center, int n)
     {
         return Colony.FreeKeys(map, center, n).Where(k => !map.IsInDark(k, true)).ToList();
@@ -30,7 +23,7 @@ public class HaulTests
     [Fact]
     public void ADiscipleMinesAnOrderedRock()
     {
-        Map map = Playing();
+        Map map = Colony.Running();
         PlantThing rock = ThingMgr.Instance.AddPlantThing(LitFreeKeys(map, map.Things.GetPlayerActiveNpcs()[0].Key, 20)[4], "RockGray", map);
         int stone = Count("Item_GrayRock", false);
         try
@@ -48,13 +41,13 @@ public class HaulTests
         Assert.True(Count("Item_GrayRock", false) > stone);
     }
 
-    // A storage area dragged out with the build menu's 区域 → 储存区, and stacks of four kinds dropped beside it:
+    // A storage area dragged out with the build menu's 区域 → 储存区, and twelve stacks of four kinds dropped about it:
     // the disciples carry each in whole, all that was dropped is stored, each cell holds one kind, and each
-    // cell's lock total is what is left of its capacity.
+    // cell's lock total is what is left of its capacity; no two carriers reserve one cell (no lock error logged).
     [Fact]
     public void ItemsAreHauledIntoAStorageAreaWithTheirCountsKept()
     {
-        Map map = Playing();
+        Map map = Colony.Running();
         Npc npc = map.Things.GetPlayerActiveNpcs()[0];
         List<int> free = LitFreeKeys(map, npc.Key, 300);
         int corner = free.First(k => { int[] p = GridMgr.Inst.Key2P(k); List<int> r = GridMgr.Inst.GetRectGrid(p[0], p[1], p[0] + 3, p[1] + 3); return r.Count == 16 && r.All(free.Contains); });
@@ -73,22 +66,28 @@ public class HaulTests
         AreaBase area = AreaMgr.Instance.CheckArea(corner, "Storage");
         Assert.Equal(16, area.m_lisSpace.Count);
 
-        // A stack at a time, once nothing else is being carried: carriers setting out in the same frame can reserve one
-        // empty cell (JobCarry reserves it in its second toil), and the one refused leaves its stack beside the cell
         List<int> keys = free.Where(k => area.m_lisGrids.All(g => GridMgr.Inst.Distance(g, k) > 2)).ToList();
-        foreach (var d in new Dictionary<string, int> { { "Item_Marble", 30 }, { "Item_IronOre", 20 }, { "Item_Cloth", 50 }, { "Item_Leather", 35 } })
+        string[] kinds = { "Item_Marble", "Item_IronOre", "Item_Cloth", "Item_Leather" };
+        var all = kinds.ToDictionary(k => k, k => Count(k, false));
+        string log = Path.Combine(AppContext.BaseDirectory, "logs", "ObnoVo.log");
+        long logged = new FileInfo(log).Length;
+        for (int i = 0; i < 12; i++)
         {
-            Game.RunUntil(() => map.Things.GetPlayerActiveNpcs().All(n => !(n.JobEngine.CurJob is JobCarry)) && CommandMgr.Instance.FindCommand("Carry", npc.Key, 10000, npc) == null ? "" : null, 3000);
-            int all = Count(d.Key, false) + d.Value;
-            map.DropItems(d.Key, null, d.Value, keys[0], true, true);
-            Game.RunUntil(() => Count(d.Key, true) == all ? "" : null, 3000);
-            Assert.Equal(all, Count(d.Key, true));
+            map.DropItems(kinds[i % 4], null, 10 + i, keys[i * 5], true, true);
+            all[kinds[i % 4]] += 10 + i;
         }
+        Game.RunUntil(() => all.All(d => Count(d.Key, true) == d.Value) ? "" : null, 6000);
+        foreach (var d in all) Assert.Equal(d.Value, Count(d.Key, true));
         foreach (SpaceThing s in area.m_lisSpace.Where(s => s.CurThing != null))
         {
             Assert.Same(s.LockThingDef, s.CurThing.def);
             Assert.Equal(s.CurThing.def.MaxStack - s.CurThing.Count, s.Lock.ToltalCount);
             Assert.True(s.Lock.ToltalCount >= 0);
+        }
+        using (FileStream f = new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+        {
+            f.Seek(logged, SeekOrigin.Begin);
+            Assert.DoesNotContain("Lock Error", new StreamReader(f).ReadToEnd());
         }
     }
 
@@ -97,7 +96,7 @@ public class HaulTests
     [Fact]
     public void ThePanelsRemoveTakesAPlantAway()
     {
-        Map map = Playing();
+        Map map = Colony.Running();
         PlantThing rice = ThingMgr.Instance.AddPlantThing(LitFreeKeys(map, map.Things.GetPlayerActiveNpcs()[0].Key, 20)[5], "Plant_Rice", map);
         rice.GrowProgress = 100f;
         GList bnts = Wnd_GameMain.Instance.UIInfo.m_thinginfo.m_cmdbnts;

@@ -115,6 +115,9 @@ namespace ObnoVo
                 }
                 OnNpcStoryTrigger();
             }
+            //无时长的一步（随Job或上一个Toil开始）只进入Toil，不做其工
+            if (dt <= 0f)
+                return;
 
             if (!OnCheckCondition())
             {

@@ -269,6 +269,8 @@ namespace ObnoVo
             curTolisIndex++;
             if (curTolisIndex >= m_lisToils.Count)
                 EndJob(true);
+            else //下一个Toil随之开始：当即完成的（锁定、解锁）不空等一帧
+                Step(0f);
         }
 
         /// <summary>
