@@ -29,9 +29,9 @@ public class MagicTests
             Enumerable.Range(0, bnts.numChildren).Select(i => bnts.GetChildAt(i).asButton).Single(b => b.title == "开窍明心").FireClick(false);
             JobBase job = Game.RunUntil(() => npc.JobEngine.CurJob as JobAbsorbGong, 300);
             Assert.NotNull(job);
+            Assert.True(npc.LingV <= ling - 60); // spent as the cast begins; he gathers some back while casting
             Game.RunUntil(() => job.IsFinished ? "" : null, 900);
             Assert.True(job.Did);
-            Assert.True(npc.LingV <= ling - 60);
             Assert.True(npc.PropertyMgr.Intelligence > intelligence);
         }
         finally
