@@ -92,23 +92,41 @@ public class HaulTests
     }
 
     // The thing panel's 移除 on a ripe rice plant, as the player clicks it: a disciple removes the plant, which
-    // does not stay behind harvested as 砍伐's cut leaves it.
+    // does not stay behind harvested as 砍伐's cut leaves it. 砍伐 on a grown tree leaves its stump, which 移除 takes away.
     [Fact]
-    public void ThePanelsRemoveTakesAPlantAway()
+    public void ThePanelsCutLeavesAStumpAndRemoveTakesAPlantAway()
     {
         Map map = Colony.Running();
-        PlantThing rice = ThingMgr.Instance.AddPlantThing(LitFreeKeys(map, map.Things.GetPlayerActiveNpcs()[0].Key, 20)[5], "Plant_Rice", map);
+        List<int> keys = LitFreeKeys(map, map.Things.GetPlayerActiveNpcs()[0].Key, 20);
+        PlantThing rice = ThingMgr.Instance.AddPlantThing(keys[5], "Plant_Rice", map);
         rice.GrowProgress = 100f;
-        GList bnts = Wnd_GameMain.Instance.UIInfo.m_thinginfo.m_cmdbnts;
-        GObject remove = null;
-        for (int i = 0; i < 9 && remove == null; i++) // a disciple passing over the cell is selected first: the player clicks again
-        {
-            UILogicMgr.Instance.OnMapClick(GridMgr.Inst.Grid2Postion(rice.Key), rice.Key, 0);
-            remove = Enumerable.Range(0, bnts.numChildren).Select(bnts.GetChildAt).FirstOrDefault(b => b.text == "移除");
-        }
-        remove.FireClick(false);
+        Press(rice, "移除");
         Assert.NotNull(rice.CheckCommandSingle("Cutoff"));
         Game.RunUntil(() => !rice.IsValid || rice.PlantState == g_emPlantState.HarvestedDie ? "" : null, 3000);
         Assert.False(rice.IsValid);
+
+        PlantThing tree = ThingMgr.Instance.AddPlantThing(keys[6], "Tree", map);
+        tree.GrowProgress = 100f;
+        Press(tree, "砍伐");
+        Game.RunUntil(() => !tree.IsValid || tree.PlantState == g_emPlantState.HarvestedDie ? "" : null, 3000);
+        Assert.Equal(g_emPlantState.HarvestedDie, tree.PlantState);
+        Assert.True(tree.IsValid);
+        Press(tree, "移除");
+        Game.RunUntil(() => !tree.IsValid ? "" : null, 3000);
+        Assert.False(tree.IsValid);
+    }
+
+    // Clicks the plant's cell and then the thing panel's button of that name; a disciple passing over the cell is
+    // selected first: the player clicks again.
+    static void Press(PlantThing plant, string name)
+    {
+        GList bnts = Wnd_GameMain.Instance.UIInfo.m_thinginfo.m_cmdbnts;
+        GObject bnt = null;
+        for (int i = 0; i < 9 && bnt == null; i++)
+        {
+            UILogicMgr.Instance.OnMapClick(GridMgr.Inst.Grid2Postion(plant.Key), plant.Key, 0);
+            bnt = Enumerable.Range(0, bnts.numChildren).Select(bnts.GetChildAt).FirstOrDefault(b => b.text == name);
+        }
+        bnt.FireClick(false);
     }
 }
