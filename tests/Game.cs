@@ -17,14 +17,15 @@ public static class Game
         Launcher.Start(scene);
     }
 
-    // Runs frames as the launcher does until found gives something, at most the given number of frames.
-    public static T RunUntil<T>(Func<T> found, int frames) where T : class
+    // Runs frames as the launcher does (or as the frame given runs them) until found gives something, at most the
+    // given number of frames.
+    public static T RunUntil<T>(Func<T> found, int frames, Action frame = null) where T : class
     {
         for (int i = 0; i < frames; i++)
         {
             T t = found();
             if (t != null) return t;
-            Launcher.Frame();
+            (frame ?? Launcher.Frame)();
         }
         return found();
     }

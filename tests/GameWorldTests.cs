@@ -35,7 +35,7 @@ public class GameWorldTests
         GameWatch.Instance.LoadFile = ".Teach.";
         try
         {
-            Wnd_Teach teach = Played(() => Game.FindWindow<Wnd_Teach>(w => true), 600);
+            Wnd_Teach teach = Game.RunUntil(() => Game.FindWindow<Wnd_Teach>(w => true), 600, UnityEngine.Engine.Frame);
             Assert.NotNull(teach);
             Assert.Equal(UILogicMgr.Instance.GetTeacherData(20001), ((UI_WindowTeach)teach.contentPane).title);
             Assert.Equal(g_emGameError.None, GameWatch.Instance.Error);
@@ -43,11 +43,11 @@ public class GameWorldTests
             Assert.Equal(96, World.Instance.map.Size);
             Assert.NotEmpty(World.Instance.map.Things.GetPlayerActiveNpcs());
             ((UI_WindowTeach)teach.contentPane).m_n93.FireClick(false);
-            Assert.NotNull(Played(() => Game.FindWindow<Wnd_TeachMash>(w => true), 30));
+            Assert.NotNull(Game.RunUntil(() => Game.FindWindow<Wnd_TeachMash>(w => true), 30, UnityEngine.Engine.Frame));
             UI_WindowGameMain main = (UI_WindowGameMain)Wnd_GameMain.Instance.contentPane;
             main.m_cmds.GetChildren().Cast<FairyGUI.GButton>().First(b => b.title == "砍伐").FireClick(false);
             Assert.False(Wnd_TeachMash.Instance.isShowing);
-            Assert.Null(Played(() => Game.FindWindow<Wnd_Teach>(w => true), 300));
+            Assert.Null(Game.RunUntil(() => Game.FindWindow<Wnd_Teach>(w => true), 300, UnityEngine.Engine.Frame));
             Map map = World.Instance.map;
             int tree = 0;
             GridMgr.Inst.DoAroundKey(map.Things.GetPlayerActiveNpcs()[0].Key, 30, (i, k) =>
@@ -58,7 +58,7 @@ public class GameWorldTests
                 return tree == 0;
             });
             UILogicMgr.Instance.OnMapClick(World.Instance.Key2Position(tree), tree, 0);
-            teach = Played(() => Game.FindWindow<Wnd_Teach>(w => true), 30);
+            teach = Game.RunUntil(() => Game.FindWindow<Wnd_Teach>(w => true), 30, UnityEngine.Engine.Frame);
             Assert.NotNull(teach);
             Assert.Equal(UILogicMgr.Instance.GetTeacherData(20002), ((UI_WindowTeach)teach.contentPane).title);
         }
@@ -66,16 +66,5 @@ public class GameWorldTests
         {
             GameWatch.Instance.LoadFile = null;
         }
-    }
-
-    static T Played<T>(System.Func<T> found, int frames) where T : class
-    {
-        for (int i = 0; i < frames; i++)
-        {
-            T t = found();
-            if (t != null) return t;
-            UnityEngine.Engine.Frame();
-        }
-        return found();
     }
 }
