@@ -440,7 +440,7 @@ namespace ObnoVo
         public static string[] MindState2MoodName = new string[] { "MindState0", "MindState1", "MindState2", "MindState3", "MindState4", "MindState5", "MindState6", "MindState7" };
         public static float[] MindState2PracticeSpeed = new float[] { 0.2f, 0.5f, 0.8f, 1f, 1.1f, 1.2f, 1.4f, 1.6f };
         public static float[] MindState2TreeExp = new float[] { 0.2f, 0.5f, 0.8f, 1f, 1.1f, 1.2f, 1.4f, 1.6f };
-        public static float[] MindState2BrokenNeck = new float[] { -0.3f, -0.2f, -0.1f, 0f, 0.05f, 0.1f, 0.15f, 0.2f };
+        public static float[] MindState2BrokenNeck = new float[] { 0.7f, 0.8f, 0.9f, 1f, 1.05f, 1.1f, 1.15f, 1.2f };
         public static float[] MindState2GoldDan = new float[] { 0.5f, 0.7f, 0.9f, 1f, 1.05f, 1.1f, 1.2f, 1.3f };
         public static float[] MindState2Demon = new float[] { 3f, 1.5f, 0.5f, 0f, -0.5f, -1f, -1.5f, -2f };
         public static float[] MindState2Refining = new float[] { -0.3f, -0.2f, -0.1f, 0f, 0.05f, 0.1f, 0.15f, 0.2f };

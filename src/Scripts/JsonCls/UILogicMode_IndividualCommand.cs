@@ -265,7 +265,7 @@ namespace ObnoVo
                         ItemThing item = GetItem(key);
                         if (item == null || item.IsFaBao)
                             return false;
-                        npc.AddCommand("RefiningFabao", (g_emItemLable)Convert.ToInt32(m_oParam), item);
+                        npc.AddCommand("RefiningFabao", g_emItemLable.FightFabao, item);
                         return true;
                     }
                 case g_emIndividualCommandType.RefiningDan:
