@@ -971,7 +971,7 @@ public class Panel_ThingInfo : Panel_Base
                             cell.tooltips = ObnoVo.Fight.FightDefine.GetSkillDesc(skilldef.Name, npc);
                             cell.icon = skilldef.GetIcon();
                             cell.onClick.Clear();
-                            float lingcost = skilldef.LingCost * npc.GetProperty("NpcFight_SpellLingCostAddP");
+                            float lingcost = skilldef.LingCost * (1 + npc.GetProperty("NpcFight_SpellLingCostAddP"));
                             if (cell.m_cd.fillAmount <= 0 && lingcost <= npc.LingV)
                             {
                                 if (npc.FightBody.WaitCast == null || npc.FightBody.WaitCast.Skill != skilldef.Name)

@@ -134,7 +134,7 @@ namespace ObnoVo.Fight
 			string str = string.Empty;
 			FightSkillDef skillDef = FightMgr.Instance.SkillTemplate.GetDef(name);
 			var selectArg = FightDefine.SelectHelpers[skillDef.SelectType];
-			str = string.Format("{0}\n目标阵营：{4}\n目标类型：{3}\n消耗灵气：{1:N0}点\n施法间隔：{2:F1}秒\n", skillDef.DisplayName, npc != null ? skillDef.LingCost * npc.GetProperty("NpcFight_SpellLingCostAddP") : skillDef.LingCost, npc != null ? skillDef.CD * npc.GetProperty("NpcFight_SpellCoolDownAddP") : skillDef.CD, selectArg.Desc,skillDef.TargetCamp == g_emFightSkillTargetTeam.Friendly ? "友方" : "敌方");
+			str = string.Format("{0}\n目标阵营：{4}\n目标类型：{3}\n消耗灵气：{1:N0}点\n施法间隔：{2:F1}秒\n", skillDef.DisplayName, npc != null ? skillDef.LingCost * (1 + npc.GetProperty("NpcFight_SpellLingCostAddP")) : skillDef.LingCost, npc != null ? skillDef.CD * (1 + npc.GetProperty("NpcFight_SpellCoolDownAddP")) : skillDef.CD, selectArg.Desc,skillDef.TargetCamp == g_emFightSkillTargetTeam.Friendly ? "友方" : "敌方");
 			if (skillDef.Radius > 0)
 			{
 				str += string.Format("作用半径：{0:F1}米\n", skillDef.Radius);
@@ -146,14 +146,14 @@ namespace ObnoVo.Fight
 			switch (skillDef.Kind)
 			{
 				case g_emFightSkillKind.Damage:
-					str += string.Format("对目标造成{0:F0}点灵气伤害", skillDef.Value * (npc != null ? npc.GetProperty("NpcFight_SpellPowerAddP") : 1));
+					str += string.Format("对目标造成{0:F0}点灵气伤害", skillDef.Value * (npc != null ? 1 + npc.GetProperty("NpcFight_SpellPowerAddP") : 1));
 					break;
 
 				case g_emFightSkillKind.Fabao:
 					str += string.Format("增强法宝威力{0:P0}",skillDef.Value );
 					break;
 				case g_emFightSkillKind.Health:
-				str += string.Format("回复目标{0:F0}点灵气", skillDef.Value * (npc != null ? npc.GetProperty("NpcFight_SpellPowerAddP") : 1));
+				str += string.Format("回复目标{0:F0}点灵气", skillDef.Value * (npc != null ? 1 + npc.GetProperty("NpcFight_SpellPowerAddP") : 1));
 				break;
 				case g_emFightSkillKind.Sheild:
 				str += string.Format("提高护体金光强度{0:P0}", skillDef.Value);

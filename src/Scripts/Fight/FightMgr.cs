@@ -255,7 +255,7 @@ namespace ObnoVo.Fight
 			}
 			else if (skilldef.Kind == g_emFightSkillKind.Health)
 			{
-				Target.BindThing.AddLing(skilldef.Value * npc.GetProperty("NpcFight_SpellPowerAddP"));
+				Target.BindThing.AddLing(skilldef.Value * (1 + npc.GetProperty("NpcFight_SpellPowerAddP")));
 			}
 			else if (skilldef.Kind == g_emFightSkillKind.Fabao)
 			{

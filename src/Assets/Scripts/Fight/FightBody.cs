@@ -326,7 +326,7 @@ namespace ObnoVo.Fight
             var lingv = def.LingCost;
             if (Npc != null)
             {
-                lingv *= Npc.GetProperty("NpcFight_SpellLingCostAddP");
+                lingv *= (1 + Npc.GetProperty("NpcFight_SpellLingCostAddP"));
             }
             if (lingv > 0 && Npc != null)
             {
