@@ -1,5 +1,3 @@
-using System;
-using System.IO;
 using System.Linq;
 using FairyGUI;
 using ObnoVo;
@@ -22,8 +20,7 @@ public class CultivationTests
         GameMain.Instance.QuickBuild = false;
         map.DropItems("Item_Wood", null, 1, keys[3], true, true);
         ItemThing wood = map.Things.GetItemAtGrid(keys[3]), fabao = null;
-        string log = Path.Combine(AppContext.BaseDirectory, "logs", "ObnoVo.log");
-        long logged = new FileInfo(log).Length;
+        long logged = Game.LogLength();
         try
         {
             npc.ChangeRank(g_emNpcRank.Disciple);
@@ -39,11 +36,7 @@ public class CultivationTests
             Assert.False(wood.IsValid);
             Assert.Equal(g_emItemLable.FightFabao, fabao.Fabao.Kind);
             Assert.True(fabao.Key > 0);
-            using (FileStream f = new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
-            {
-                f.Seek(logged, SeekOrigin.Begin);
-                Assert.DoesNotContain("[Err]", new StreamReader(f).ReadToEnd());
-            }
+            Assert.DoesNotContain("[Err]", Game.LoggedSince(logged));
         }
         finally
         {

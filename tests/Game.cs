@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Reflection;
 using FairyGUI;
 using UnityEngine;
@@ -39,5 +40,19 @@ public static class Game
             if (w != null && w.isShowing && match(w)) return w;
         }
         return null;
+    }
+
+    // The game's log: its length now, and what the game wrote to it since it had the given length.
+    static readonly string Log = Path.Combine(AppContext.BaseDirectory, "logs", "ObnoVo.log");
+
+    public static long LogLength() => new FileInfo(Log).Length;
+
+    public static string LoggedSince(long length)
+    {
+        using (FileStream f = new FileStream(Log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
+        {
+            f.Seek(length, SeekOrigin.Begin);
+            return new StreamReader(f).ReadToEnd();
+        }
     }
 }

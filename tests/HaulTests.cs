@@ -1,6 +1,4 @@
-using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using FairyGUI;
 using ObnoVo;
@@ -69,8 +67,7 @@ public class HaulTests
         List<int> keys = free.Where(k => area.m_lisGrids.All(g => GridMgr.Inst.Distance(g, k) > 2)).ToList();
         string[] kinds = { "Item_Marble", "Item_IronOre", "Item_Cloth", "Item_Leather" };
         var all = kinds.ToDictionary(k => k, k => Count(k, false));
-        string log = Path.Combine(AppContext.BaseDirectory, "logs", "ObnoVo.log");
-        long logged = new FileInfo(log).Length;
+        long logged = Game.LogLength();
         for (int i = 0; i < 12; i++)
         {
             map.DropItems(kinds[i % 4], null, 10 + i, keys[i * 5], true, true);
@@ -84,11 +81,7 @@ public class HaulTests
             Assert.Equal(s.CurThing.def.MaxStack - s.CurThing.Count, s.Lock.ToltalCount);
             Assert.True(s.Lock.ToltalCount >= 0);
         }
-        using (FileStream f = new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
-        {
-            f.Seek(logged, SeekOrigin.Begin);
-            Assert.DoesNotContain("Lock Error", new StreamReader(f).ReadToEnd());
-        }
+        Assert.DoesNotContain("Lock Error", Game.LoggedSince(logged));
     }
 
     // The thing panel's 移除 on a ripe rice plant, as the player clicks it: a disciple removes the plant, which
