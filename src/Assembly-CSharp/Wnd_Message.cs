@@ -53,7 +53,7 @@ public class Wnd_Message : Window
 		{
 			float result = 0f;
 			float.TryParse(txt, out result);
-			act(result);
+			act?.Invoke(result);
 		}, tit, 3, 0, string.Empty);
 		wnd_Message.UIInfo.m_n45.max = max;
 		wnd_Message.UIInfo.m_n45.onChanged.Clear();
@@ -70,7 +70,7 @@ public class Wnd_Message : Window
 		wnd_Message.modal = true;
 		wnd_Message.UpdateShow("门派名", 1, delegate(string name)
 		{
-			act(name, wnd_Message.UIInfo.m_SuffixBnt.title);
+			act?.Invoke(name, wnd_Message.UIInfo.m_SuffixBnt.title);
 		}, changesuff ? "选择后缀" : "创建门派", 2, 1);
 		wnd_Message.UIInfo.m_SuffixBnt.onClick.Clear();
 		wnd_Message.UIInfo.m_SuffixBnt.onClick.Add(delegate
