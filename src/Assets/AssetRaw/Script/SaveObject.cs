@@ -38,9 +38,9 @@ namespace ObnoVo
         public void Save(object obj, XmlTextWriter xml)
         {
             var v3 = (Vector3)obj;
-            xml.WriteElementString("x", v3.x.ToString());
-            xml.WriteElementString("y", v3.y.ToString());
-            xml.WriteElementString("z", v3.z.ToString());
+            xml.WriteElementString("x", XmlConvert.ToString(v3.x));
+            xml.WriteElementString("y", XmlConvert.ToString(v3.y));
+            xml.WriteElementString("z", XmlConvert.ToString(v3.z));
         }
         public object Load(XmlTextReader xml)
         {
@@ -57,8 +57,8 @@ namespace ObnoVo
         public void Save(object obj, XmlTextWriter xml)
         {
             var v3 = (Vector2)obj;
-            xml.WriteElementString("x", v3.x.ToString());
-            xml.WriteElementString("y", v3.y.ToString());
+            xml.WriteElementString("x", XmlConvert.ToString(v3.x));
+            xml.WriteElementString("y", XmlConvert.ToString(v3.y));
         }
         public object Load(XmlTextReader xml)
         {
