@@ -27,6 +27,7 @@ namespace ObnoVo
             {
                 if (actions != null)
                 {
+                    bool wasTriggering = triggering;
                     triggering = true;
                     foreach (var e in actions)
                     {
@@ -35,7 +36,11 @@ namespace ObnoVo
                             e.Invoke(t, objs);
                         }
                     }
-                    triggering = false;
+                    triggering = wasTriggering;
+                    if (wasTriggering)
+                    {
+                        return;
+                    }
                     foreach (var d in m_TempEvent)
                     {
                         foreach (var cc in d.Value)
