@@ -250,7 +250,7 @@ namespace ObnoVo
             {
                 LastBGM = world.DayCount;
                 List<String> bs = biomde.BGM;
-                GameWatch.Instance.PlayBGM(bs[World.RandomRange(world.DayCount<10?1:0, bs.Count)]);
+                GameWatch.Instance.PlayBGM(bs[World.RandomRange(world.DayCount<10 && bs.Count>1?1:0, bs.Count)]);
             }
         }
 
