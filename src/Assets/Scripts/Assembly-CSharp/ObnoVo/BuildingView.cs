@@ -134,6 +134,7 @@ public class BuildingView : ThingViewBase
     {
         if (!this.bShowFengshui)
             return;
+        this.bShowFengshui = false;
 
         Color c = this.maincolor;
         if (this.Spr != null)
