@@ -108,6 +108,8 @@ namespace ObnoVo
             int k = 0;
             Color[] tn1 = tt.GetPixels();
             Color[] tn2 = tt2.GetPixels();
+            Object.Destroy(tt);
+            if (tt2 != t2) Object.Destroy(tt2);
 
             int len = 0;
             for(int i = 0; i < tn1.Length;i++)
@@ -145,6 +147,8 @@ namespace ObnoVo
             int k = 0;
             Color[] tn1 = tt.GetPixels();
             Color[] tn2 = tt2.GetPixels();
+            if (tt != t1) Object.Destroy(tt);
+            if (tt2 != t2) Object.Destroy(tt2);
 
             int len = 0;
             for (int i = 0; i < tn1.Length; i++)
