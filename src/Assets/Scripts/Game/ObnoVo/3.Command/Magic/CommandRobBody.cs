@@ -36,6 +36,11 @@ namespace ObnoVo
             return false;
         }
 
+        public override void OnAfterLoad()
+        {
+            this.npc = ThingMgr.Instance.FindThingByID(this.NpcID) as Npc;
+        }
+
         protected override void OnInit(params object[] objs)
         {
             this.NpcID = (int)objs[0];
