@@ -379,7 +379,8 @@ namespace ObnoVo
         public override void OnDragEnd(Vector3 pos, int key, int bnt)
         {
             MapCamera.Instance.DrawRectBegin = null;
-            SelectNpcs(beginpos, pos);
+            if (bnt == 0)
+                SelectNpcs(beginpos, pos);
             base.OnDragEnd(pos, key, bnt);
         }
         private void SelectNpcs(Vector2 pos1, Vector2 pos2)
