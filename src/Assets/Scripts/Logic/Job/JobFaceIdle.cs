@@ -123,7 +123,9 @@ namespace ObnoVo
             base.OnToilBegin(toil);
             if (toil.Flag == "Idle") {
                 Idling = true;
-                Worker.view.Face2Pos(Target.ViewPos);
+                if (Target != null) {
+                    Worker.view.Face2Pos(Target.ViewPos);
+                }
             }
         }
 
