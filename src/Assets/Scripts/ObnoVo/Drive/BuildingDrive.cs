@@ -226,13 +226,16 @@ namespace ObnoVo
                             {
                                 items = new List<ThingsBag.ItemPackage>();
                             }
-                            for (int j = 0; j < buffitems.Count; j++)
+                            int need = it.count;
+                            for (int j = 0; j < buffitems.Count && need > 0; j++)
                             {
+                                int take = Math.Min(need, buffitems[j].FreeCount);
                                 items.Add(new ThingsBag.ItemPackage()
                                 {
                                     Item = ExParam.Create(buffitems[j]),
-                                    Count = it.count
+                                    Count = take
                                 });
+                                need -= take;
                             }
                         }
                     }
