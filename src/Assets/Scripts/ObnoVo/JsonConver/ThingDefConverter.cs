@@ -26,6 +26,8 @@ namespace ObnoVo.JsonConver
 
         public override object ReadJson (JsonReader reader, Type objectType, object existingValue, JsonSerializer serializer)
         {
+            if (reader.TokenType == JsonToken.Null)
+                return null;
             reader.Read ();
             string defName = reader.ReadAsString ();
             reader.Read ();
