@@ -264,6 +264,10 @@ namespace ObnoVo
                 data = new MsgData();
                 dictionary[msgDef.Type] = data;
             }
+            else if (data.id != 0)
+            {
+                this.OnRemoveMsg(data);
+            }
             data.tid = npcid;
             data.id = id;
             data.param = param;
