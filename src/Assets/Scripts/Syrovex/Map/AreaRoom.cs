@@ -441,6 +441,8 @@ namespace ObnoVo
                     LayoutValue = 1;
                 LayoutValue = obstacle * 1.0f / m_lisGrids.Count;
             }
+            else
+                LayoutValue = 0;
 
             var oldfengshui = FengShui;
             // 园艺系统
