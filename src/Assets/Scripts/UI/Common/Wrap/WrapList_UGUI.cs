@@ -220,6 +220,11 @@ public class WrapList_UGUI : MonoBehaviour
         {
             t.gameObject.SetActiveEx(false);
         }
+
+        public void ResetWrapItemIndex()
+        {
+            nWrapItemIndex = -1;
+        }
     }
 
     /// <summary>
@@ -240,6 +245,13 @@ public class WrapList_UGUI : MonoBehaviour
         public void SetStartIndex(int nStartIndex)
         {
             m_nStartWrapItemIndex = nStartIndex;
+        }
+        //数据变化时清空所有子节点的索引
+        public void ResetAllIndex()
+        {
+            m_dictChildIdx.Clear();
+            for (int i = 0; i < m_lstAllChild.Count; i++)
+                m_lstAllChild[i].ResetWrapItemIndex();
         }
         //位置集
         List<Vector2> m_lstPostion = new List<Vector2>();
@@ -365,6 +377,7 @@ public class WrapList_UGUI : MonoBehaviour
     {
         CacheScrollRect();
         CacheChildren();
+        m_Setter.ResetAllIndex();
     }
 
     public void Init(int nMaxCount)
