@@ -18,11 +18,18 @@ public static class UIObject
         UINameNode.SetAllNameNode(instantiate);
     }
 
+    static private void OnGameObjectInstantiateFinishKeepTransform(GameObject original, GameObject instantiate, string szExt)
+    {
+        instantiate.name = original.name + szExt ?? string.Empty;
+        BaseEventCreater.CreateAll(instantiate);
+        UINameNode.SetAllNameNode(instantiate);
+    }
+
     static public T Instantiate<T>(
         T original, Vector3 position, Quaternion rotation, string szExt) where T : UnityEngine.Component
     {
         T instantiate = Object.Instantiate<T>(original, position, rotation);
-        OnGameObjectInstantiateFinish(original.gameObject, instantiate.gameObject, szExt);
+        OnGameObjectInstantiateFinishKeepTransform(original.gameObject, instantiate.gameObject, szExt);
         return instantiate;
     }
 
@@ -30,7 +37,7 @@ public static class UIObject
         T original, Transform parent, bool worldPositionStays, string szExt) where T : UnityEngine.Component
     {
         T instantiate = Object.Instantiate<T>(original, parent, worldPositionStays);
-        OnGameObjectInstantiateFinish(original.gameObject, instantiate.gameObject, szExt);
+        OnGameObjectInstantiateFinishKeepTransform(original.gameObject, instantiate.gameObject, szExt);
         return instantiate;
     }
 
@@ -38,7 +45,7 @@ public static class UIObject
         T original, Transform parent, string szExt) where T : UnityEngine.Component
     {
         T instantiate = Object.Instantiate<T>(original, parent);
-        OnGameObjectInstantiateFinish(original.gameObject, instantiate.gameObject, szExt);
+        OnGameObjectInstantiateFinishKeepTransform(original.gameObject, instantiate.gameObject, szExt);
         return instantiate;
     }
 
@@ -46,7 +53,7 @@ public static class UIObject
         T original, Vector3 position, Quaternion rotation, Transform parent, string szExt) where T : UnityEngine.Component
     {
         T instantiate = Object.Instantiate<T>(original, position, rotation, parent);
-        OnGameObjectInstantiateFinish(original.gameObject, instantiate.gameObject, szExt);
+        OnGameObjectInstantiateFinishKeepTransform(original.gameObject, instantiate.gameObject, szExt);
         return instantiate;
     }
 
@@ -61,8 +68,8 @@ public static class UIObject
     static public GameObject Instantiate(
         GameObject original, Vector3 position, Quaternion rotation, Transform parent, string szExt)
     {
-        GameObject instantiate = Object.Instantiate<GameObject>(original, position, rotation);
-        OnGameObjectInstantiateFinish(original, instantiate, szExt);
+        GameObject instantiate = Object.Instantiate<GameObject>(original, position, rotation, parent);
+        OnGameObjectInstantiateFinishKeepTransform(original, instantiate, szExt);
         return instantiate;
     }
 
@@ -70,7 +77,7 @@ public static class UIObject
         GameObject original, Transform parent, string szExt)
     {
         GameObject instantiate = Object.Instantiate<GameObject>(original, parent);
-        OnGameObjectInstantiateFinish(original, instantiate, szExt);
+        OnGameObjectInstantiateFinishKeepTransform(original, instantiate, szExt);
         return instantiate;
     }
 
@@ -86,7 +93,7 @@ public static class UIObject
         GameObject original, Vector3 position, Quaternion rotation, string szExt)
     {
         GameObject instantiate = Object.Instantiate<GameObject>(original, position, rotation);
-        OnGameObjectInstantiateFinish(original, instantiate, szExt);
+        OnGameObjectInstantiateFinishKeepTransform(original, instantiate, szExt);
         return instantiate;
     }
 
@@ -94,7 +101,7 @@ public static class UIObject
         GameObject original, Transform parent, bool instantiateInWorldSpace, string szExt)
     {
         GameObject instantiate = Object.Instantiate<GameObject>(original, parent, instantiateInWorldSpace);
-        OnGameObjectInstantiateFinish(original, instantiate, szExt);
+        OnGameObjectInstantiateFinishKeepTransform(original, instantiate, szExt);
         return instantiate;
     }
 }
