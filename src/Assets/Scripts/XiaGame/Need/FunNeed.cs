@@ -45,11 +45,11 @@ namespace ObnoVo
         protected override void OnValueChange(float value, float old)
         {
             // 相同值时，不进行处理
-            if ((int)value == (int)old)
+            if ((int)value == (int)old && (value < 0.01f) == (old < 0.01f))
             {
                 return;
             }
-            if (value >= 0 && value < 0.01)
+            if (value < 0.01)
             {
                 npc.AddMood("Entertainment1");
             }
