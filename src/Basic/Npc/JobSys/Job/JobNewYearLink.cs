@@ -66,8 +66,11 @@ namespace ObnoVo
             if(newF != null)
             {
                 Modifier_Link ml2 = newF.PropertyMgr.FindModifier("SysNewYearLink") as Modifier_Link;
-                ml2.SetLink(Worker);
-                Follow = (ml2.Mgr.me as Npc);
+                if (ml2 != null)
+                {
+                    ml2.SetLink(Worker);
+                    Follow = (ml2.Mgr.me as Npc);
+                }
             }
         }
 
