@@ -148,7 +148,7 @@ namespace ObnoVo
 			for (int j = 0; j < list.Count; j++)
 			{
 				BuildingProduceData taskdata = list[j];
-				BuildingProduceData buildingProduceData = AddTask(taskdata.MenuId, -1, taskdata.StuffDef);
+				BuildingProduceData buildingProduceData = (m_lisProduceMenu.Count == 0) ? AddTask(taskdata) : AddTask(taskdata.MenuId, -1, taskdata.StuffDef);
 				buildingProduceData.Loop = taskdata.Loop;
 			}
 		}
@@ -293,7 +293,17 @@ namespace ObnoVo
 			BuildingProduceData buildingProduceData = m_lisProduceList[0];
 			RemoveTask(0);
 			m_lisProduceList.Insert(0, begmake);
-			BuildingProduceData buildingProduceData2 = AddTask(buildingProduceData.MenuId, 1, buildingProduceData.StuffDef);
+			BuildingProduceData buildingProduceData2 = null;
+			if (m_lisProduceMenu.Count == 0)
+			{
+				buildingProduceData2 = AddTask(buildingProduceData);
+				m_lisProduceList.Remove(buildingProduceData2);
+				m_lisProduceList.Insert(1, buildingProduceData2);
+			}
+			else
+			{
+				buildingProduceData2 = AddTask(buildingProduceData.MenuId, 1, buildingProduceData.StuffDef);
+			}
 			buildingProduceData2.Loop = buildingProduceData.Loop;
 		}
 
