@@ -293,8 +293,8 @@ namespace ObnoVo{
             age.y = Mathf.Min(age.y, npc.Age + relationDef.AgeOffsetMax);
             Npc face = NpcRandomMechine.RandomNpc(npc.RaceDefName, g_emNpcSex.Male, 0, age);
             Npc female = NpcRandomMechine.RandomNpc(npc.RaceDefName, g_emNpcSex.Female, 0, age);
-            KLog.Dbg("F:" + face.GetName());
-            KLog.Dbg("M:" + female.GetName());
+            KLog.Dbg("F:" + (face == null ? "null" : face.GetName()));
+            KLog.Dbg("M:" + (female == null ? "null" : female.GetName()));
         }
 
 
