@@ -21,16 +21,18 @@ public class TerrainBurshHelper : MonoBehaviour {
 		map.IsBurshMode = true;
 		map.RecalculateMapBounds();
 		mask = new Texture2D(MapSize * mapMask, MapSize * mapMask, TextureFormat.RGBA32, false);
-        if (colormask == null)
+        bool newColorMask = colormask == null;
+        if (newColorMask)
         {
             colormask = new Texture2D(MapSize * mapMask, MapSize * mapMask, TextureFormat.RGBA32, false);
-            for (int i = 0; i < mask.width; i++)
+        }
+        for (int i = 0; i < mask.width; i++)
+        {
+            for (int j = 0; j < mask.height; j++)
             {
-                for (int j = 0; j < mask.height; j++)
-                {
-                    mask.SetPixel(i, j, new Color(1f, 0f, 0f, 1f));
+                mask.SetPixel(i, j, new Color(1f, 0f, 0f, 1f));
+                if (newColorMask)
                     colormask.SetPixel(i, j, new Color(0f, 0f, 0f, 1f));
-                }
             }
         }
 		map.Material.SetTexture("_ControlMask", mask);
