@@ -618,7 +618,7 @@ namespace ObnoVo
         {
             List<ModifierBase> remove = m_lisModifiers.FindAll((ModifierBase mb) =>
             {
-                return mb.IsVaild && string.IsNullOrEmpty(mb.def.FromExperience) && string.IsNullOrEmpty(mb.def.FromExperience);
+                return mb.IsVaild && string.IsNullOrEmpty(mb.def.FromExperience) && !mb.def.Name.StartsWith("_F_", StringComparison.Ordinal);
             });
             if (remove != null)
             {
