@@ -52,7 +52,7 @@ public class Wnd_SelectNpc : Window
 
     private void OnListClick(EventContext context)
     {
-        if (context != null && this.MaxCount == 1)
+        if (context != null && (this.MaxCount == 1 || (context.data as GObject).grayed))
         {
             var item = context.data as GObject;
             var index = this.UIInfo.m_n25.GetChildIndex(item);
