@@ -287,7 +287,7 @@ namespace ObnoVo
         {
             SchoolMgr.Instance.AddSchoolRelation(id, value);
             var sc = SchoolGlobleMgr.Instance.GetSchoolData(id);
-            GameDefine.AddTempDescLine($"{value}点 [{sc.Name}]好感度");
+            GameDefine.AddTempDescLine($"{value}点 [{sc?.Name}]好感度");
         }
 
         public void AddPracticeResource(string typename, float v)
