@@ -280,6 +280,10 @@ namespace ObnoVo
                 if(remove)
                 {
                     MapRender.Instance.SetTileData(tp, th.Key, 0, 0, g_emThingDir.Down);
+                    if (areas != null)
+                    {
+                        areas.Remove(area);
+                    }
                 }
                 else
                 {
@@ -346,9 +350,8 @@ namespace ObnoVo
             List<AreaBase> areas = m_RoomWall.GetGridData(key);
             if (areas != null)
             {
-                for (int i = 0; i < areas.Count; i++)
+                foreach (AreaRoom room in areas.ToArray())
                 {
-                    AreaRoom room = (AreaRoom)areas[i];
                     room.OnWallLeave(t);
                 }
             }
