@@ -176,15 +176,15 @@ public class GMyLoader : GLoader
 				TerrainDef tdef = TerrainMgr.Instance.GetTerraniDef(def.Building.FloorDefName);
 				tileid = tdef.TiledID;
 			}
-			if(def.Building.BeMade.InheritStuffTileID > 0 && stuffdef != null)
+			if(def.Building != null && def.Building.BeMade.InheritStuffTileID > 0 && stuffdef != null)
 			{
 				tileid = stuffdef.Item.BeMaterial.BuildingTileIDWhenBeMain;
 			}
 			string shader = "Sprites/Sprites-UIStuff";
-			if(string.IsNullOrEmpty(stuffname) || (def.TileID != 0 && def.Building.BeMade.InheritStuffTileID == 0 && def.Building.IsFloor <= 0))
+			if(string.IsNullOrEmpty(stuffname) || (def.TileID != 0 && (def.Building == null || (def.Building.BeMade.InheritStuffTileID == 0 && def.Building.IsFloor <= 0))))
 				shader = null;
 			Tileset ts = MapRender.Instance.GetTilemap(g_emTileMapType.PlantBuilding).Tileset;
-                                                if(def.Building.IsFloor > 0)
+                                                if(def.Building != null && def.Building.IsFloor > 0)
 				color *= 0.5f;
 			if(tileid > 0)
 			{
