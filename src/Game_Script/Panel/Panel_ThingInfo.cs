@@ -479,6 +479,7 @@ public class Panel_ThingInfo : Panel_Base
         {
             return (((n2 as Npc).IsDisciple ? 900000000 : 0) - n2.ID).CompareTo(((n1 as Npc).IsDisciple ? 900000000 : 0) - n1.ID);
         });
+        int index = -1;
         for (int i = 0; i < things.Count; i++)
         {
             Npc n = things[i] as Npc;
@@ -487,10 +488,11 @@ public class Panel_ThingInfo : Panel_Base
                 continue;
             }
 
+            index++;
             UI_Bnt_NpcHead cell = null;
-            if (Panel.m_n131.numItems> i)
+            if (Panel.m_n131.numItems> index)
             {
-                cell = Panel.m_n131.GetChildAt(i) as UI_Bnt_NpcHead;
+                cell = Panel.m_n131.GetChildAt(index) as UI_Bnt_NpcHead;
             }
 
             if (cell==null)
@@ -503,9 +505,9 @@ public class Panel_ThingInfo : Panel_Base
             cell.onClick.Add(OnNpcsItemClick);
         }
 
-        if (Panel.m_n131.numItems>things.Count)
+        if (Panel.m_n131.numItems>index + 1)
         {
-            for (int i = Panel.m_n131.numChildren - 1; i >= things.Count; i--)
+            for (int i = Panel.m_n131.numChildren - 1; i > index; i--)
             {
                 Panel.m_n131.RemoveChildToPoolAt(i);
             }
