@@ -1348,7 +1348,7 @@ namespace ObnoVo
                 //对方的个人魅力加成
                 rate2 += him.PropertyMgr.Charisma * 0.1f / 100;
                 //已有喜欢的概率降低1000倍
-                if (m_mapRelationShips.ContainsKey("Fancy") || m_mapRelationShips.ContainsKey("Spouse") || m_mapRelationShips.ContainsKey("Lover"))
+                if (m_mapRelationShips.Any(p => (p.Key == "Fancy" || p.Key == "Spouse" || p.Key == "Lover") && p.Value != null && p.Value.Count > 0))
                 {
                     rate2 /= 1000;
                 }
@@ -1427,7 +1427,8 @@ namespace ObnoVo
 
                 float rate2 = Mathf.Lerp(0f, 0.1f, (float)(level + him.PropertyMgr.RelationData.GetSocialContactLevel(Mgr.me)) / 6f) + World.Instance.map.GetWorldProperty(g_emMapProperty.LoveRate);
 
-                if (him.PropertyMgr.RelationData.GetRelationShip(Mgr.me).Contains("Fancy"))
+                List<string> hisRelation = him.PropertyMgr.RelationData.GetRelationShip(Mgr.me);
+                if (hisRelation != null && hisRelation.Contains("Fancy"))
                 {
                     rate2 = 1;
                 }
