@@ -127,9 +127,12 @@ namespace ObnoVo
                         {
                             efc = EffectPool.Instance.RandomEffect(g_emSkillShape.Single, g_emFightSkillTargetTeam.None, npc.PropertyMgr.Practice.Gong.ElementKind);
                         }
+                        if (npc.view != null)
+                        {
                         var effect = EffectPool.Instance.GetEffect(efc, npc.ViewHitPos, 5);
 
                         effect.transform.SetParent(npc.view.RotHandle);
+                        }
 
                         castskill = NpcMgr.Instance.AniData.GetAnimationData(ani).length;
                     }
