@@ -43,11 +43,18 @@ namespace ObnoVo
 
                 list.Add(new ToilPickUpNpc(null, true));
 
-                list.Add(new ToilDo("_OnToilDo")
+                if (InBuilding != null)
                 {
-                    P1 = ExParam.Create(workspace),
-                    P2 = ExParam.Create(InBuilding.ID),
-                });
+                    list.Add(new ToilDo("_OnToilDo")
+                    {
+                        P1 = ExParam.Create(workspace),
+                        P2 = ExParam.Create(InBuilding.ID),
+                    });
+                }
+                else
+                {
+                    list.Add(new ToilDo("_OnToilDo"));
+                }
             }
             else
             {
