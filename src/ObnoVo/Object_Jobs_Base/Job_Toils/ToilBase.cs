@@ -119,6 +119,12 @@ namespace ObnoVo
             if (dt <= 0f)
                 return;
 
+            if (unit.IsFinished)
+            {
+                Leave();
+                return;
+            }
+
             if (!OnCheckCondition())
             {
                 m_bDid = false;
