@@ -296,6 +296,12 @@ namespace ObnoVo
       }
       else
       {
+        if (this.follow && this.targetThing == null)
+        {
+          this.m_bDid = false;
+          unit.IsFinished = true;
+          return;
+        }
         if (this.Mode != g_emPathEndMode.Immediately)
         {
           if ((this.follow && this.targetThing.Key != this.lastkey || !this.npc.world.map.CheckGridWalkAble(pathGrid, this.FogFind)) && !this.FindPath())
