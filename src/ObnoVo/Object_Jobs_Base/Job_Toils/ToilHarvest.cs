@@ -30,6 +30,12 @@ namespace ObnoVo
 
         protected override void OnStepToil(float dt, KStateQUnit unit)
         {
+            if (plant == null)
+            {
+                unit.IsFinished = true;
+                m_bDid = true;
+                return;
+            }
             float num = plant.def.Harvest.HarvestWork / (npc.GetWorkEfficiency(Job) * npc.GetProperty("PlantHarvestSpeed"));
             SetProgress(unit.keeptime / num);
             if (unit.keeptime < num && plant != null && plant.IsValid)
@@ -46,7 +52,7 @@ namespace ObnoVo
             {
                 plant.DoHarvest(npc, true, npc.GetProperty("PlantHarvestYieldEfficiency") * (1f + GameEventMgr.Instance.GetCurDriver().DropAddp));
             }
-            int num1 = plant.def.Harvest.HarvestWork;
+            int num1 = plant != null ? plant.def.Harvest.HarvestWork : 0;
             float num2 = npc.GetProperty("WorkKindEXPContent_Harvest");
             npc.PropertyMgr.SkillData.AddSkillExp(g_emNpcSkillType.Farming, num2 * num1);
             Job.DoLoveJob();
