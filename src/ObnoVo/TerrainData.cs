@@ -228,6 +228,11 @@ namespace ObnoVo
                 List<TerrainDef.TerrainElement> p_costle = this.GetElements(def, stuff);
                 this.SetElements(key, p_costle, false);
             }
+            else if (oldTop != null && unit.Stuff != stuff)
+            {
+                this.SetElements(key, old_costle, true);
+                this.SetElements(key, this.GetElements(def, stuff), false);
+            }
             else if (oldTop == null)
             {
                 if (def.Elements != null)
@@ -549,9 +554,14 @@ namespace ObnoVo
                     }
                     else
                     {
-                        foreach (var e in old_costle)
+                        for (int i = 0; i < old_costle.Count; i++)
                         {
-                            e.Power += def_stuff.Item.BeMaterial.ElementPowerWhenBeMain;
+                            var e = old_costle[i];
+                            old_costle[i] = new TerrainDef.TerrainElement()
+                            {
+                                Kind = e.Kind,
+                                Power = e.Power + def_stuff.Item.BeMaterial.ElementPowerWhenBeMain
+                            };
                         }
                     }
                 }
