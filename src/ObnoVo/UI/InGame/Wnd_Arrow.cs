@@ -55,7 +55,10 @@ public class Wnd_Arrow : Window
     public void ArrowPos(Vector3 pos, int dir = 0)
     {
         ShowOrUpdate(dir);
-        base.position = UIInfo.GlobalToLocal(MapCamera.Instance.MainCamera.WorldToScreenPoint(pos));
+        ThingID = 0;
+        Vector3 screenPos = MapCamera.Instance.MainCamera.WorldToScreenPoint(pos);
+        screenPos.y = Screen.height - screenPos.y;
+        base.position = UIInfo.GlobalToLocal(screenPos);
         Offset.x = 0;
         Offset.y = 0;
     }
