@@ -1613,6 +1613,7 @@ public class Wnd_GameMain : Window
 				ui_cmd_icon.tooltips = data.Desc;
 				ui_cmd_icon.icon = data.Icon;
 
+				ui_cmd_icon.onClick.Clear();
 				ui_cmd_icon.onClick.Add(delegate ()
 				{
 					UILogicMgr.Instance.ChangeMode(g_emUILogicMode.Command, data, new object[]
