@@ -192,7 +192,7 @@ namespace ObnoVo
                     return true;
                 }
                 var things = GetThingsAtGrid(node);
-                if (things == null)
+                if (things == null || things.Count == 0)
                 {
                     rs = node;
                     return false;
