@@ -380,9 +380,9 @@ namespace ObnoVo
 				else
 				{
 					float lv = me.map.GetLight(me.Key);
-					if (lv > 140 && (!me.HasSpecialFlag(g_emNpcSpecailFlag.FLAG_HAVEUMBRELLA) || me.AtRoom == null))
+					if (lv > 140 && (!me.HasSpecialFlag(g_emNpcSpecailFlag.FLAG_HAVEUMBRELLA) || me.AtRoom != null))
 						me.AddMood("Light1", string.Empty);
-					else if (lv > 120 && lv <= 140 && (!me.HasSpecialFlag(g_emNpcSpecailFlag.FLAG_HAVEUMBRELLA) || me.AtRoom == null))
+					else if (lv > 120 && lv <= 140 && (!me.HasSpecialFlag(g_emNpcSpecailFlag.FLAG_HAVEUMBRELLA) || me.AtRoom != null))
 						me.AddMood("Light2", string.Empty);
 					else if (lv > 20 && lv <= 50)
 						me.AddMood("Light3", string.Empty);
