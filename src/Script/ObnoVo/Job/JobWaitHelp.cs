@@ -121,7 +121,7 @@ namespace ObnoVo
             if (type == (int)g_emHelpType.Vistor)
             {
                 if(eventid>0)
-                    GameEventMgr.Instance.PopEvent(eventid, Worker).SetTarget(Worker.Key);
+                    GameEventMgr.Instance.PopEvent(eventid, Worker)?.SetTarget(Worker.Key);
                 //modifier来宾修饰
                 Worker.AddModifier("SysVistorModifier", 1, false, 1).Duration= World.RandomRange(0.5f, 5f) * 600;//0.5-5天后到期
                 //升级等级
