@@ -30,8 +30,11 @@ namespace ObnoVo
                 target = ThingMgr.Instance.FindThingByID(targetid) as Npc;
             }
             magic = PracticeMgr.Instance.GetMagicDef((string)Job.CMD.WorkParam3);
-            target.WantSee = Job.CMD as CommandCanSeeBase;
-            target.WantSee.Caster = npc;
+            if (target != null)
+            {
+                target.WantSee = Job.CMD as CommandCanSeeBase;
+                target.WantSee.Caster = npc;
+            }
         }
         Npc target;
         //施法动作
@@ -587,7 +590,7 @@ namespace ObnoVo
 
         protected override void OnLeaveToil(KStateQUnit unit)
         {
-            if (Job.CMD.def.Param == 5)
+            if (Job.CMD.def.Param == 5 && target != null)
             {
                 target.PropertyMgr.ModifierProperty(
                     "MagicDamageRecoveryPowerAddV", 
