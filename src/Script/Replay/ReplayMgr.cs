@@ -172,7 +172,7 @@ namespace ObnoVo
             NextCMD = null;
             if (m_binReader.BaseStream.Position >= m_binReader.BaseStream.Length)
             {
-                State = ReplayState.Stop;
+                Stop();
                 return false;
             }
 
