@@ -436,13 +436,13 @@ namespace ObnoVo
             {
                 if (!string.IsNullOrEmpty(gdata.name))
                 {
-                    World.Instance.Warehouse.RemoveItemNeed(gdata.count,gdata.name);
+                    World.Instance.Warehouse.RemoveItemNeed(gdata.locktool.ToltalCount,gdata.name);
                 }
                 else
                 {
                     foreach (var l in gdata.lables)
                     {
-                        World.Instance.Warehouse.RemoveItemNeed(gdata.count, null, l);
+                        World.Instance.Warehouse.RemoveItemNeed(gdata.locktool.ToltalCount, null, l);
                     }
                 }
             }
@@ -678,7 +678,7 @@ namespace ObnoVo
         public void CostItem(string name,int count, string tag = null, int levelmin = 0, int levelmax = 9999, int taskflag = 0)
         {
             int need;
-            List<ItemThing> items = FindItem(name, count, out need, false, tag, levelmin,levelmax, taskflag);
+            List<ItemThing> items = FindItem(name, count, out need, true, tag, levelmin,levelmax, taskflag);
             GException.G_Assert(need <= 0);
             for (int i = 0; i < items.Count; i++)
             {
