@@ -59,6 +59,8 @@ namespace ObnoVo
             {
                 buildname = LastBuildName;
                 StuffDef = LastStuff;
+                MoveBuilding = null;
+                MoveBuildingItem = null;
                 if (string.IsNullOrEmpty(buildname))
                 {
                     UILogicMgr.Instance.ChangeMode(g_emUILogicMode.Select);
@@ -430,7 +432,7 @@ namespace ObnoVo
             //没有障碍物表示在了地图外面
             if (occdata == null)
             {
-                return true;
+                return false;
             }
 
             //如果没有障碍物，就至少要包自己
@@ -795,7 +797,7 @@ namespace ObnoVo
                     tileindex = TerrainMgr.Instance.GetTerraniDef(def.Building.FloorDefName).TiledID;
                 }
 
-                if (StuffDef!=null && def.Building.BeMade.InheritStuffTileID!=0 || def.Building.IsFloor > 0)
+                if ((StuffDef!=null && def.Building.BeMade.InheritStuffTileID!=0 || def.Building.IsFloor > 0) && StuffDef != null && StuffDef.Item.BeMaterial != null)
                 {
                     tilecolor = StuffDef.Item.BeMaterial.ColorWhenBeMain;
                     if (def.Building.IsFloor > 0)
