@@ -54,7 +54,7 @@ namespace ObnoVo.Fight
 					Desc = "灵气最低的目标",
 					Con = (FightBody m, FightBody t) =>
 		           	{
-		            if (!t.IsFighting && t.Npc.Race.RaceType != g_emNpcRaceType.Wisdom) return 0;
+		            if (!t.IsFighting && (t.Npc == null || t.Npc.Race.RaceType != g_emNpcRaceType.Wisdom)) return 0;
 		          	return  999999 - t.BindThing.LingV;
 		            }
 				}
@@ -65,7 +65,7 @@ namespace ObnoVo.Fight
 					Desc = "距离最近的目标",
 					Con = (FightBody m, FightBody t) =>
 		            {
-		            if (!t.IsFighting && t.Npc.Race.RaceType != g_emNpcRaceType.Wisdom) return 0;
+		            if (!t.IsFighting && (t.Npc == null || t.Npc.Race.RaceType != g_emNpcRaceType.Wisdom)) return 0;
 		            return  999999 - GridMgr.Inst.sqrDistance(m.BindThing.Key, t.BindThing.Key);
 		            }
 				}
