@@ -63,7 +63,7 @@ namespace ObnoVo.Fight
             bool canShapeSingle = false;
             if (sh.Type == g_emFightSkillTargetType.Self) canShapeSingle = true;
             //形状
-            if (!canShapeSingle && World.RandomRate(0.4f))
+            if (canShapeMissile && !canShapeSingle && World.RandomRate(0.4f))
             {
                 tmp.Shape = g_emSkillShape.Missile;
             }
