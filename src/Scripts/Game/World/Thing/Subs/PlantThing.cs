@@ -142,7 +142,7 @@ namespace ObnoVo
             if (def.Harvest.HarvestValueMin >= 1)
                 return 1;
 
-            return Mathf.Lerp(def.Harvest.HarvestValueMin, 1, (HarvestProgress - def.Harvest.HarvestValueMin * 100) / (1 - def.Harvest.HarvestValueMin));
+            return Mathf.Lerp(def.Harvest.HarvestValueMin, 1, (HarvestProgress - def.Harvest.HarvestValueMin * 100) / ((1 - def.Harvest.HarvestValueMin) * 100));
         }
 
 
@@ -153,7 +153,7 @@ namespace ObnoVo
             if (PlantState == g_emPlantState.FireDie)
                 return null;
 
-            if (def.Harvest.HarvestItems == null)
+            if (def.Harvest == null || def.Harvest.HarvestItems == null)
                 return null;
 
 
