@@ -629,9 +629,12 @@ namespace ObnoVo.Modifier
                     }
                     else
                     {
-                        int id = this.lisDamages[this.lisDamages.Count - 1];
-                        this.Mgr.BodyData.RemoveDamage(id);
-                        this.lisDamages.RemoveAt(this.lisDamages.Count - 1);
+                        for (int l = 0; l < this.def.Damages.Count && this.lisDamages.Count > 0; l++)
+                        {
+                            int id = this.lisDamages[this.lisDamages.Count - 1];
+                            this.Mgr.BodyData.RemoveDamage(id);
+                            this.lisDamages.RemoveAt(this.lisDamages.Count - 1);
+                        }
                     }
 
                 }
