@@ -85,7 +85,10 @@ namespace ObnoVo{
 			{
 				var key = list[i];
 				var data = m_cLQ.GetGridData(key, null);
-				data.issource = false;
+				if (data != null)
+				{
+					data.issource = false;
+				}
 			}
 		}
 
