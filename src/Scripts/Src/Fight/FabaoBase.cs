@@ -684,7 +684,7 @@ namespace ObnoVo.Fight
         {
             if (Target == null || Target.FB_IsVaild(OwnerNpc, (Target.FB_ID == (OwnerNpc != null ? OwnerNpc.KillNpc : 0)) == false) == false)
             {
-                Target = null;
+                SetTarget(null);
                 return true;
             }
             float tdis = (Pos - Target.FB_TargetPos).sqrMagnitude;
@@ -735,6 +735,7 @@ namespace ObnoVo.Fight
             {
                 HitTarget();
                 atkkeep = 0;
+                speedfix = 1f;
             }
             else if (dis < 10)
             {
