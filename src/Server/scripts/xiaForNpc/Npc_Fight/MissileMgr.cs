@@ -126,6 +126,11 @@ namespace ObnoVo.Fight
                         bezier.p3 = t.ViewPos;
                     }
                 }
+                else if (bezier == null)
+                {
+                    bezier = new Bezier(new Vector3(BPos[0], BPos[1], 0), new Vector3(Skilldef.Missile.p1, Skilldef.Missile.p2, 0),
+                        new Vector3(Skilldef.Missile.p3, Skilldef.Missile.p4, 0), GridMgr.Inst.Grid2Postion(TKey));
+                }
             }
         }
         public void UndateView()
