@@ -378,7 +378,8 @@ namespace ObnoVo
 			GException.G_Assert(part != null, null);
 			GException.G_Assert(part.Damages.Contains(damage), null);
 
-			if (damage.def.Pain != 0)
+			bool partremoved = this.RemovedParts.Contains(part);
+			if (damage.def.Pain != 0 && !partremoved)
 			{
 				Mgr.BaseData.AddAddion(g_emNpcBasePropertyType.Pain, -damage.def.Pain * damage.lastpvalue, 0f);
 			}
@@ -391,12 +392,12 @@ namespace ObnoVo
 			damage.IsVaild = false;
 			this.m_DamageID.Remove(damage.ID);
 
-            if(damage.lastuvalue != 0)
+            if(damage.lastuvalue != 0 && !partremoved)
             {
                 this.BrokenPart(part, -damage.lastuvalue, true, damage);
             }
 
-            if ((int)damage.def.Lable > 1 && (int)damage.def.Lable < 1000)
+            if ((int)damage.def.Lable > 1 && (int)damage.def.Lable < 1000 && !partremoved)
             {
                 Mgr.me.SubSpecialFlag(g_emNpcSpecailFlag.FLAG_MAGICDAMAGE, 1);
             }
@@ -582,6 +583,7 @@ namespace ObnoVo
                 for (int j = 0; j < lisAddP.Count; j++)
                 {
                     NpcDamage d = this.AddDamage(part, lisAddP[j].name, 1,false);
+                    if (d == null) continue;
                     d.From = lisAddP[j].from;
                     if(d.def.TreatConstant > 0)
                     {
@@ -594,6 +596,7 @@ namespace ObnoVo
                 for (int j = 0; j < lisAddN.Count; j++)
                 {
                     NpcDamage damage = this.AddDamage(part, lisAddN[j].name, 0f, false);
+                    if (damage == null) continue;
                     damage.From = lisAddN[j].from;
                     if (damage.def.TreatConstant > 0)
                     {
@@ -959,7 +962,10 @@ namespace ObnoVo
         public NpcBodyPart RevivePart(string name)
         {
             NpcBodyPart part = this.RemovedParts.Find((NpcBodyPart p) => p.def.Name == name);
-            this.RevivePart(part);
+            if (part != null)
+            {
+                this.RevivePart(part);
+            }
             EventMgr.Instance.EventTrigger(g_emEvent.NpcHealthChanged, Mgr.me);
             return part;
         }
