@@ -263,7 +263,7 @@ namespace ObnoVo
 
 		public void AddOwner(Npc npc)
 		{
-			if (Owners.Count >= def.Building.OwnerCount)
+			if (!HaveFreeOwner())
 			{
 				return;
 			}
