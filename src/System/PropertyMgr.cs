@@ -225,7 +225,7 @@ namespace ObnoVo
 				}
 				var oldd=npc.PropertyMgr.GetGetPropertyData (name);
 				if (oldd == null) {
-					addv += (basev + baddv) * (1 + baddp) * addp;
+					addv = ((basev + baddv) * (1 + baddp) + addv) * (1 + addp) - basev;
 				} else { //移除旧的
 					float oldv = ((basev + oldd.basev) * (1 + oldd.basep) + oldd.addv) * (1 + oldd.addp);
 					addv = ((basev + baddv + oldd.basev) * (1 + baddp + oldd.basep) + oldd.addv + addv) * (1 + oldd.addp + addp) - oldv;
