@@ -89,7 +89,7 @@ public class Wnd_NpcWork : Window
 				wordlist.m_Die.selectedIndex = 0;
 			}
 
-			if (wordlist.m_n17.items.Length == 0)//初始化
+			bool vipInit = wordlist.m_n17.items.Length == 0;//初始化
 			{
 				List<string> names = new List<string>() { "无" };
 				List<string> values = new List<string>() { "0" };
@@ -106,7 +106,10 @@ public class Wnd_NpcWork : Window
 				}
 				wordlist.m_n17.items = names.ToArray();
 				wordlist.m_n17.values = values.ToArray();
-				wordlist.m_n17.onChanged.Add(__clickVIP);
+				if (vipInit)
+				{
+					wordlist.m_n17.onChanged.Add(__clickVIP);
+				}
 			}
 			wordlist.m_n17.value = ((int)n.JobEngine.VipWork).ToString();//显示
 			wordlist.m_n17.data = n;//存数据
