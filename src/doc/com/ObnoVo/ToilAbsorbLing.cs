@@ -14,6 +14,7 @@ namespace ObnoVo
         float param = 0;
         Thing target = null;
         MagicDef magic;
+        bool effectDone = false;
         public ToilAbsorbLing()
         {
         }
@@ -212,6 +213,7 @@ namespace ObnoVo
                             np.SetSpecialFlag(g_emNpcSpecailFlag.PuppetBindNpc, npc.ID);
                             np.Author = npc.GetName();
                         }
+                        effectDone = true;
                         rs = true;
                     }
                     break;
@@ -276,6 +278,7 @@ namespace ObnoVo
                     SetProgress(unit.keeptime / magic.Param1);
                     if (unit.keeptime >= magic.Param1)
                     {
+                        effectDone = true;
                         NpcMgr.Instance.RebornNpc(npc, false);
                     }
                     break;
@@ -314,7 +317,7 @@ namespace ObnoVo
                 GameWatch.Instance.BuryingPoint(BuryingPointType.CloseDoor, unit.keeptime / 60);
             }
             
-            if (Job.CMD.def.Param == 7 || Job.CMD.def.Param == 10)
+            if (effectDone && (Job.CMD.def.Param == 7 || Job.CMD.def.Param == 10))
             {
                 if ((target as ItemThing).FreeCount > 0)
                 {
@@ -334,8 +337,11 @@ namespace ObnoVo
                 {
                     (target as Npc).SubSpecialFlag(g_emNpcSpecailFlag.FLAG_MAGICING, 1);
                 }
-                (target as Npc).WantSee.Caster = null;
-                (target as Npc).WantSee = null;
+                if ((target as Npc).WantSee != null && (target as Npc).WantSee == Job.CMD as CommandCanSeeBase)
+                {
+                    (target as Npc).WantSee.Caster = null;
+                    (target as Npc).WantSee = null;
+                }
             }
             SchoolMgr.Instance.AddSchoolData(g_emSchoolData.Magic, 1);
             m_bDid = true;
