@@ -1395,7 +1395,7 @@ namespace ObnoVo
             for (int i = 0; i < rs.Length; i++)
             {
                 float vv = GetElementTemp[i];
-                if (i > 1)
+                if (i >= 1 && i < 6)
                     vv += GetElementTemp[6];
                 rs[i] = vv / v; 
             }
@@ -1512,7 +1512,7 @@ namespace ObnoVo
                             Stuff = d.Stuff
                         };
                         var def = ThingMgr.Instance.GetDef(g_emThingType.Item, ig.Name);
-                        rate+=def.Rate * ig.Count;
+                        rate+=Mathf.Max(1, def.Rate) * ig.Count;
                         igs.Add(ig);
                         break;
                     }
