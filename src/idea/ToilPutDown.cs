@@ -32,6 +32,8 @@ namespace ObnoVo
                 if (getdataID != null)
                 {
                     Thing t = ThingMgr.Instance.FindThingByID(getdataID[0]);
+                    if (t == null)
+                        return null;
                     return t.Bag.GetGetingData(getdataID[1]);
                 }
                 return null;
