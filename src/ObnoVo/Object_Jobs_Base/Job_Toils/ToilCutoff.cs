@@ -68,7 +68,7 @@ namespace ObnoVo
 
         protected override void OnStepToil(float dt, KStateQUnit unit)
         {
-            if (!plant.IsValid)
+            if (plant == null || !plant.IsValid)
             {
                 m_bDid = false;
                 unit.IsFinished = true;
