@@ -40,6 +40,12 @@ namespace ObnoVo {
 
         protected override void OnStepToil(float dt, KStateQUnit unit)
         {
+            if (m_cMine == null)
+            {
+                m_bDid = false;
+                unit.IsFinished = true;
+                return;
+            }
             float time = m_cMine.def.Harvest.DropWork / (npc.GetWorkEfficiency(Job) * npc.GetProperty("MiningSpeed"));
             SetProgress(1 - m_cMine.Hp / m_cMine.MaxHp);
             m_cMine.AddHealth(-(dt / time) * m_cMine.MaxHp, g_emDamageSource.Work);
