@@ -56,7 +56,9 @@ public class Wnd_FuPatinter : Window
 				}
 			}
 
-			var key = CompareTexture.GetKey(CompareTexture.GetSimple(rt, 8));
+			var small = CompareTexture.GetSimple(rt, 8);
+			var key = CompareTexture.GetKey(small);
+			UnityEngine.Object.Destroy(small);
 			if (CallBack != null)
 			{
 				if (key == 0)
