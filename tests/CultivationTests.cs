@@ -103,4 +103,25 @@ public class CultivationTests
         UILogicMgr.Instance.OnMapClick(GridMgr.Inst.Grid2Postion(key), key, 0);
         Game.RunUntil(() => null as string, 1);
     }
+
+    // A 蒲团 given to a disciple as his practice place, as the building's owner window gives it: he is its owner.
+    [Fact]
+    public void APracticeCushionHasTheDiscipleGivenItAsOwner()
+    {
+        Map map = Colony.Running();
+        Npc npc = map.Things.GetPlayerActiveNpcs()[0];
+        GameMain.Instance.QuickBuild = true;
+        BuildingThing cushion = ThingMgr.Instance.AddBuildingThing(Colony.FreeKeys(map, npc.Key, 1)[0], "Cushion", map, "Item_Wood", g_emThingDir.Down, ObnoVo.Fight.g_emFightCamp.Player);
+        GameMain.Instance.QuickBuild = false;
+        try
+        {
+            npc.SetPracticePlace(cushion);
+            Assert.Contains(npc, cushion.Owners);
+        }
+        finally
+        {
+            npc.SetPracticePlace(null);
+            ThingMgr.Instance.RemoveThing(cushion);
+        }
+    }
 }

@@ -115,4 +115,24 @@ public class JobTests
             npc.SetPostion(home, true);
         }
     }
+
+    // A disciple who fancies another who has no relation to him, talking to him as LikeInteractive has them talk:
+    // he declares himself, and the other's missing relation is no error.
+    [Fact]
+    public void ADiscipleDeclaresAOneSidedFancy()
+    {
+        var npcs = Colony.Running().Things.GetPlayerActiveNpcs();
+        Npc a = npcs[0], b = npcs.First(n => n != a && n.PropertyMgr.RelationData.GetRelationShip(a) == null);
+        a.PropertyMgr.RelationData.AddRelationShip(b, "Fancy");
+        try
+        {
+            for (int i = 0; i < 50; i++)
+                a.PropertyMgr.RelationData.LikeInteractive(3, b);
+        }
+        finally
+        {
+            a.PropertyMgr.RelationData.RemoveRelationShip(b, "Fancy");
+            a.PropertyMgr.RelationData.RemoveRelationShip(b, "Lover");
+        }
+    }
 }

@@ -1,3 +1,5 @@
+using UnityEngine;
+using System.Linq;
 using ObnoVo;
 using ObnoVo.UI.InGame;
 using Xunit;
@@ -27,6 +29,42 @@ public class NpcInfoTests
         finally
         {
             Wnd_NpcInfo.Instance.Hide();
+            UILogicMode_Select.Instance.ClearSelect();
+        }
+    }
+
+    // A disciple's fun running out, as his need falls below zero from just above it: he has the lowest fun mood,
+    // 无聊透顶, and not the one above it.
+    [Fact]
+    public void ADiscipleWithNoFunLeftIsBoredStiff()
+    {
+        Npc npc = Colony.Running().Things.GetPlayerActiveNpcs()[0];
+        npc.Needs.AddNeedValue(g_emNeedType.Fun, 0.5f - npc.Needs.GetNeedValue(g_emNeedType.Fun));
+        npc.Needs.AddNeedValue(g_emNeedType.Fun, -0.6f);
+        Assert.Equal("Entertainment1", npc.PropertyMgr.MoodData.MoodList["Entertainment"][0].def.Name);
+    }
+
+    // A drag on the map round a second disciple while one is selected: the middle button pans the map and keeps the
+    // selection; only the left button's drag selects the disciples in its box.
+    [Fact]
+    public void OnlyALeftButtonDragSelectsTheDisciplesInItsBox()
+    {
+        Map map = Colony.Running();
+        Npc a = map.Things.GetPlayerActiveNpcs()[0];
+        Npc b = map.Things.GetPlayerActiveNpcs().OrderBy(n => GridMgr.Inst.Distance(n.Key, a.Key)).Last();
+        Vector3 p = b.view.transform.position;
+        try
+        {
+            UILogicMode_Select.Instance.SelectThing(a);
+            foreach (int bnt in new[] { 2, 0 })
+            {
+                UILogicMgr.Instance.OnMapDragBegin(p - new Vector3(0.5f, 0.5f), b.Key, bnt);
+                UILogicMgr.Instance.OnMapDragEnd(p + new Vector3(0.5f, 0.5f), b.Key, bnt);
+                Assert.Equal(bnt == 2 ? a : b, Assert.Single(UILogicMode_Select.Instance.SelectThings));
+            }
+        }
+        finally
+        {
             UILogicMode_Select.Instance.ClearSelect();
         }
     }
