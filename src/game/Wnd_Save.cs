@@ -104,6 +104,7 @@ public class Wnd_Save : Window
 					ui_LoadLable.data = file;
 					ui_LoadLable.tooltips = a.LastWriteTime.ToString();
 					this.names.Add(file);
+					ui_LoadLable.onClick.Clear();
 					ui_LoadLable.onClick.Add(delegate()
 					{
 						this.UIInfo.m_input.text = file;
