@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using ObnoVo;
 using Xunit;
@@ -133,6 +134,28 @@ public class JobTests
         {
             a.PropertyMgr.RelationData.RemoveRelationShip(b, "Fancy");
             a.PropertyMgr.RelationData.RemoveRelationShip(b, "Lover");
+        }
+    }
+
+    // A visitor come by an event (Map.AddWalker with the event's id, as an event calls it): when his wait is over he
+    // stays, a disciple of the player's sect.
+    [Fact]
+    public void AVisitorStaysAsADiscipleWhenHisWaitIsOver()
+    {
+        Map map = Colony.Running();
+        List<Npc> before = map.Things.GetActiveNpcs();
+        map.AddWalker("Human", 1, "来访", (int)g_emHelpType.Vistor, 1);
+        Npc npc = map.Things.GetActiveNpcs().Except(before).Single();
+        try
+        {
+            Assert.IsType<JobWaitHelp>(npc.JobEngine.CurJob);
+            Game.RunUntil(() => npc.JobEngine.CurJob is JobWaitHelp ? null : "", 9000);
+            Assert.Equal(g_emNpcRank.Disciple, npc.Rank);
+            Assert.Equal(ObnoVo.Fight.g_emFightCamp.Player, npc.Camp);
+        }
+        finally
+        {
+            ThingMgr.Instance.RemoveThing(npc);
         }
     }
 }
