@@ -1,3 +1,4 @@
+using System.Collections.Generic;
 using System.Linq;
 using ObnoVo;
 using Xunit;
@@ -113,6 +114,48 @@ public class JobTests
         finally
         {
             npc.SetPostion(home, true);
+        }
+    }
+
+    // A disciple who fancies another who has no relation to him, talking to him as LikeInteractive has them talk:
+    // he declares himself, and the other's missing relation is no error.
+    [Fact]
+    public void ADiscipleDeclaresAOneSidedFancy()
+    {
+        var npcs = Colony.Running().Things.GetPlayerActiveNpcs();
+        Npc a = npcs[0], b = npcs.First(n => n != a && n.PropertyMgr.RelationData.GetRelationShip(a) == null);
+        a.PropertyMgr.RelationData.AddRelationShip(b, "Fancy");
+        try
+        {
+            for (int i = 0; i < 50; i++)
+                a.PropertyMgr.RelationData.LikeInteractive(3, b);
+        }
+        finally
+        {
+            a.PropertyMgr.RelationData.RemoveRelationShip(b, "Fancy");
+            a.PropertyMgr.RelationData.RemoveRelationShip(b, "Lover");
+        }
+    }
+
+    // A visitor come by an event (Map.AddWalker with the event's id, as an event calls it): when his wait is over he
+    // stays, a disciple of the player's sect.
+    [Fact]
+    public void AVisitorStaysAsADiscipleWhenHisWaitIsOver()
+    {
+        Map map = Colony.Running();
+        List<Npc> before = map.Things.GetActiveNpcs();
+        map.AddWalker("Human", 1, "来访", (int)g_emHelpType.Vistor, 1);
+        Npc npc = map.Things.GetActiveNpcs().Except(before).Single();
+        try
+        {
+            Assert.IsType<JobWaitHelp>(npc.JobEngine.CurJob);
+            Game.RunUntil(() => npc.JobEngine.CurJob is JobWaitHelp ? null : "", 9000);
+            Assert.Equal(g_emNpcRank.Disciple, npc.Rank);
+            Assert.Equal(ObnoVo.Fight.g_emFightCamp.Player, npc.Camp);
+        }
+        finally
+        {
+            ThingMgr.Instance.RemoveThing(npc);
         }
     }
 }
