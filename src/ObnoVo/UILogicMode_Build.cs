@@ -797,7 +797,7 @@ namespace ObnoVo
                     tileindex = TerrainMgr.Instance.GetTerraniDef(def.Building.FloorDefName).TiledID;
                 }
 
-                if ((StuffDef!=null && def.Building.BeMade.InheritStuffTileID!=0 || def.Building.IsFloor > 0) && StuffDef != null && StuffDef.Item.BeMaterial != null)
+                if ((def.Building.BeMade.InheritStuffTileID!=0 || def.Building.IsFloor > 0) && StuffDef != null && StuffDef.Item.BeMaterial != null)
                 {
                     tilecolor = StuffDef.Item.BeMaterial.ColorWhenBeMain;
                     if (def.Building.IsFloor > 0)
