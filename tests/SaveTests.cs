@@ -1,4 +1,6 @@
+using System.Collections.Generic;
 using System.IO;
+using System.Xml;
 using Newtonsoft.Json;
 using ObnoVo;
 using UnityEngine;
@@ -27,5 +29,29 @@ public class SaveTests
         GameEventMgr.EventSaveData back = saves.Load<GameEventMgr.EventSaveData>(name);
         Assert.Equal(JsonConvert.SerializeObject(data), JsonConvert.SerializeObject(back));
         File.Delete(file);
+    }
+
+    // A list of ints and one of vectors written by their list save objects, each element in an li, are read back
+    // by the same save objects as the lists written.
+    [Fact]
+    public void AListSaveObjectReadsBackTheListItSaved()
+    {
+        StringWriter text = new StringWriter();
+        XmlTextWriter w = new XmlTextWriter(text);
+        w.WriteStartElement("r");
+        w.WriteStartElement("ints");
+        new ListSaveObj<int>().Save(new List<int> { 3, 1, 2 }, w);
+        w.WriteEndElement();
+        w.WriteStartElement("v3s");
+        new ListSaveObj<Vector3>().Save(new List<Vector3> { new Vector3(1, 2, 3), new Vector3(4.5f, 5, 6) }, w);
+        w.WriteEndElement();
+        w.WriteEndElement();
+        XmlTextReader r = new XmlTextReader(new StringReader(text.ToString()));
+        r.ReadStartElement("r");
+        r.ReadStartElement("ints");
+        Assert.Equal(new List<int> { 3, 1, 2 }, new ListSaveObj<int>().Load(r));
+        r.ReadEndElement();
+        r.ReadStartElement("v3s");
+        Assert.Equal(new List<Vector3> { new Vector3(1, 2, 3), new Vector3(4.5f, 5, 6) }, new ListSaveObj<Vector3>().Load(r));
     }
 }

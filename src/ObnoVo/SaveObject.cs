@@ -31,6 +31,15 @@ namespace ObnoVo
             }
             return false;
         }
+        public static object ReadValue(System.Type t, XmlTextReader xml)
+        {
+            iSaveObject so;
+            if (lisSaveObjs.TryGetValue(t, out so))
+            {
+                return so.Load(xml);
+            }
+            return xml.ReadContentAs(t, null);
+        }
     }
     public class V3SaveObj : iSaveObject
     {
@@ -85,10 +94,14 @@ namespace ObnoVo
 
         public object Load(XmlTextReader xml)
         {
-            Vector2 v;
-            v.x = xml.ReadElementContentAsFloat();
-            v.y = xml.ReadElementContentAsFloat();
-            return v;
+            var list = new List<T>();
+            while (xml.IsStartElement("li"))
+            {
+                xml.ReadStartElement("li");
+                list.Add((T)SaveObject.ReadValue(typeof(T), xml));
+                xml.ReadEndElement();
+            }
+            return list;
         }
     }
 }
