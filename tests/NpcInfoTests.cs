@@ -44,6 +44,25 @@ public class NpcInfoTests
         Assert.Equal("Entertainment1", npc.PropertyMgr.MoodData.MoodList["Entertainment"][0].def.Name);
     }
 
+    // A disciple near death who then falls (the Health messages of NpcUIEvent.txt): the graver message, 濒临死亡, stays
+    // and is not replaced by 倒下了.
+    [Fact]
+    public void AGraverHealthMessageIsNotReplacedByALesserOne()
+    {
+        Npc npc = Colony.Running().Things.GetPlayerActiveNpcs()[0];
+        try
+        {
+            MsgMgr.Instance.AddMsg(11, npc);
+            MsgMgr.Instance.AddMsg(9, npc);
+            Assert.Contains("濒临死亡", MsgMgr.Instance.GetNpcMsgs(npc));
+            Assert.DoesNotContain("倒下了", MsgMgr.Instance.GetNpcMsgs(npc));
+        }
+        finally
+        {
+            MsgMgr.Instance.RemoveMsgByType("Health", npc);
+        }
+    }
+
     // A drag on the map round a second disciple while one is selected: the middle button pans the map and keeps the
     // selection; only the left button's drag selects the disciples in its box.
     [Fact]

@@ -65,6 +65,7 @@ namespace ObnoVo
                     def.Title = obj2.GetValue<string>(row, "Title", null);
                     def.Desc = obj2.GetValue<string>(row, "Desc", null);
                     def.Kind = obj2.GetValue<int>(row, "Kind", 0);
+                    def.Level = obj2.GetValue<int>(row, "Level", 0);
                     def.Type = obj2.GetValue<string>(row, "Type", null);
                     if (string.IsNullOrEmpty(def.Type))
                     {
