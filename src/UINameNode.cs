@@ -48,7 +48,7 @@ public class UINameNode : UIComponent
         m_Parent = null;
     }
 
-    INameSpliteNode m_Parent;
+    protected INameSpliteNode m_Parent;
 
     public string[] GetName()
     {

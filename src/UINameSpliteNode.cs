@@ -4,8 +4,6 @@ using System.Collections.Generic;
 public class UINameSpliteNode : UINameNode
     , INameSpliteNode
 {
-    INameSpliteNode m_Parent;
-
     public INameSpliteNode NameParent
     {
         get { return m_Parent; }
