@@ -100,7 +100,7 @@ namespace ObnoVo
       if (World.RandomRate(1f - this.npc.PropertyMgr.SkillData.GetSkillLevel(g_emNpcSkillType.Art) * 5.5E-4f))
         return;
       ItemThing itemThing1 = null;
-      if (k == g_emFunProduceType.Painting && World.RandomRate(1.6f))
+      if (k == g_emFunProduceType.Painting && World.RandomRate(0.6f))
         k = g_emFunProduceType.Poem;
       switch (k)
       {
