@@ -44,8 +44,8 @@ public class Wnd_AchievementShow : Window
         int k = UnlockList[0];
         Wnd_AchievementShow wnd = new Wnd_AchievementShow();
         wnd.AID = k;
-        wnd.Show();
         UnlockList.Remove(k);
+        wnd.Show();
     }
 
     protected override void OnShowUpdate(params object[] objs)
