@@ -76,9 +76,10 @@ namespace ObnoVo
 
             float effi = npc.GetWorkEfficiency(Job) * npc.GetProperty("ConstructionSpeed") * 0.3f;
             Workload += effi * dt;
-            SetProgress(unit.keeptime / effi);
-            building.View.UpdateBuildAnis(unit.keeptime / effi);
-            if (unit.keeptime >= effi)
+            float time = building.def.Building.BeMade.WorkToMake / effi;
+            SetProgress(unit.keeptime / time);
+            building.View.UpdateBuildAnis(unit.keeptime / time);
+            if (unit.keeptime >= time)
             {
                 unit.IsFinished = true;
                 m_bDid = true;
